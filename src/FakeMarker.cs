@@ -1,0 +1,9 @@
+/// <summary>
+/// An empty class with no members beyond its constructor.
+/// </summary>
+internal class FakeMarker
+{
+    public FakeMarker()
+    {
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class ParadigmMLReflectionLeaf : ParadigmMLLeaf
+{
+	public ParadigmMLReflectionLeaf(ParadigmMLNode paradigmMLNode, Dictionary<string, object> data) : base(paradigmMLNode, data)
+	{
+	}
+
+	public string className
+	{
+		get
+		{
+			return this._data["class"] as string;
+		}
+	}
+
+	public string methodName
+	{
+		get
+		{
+			return this._data["method"] as string;
+		}
+	}
+
+	public object[] arguments
+	{
+		get
+		{
+			return this._data["params"] as object[];
+		}
+	}
+
+	public override bool isSimilarTo(ParadigmML token)
+	{
+		return false;
+	}
+
+	public override void merge<T>(ParadigmML with)
+	{
+	}
+
+	public override void multiplyBy(float multAmount)
+	{
+	}
+
+	public override T progress<T>()
+	{
+		// The method is always looked up on PMLReflect, and the "class" entry is not used.
+		object obj = Type.GetType("PMLReflect").GetMethod(this.methodName).Invoke(null, this.arguments);
+		return (T)((object)Convert.ChangeType(obj, typeof(T)));
+	}
+}

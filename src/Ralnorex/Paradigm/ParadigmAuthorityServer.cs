@@ -1,0 +1,61 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+using MiniJSON;
+
+namespace Ralnorex.Paradigm {
+    public class ParadigmAuthorityServer : ParadigmAuthority{
+        public static ParadigmAuthorityServer Singleton {
+            get { return (ParadigmAuthorityServer)Paradigm.GetAuthority(Paradigm.AuthorityType.Server); }
+        }
+
+        public override User me {
+            // Resolves through the cache each time; before sign-in the id is null and the lookup
+            // key is invalid.
+            get { return get(_userId, "user") as User; }
+        }
+
+        private string _userId;
+        private bool _gotDef;
+
+
+        public override void authenticate(Dictionary<string, object> credentials, Action<Dictionary<string, object>> callback) {     
+            string cred = Json.Serialize(credentials);
+            string encodedBase64 = Helpers.Base64Encode(cred);
+
+            new ServerRequest(
+                string.Empty,
+                delegate(ServerRequest obj) {
+                    afterAuth(obj, callback);
+                },
+                new Dictionary<string, string>() { 
+                    { "payload", encodedBase64 } 
+                },
+                Config.AuthEndpoint,
+                false,
+                true,
+                ServerRequest.SendBehaviour.InQueue
+            );
+            
+        }
+
+        /// <summary>
+        /// Expects "userId" and "auth" in the parsed reply; a missing key throws before the
+        /// callback runs.
+        /// </summary>
+        private void afterAuth(ServerRequest obj, Action<Dictionary<string, object>> callback) {
+            _userId = obj.parsed["userId"].ToString();
+            auth = obj.parsed["auth"].ToString();
+
+            // The callback runs before the key tracker is created, so it sees the user and token
+            // already set.
+            callback(obj.parsed);
+            new PublishingEngineKeyTracker();
+        }
+
+        public override void addDef(string type, Dictionary<string, object> def) {
+            base.addDef(type, def);
+            _gotDef = true;
+        }
+   }
+}
