@@ -1,0 +1,56 @@
+// Stand-in for Unity's UnityEngine.EventSystems (holds values, no pointer input: raycasts hit nothing)
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+	public class UIBehaviour : MonoBehaviour
+	{
+		// True once the component is destroyed (Unity's overloaded equality with null).
+		public bool IsDestroyed() { return this == null; }
+	}
+
+	public class EventSystem : UIBehaviour
+	{
+		// The EventSystem most recently enabled, or null.
+		public static EventSystem current { get; set; }
+		protected virtual void OnEnable() { current = this; }
+		protected virtual void OnDisable() { if (current == this) current = null; }
+		protected virtual void OnDestroy() { if (current == this) current = null; }
+		// No pointer is ever over a UI object: nothing is rendered.
+		public bool IsPointerOverGameObject() { return false; }
+		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { }
+	}
+
+	public abstract class BaseRaycaster : UIBehaviour { }
+
+	public class BaseEventData
+	{
+		protected EventSystem m_EventSystem;
+		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+	}
+
+	public class PointerEventData : BaseEventData
+	{
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+		public Vector2 position { get; set; }
+		public bool dragging { get; set; }
+	}
+
+	public struct RaycastResult
+	{
+		public GameObject gameObject { get; set; }
+	}
+
+	public interface IEventSystemHandler { }
+	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+	public interface IInitializePotentialDragHandler : IEventSystemHandler { void OnInitializePotentialDrag(PointerEventData eventData); }
+	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+	public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
+	public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
+}
