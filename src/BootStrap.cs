@@ -3,7 +3,7 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using Ralnorex.Paradigm;
-using PublishingEngine;
+using static PublishingEngine;
 
 /// <summary>
 /// Runs startup in layers one after another. The operations within a layer start together, and the
@@ -232,7 +232,9 @@ public class BootStrap
 		}
 		
 		private void getMe() {
-			new ServerBase.GetMe(afterGetMe,true);
+			// As with server auth and cloud load, no connection skips the request so the layer ends.
+			if(Application.internetReachability == NetworkReachability.NotReachable) endThread(Operation.GetMe);
+			else new ServerBase.GetMe(afterGetMe,true);
 		}
 		
 		private void afterGetMe(ServerRequest obj) {
@@ -438,5 +440,5 @@ public class BootStrap
         }
     }
 
-    public enum Profile {Profile1,Profile2,Profile3,Profile4};
+    public enum Profile {Profile1,Profile2,Profile3,Profile4,Development};
 }

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using DG.Tweening;
-using TieIn;
+using static TieIn;
 
 /// <summary>
 /// One product card driven as a state machine: StateDev counts down, StateReadyToLaunch waits for a

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
-using System.Numerics;
 using System;
 using Ralnorex.Paradigm;
+using static Ralnorex.Paradigm.TypeSelect;
 using System.Linq;
 using MiniJSON;
 using UnityEngine.UI;
@@ -104,6 +104,14 @@ public class ChickletIpo : MonoChicklet, IDispatchInterceptor {
                 _upgradeCount++;
                 thisIpo["upgrade_count"] = _upgradeCount;
 
+                // Adds 6% to 30% of the current games, at least 1; for example 50 games with a
+                // roll of 0.1 gives 5 more.
+                var d = Math.Max(1, Convert.ToInt64(thisIpo.get<long>("games") * UnityEngine.Random.Range(0.06f, 0.3f)));
+                thisIpo["games"] = thisIpo.get<long>("games") + d;
+
+                // Shown before the reroll, while the row still names the upgrade just bought.
+                SharedDiamonds.Make(thisIpo, Stringuistics.Get("ChickletIpo", "game_up", Helpers.NumberToHuman(d.ToString(), Helpers.NumberToHumanFormat.Standard, 60, 3).ToUpper()));
+
                 int nextUpgradeId;
                 // Rerolls until the pick differs from the upgrade just bought, so the same upgrade
                 // never comes up twice in a row; this needs at least two upgrade rows or it never
@@ -111,17 +119,12 @@ public class ChickletIpo : MonoChicklet, IDispatchInterceptor {
                 do {
                     nextUpgradeId = UnityEngine.Random.Range(0, Select("ipo_upgrades").count);
                 }
-                while (nextUpgradeId == thisIpo.getInt("upgrade"));
+                while (nextUpgradeId + 1 == thisIpo.getInt("upgrade"));
                 
                 // Random.Range's int form excludes the upper bound, so the pick is 0-based; adding
                 // one gives a row id from 1 to count.
                 _upgradeId = nextUpgradeId + 1;
                 thisIpo["upgrade"] = _upgradeId;
-
-                // Adds 6% to 30% of the current games, at least 1; for example 50 games with a
-                // roll of 0.1 gives 5 more.
-                var d = Convert.ToInt64(thisIpo.get<long>("games") * UnityEngine.Random.Range(0.06f, 0.3f));
-                thisIpo["games"] = thisIpo.get<long>("games") + Math.Max(1, d);
 
 
                 if (mode == "*") {
@@ -147,9 +150,6 @@ public class ChickletIpo : MonoChicklet, IDispatchInterceptor {
                 // before the next cost is built.
                 GetComponent<TieInDispatcher>().redispatch();
                 updateUpgrade();
-
-                SharedDiamonds.Make(thisIpo, Stringuistics.Get("ChickletIpo", "game_up", Helpers.NumberToHuman(d.ToString(), Helpers.NumberToHumanFormat.Standard, 60, 3).ToUpper()));
-                
             }
         }
         else {

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
-using System.Numerics;
 using UnityEngine.UI;
 using Ralnorex.Paradigm;
+using static Ralnorex.Paradigm.TypeSelect;
 
 
 /// <summary>

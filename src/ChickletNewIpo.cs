@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
-using System.Numerics;
 using UnityEngine.UI;
 using Ralnorex.Paradigm;
+using static Ralnorex.Paradigm.TypeSelect;
 
 /// <summary>
 /// Chooses which IPO teaser or launch state to show from the number of live games and IPOs already

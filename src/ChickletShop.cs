@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using System.Numerics;
 using Ralnorex.Paradigm;
+using static Ralnorex.Paradigm.TypeSelect;
 using System;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using System.Numerics;
 using Ralnorex.Paradigm;
 
 public class ChickletStudio : MonoChicklet {

@@ -7,6 +7,7 @@ using UnityEngine.UI;
 
 using Ralnorex.Paradigm;
 using ParadigmWrite = Ralnorex.Paradigm.ParadigmWrite;
+using static PublishingEngine;
 
 /// <summary>
 /// Static settings read at startup. Members marked const are copied into the code that uses them

@@ -40,3 +40,9 @@ public interface CostMLNode
 	}
 
 }
+/// <summary>
+/// A single cost token, read by column (its currency's typeId, ...).
+/// </summary>
+public interface CostMLLeaf : CostML
+{
+}

@@ -47,6 +47,15 @@ public abstract class CostML<T> : CostML
     }
 
     /// <summary>
+    /// Make a CostML from ML for a profile: the profile id is the first var, so "%VAR1%" in a token
+    /// (a currency's rarity) reads it.
+    /// </summary>
+    public static CostML<T> Make(string ml, int funcLevel, ParadigmObject who = null, int profileId = 0)
+    {
+        return Make(ml, funcLevel, who, new object[] { profileId });
+    }
+
+    /// <summary>
     /// Make a CostML empty node.
     /// </summary>
     /// <param name="funcLevel">The function level this cost ml has.</param>

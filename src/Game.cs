@@ -85,6 +85,14 @@ public class Game : MonoBehaviour
     }
 
     /// <summary>
+    /// Back to the context the game starts in.
+    /// </summary>
+    public GameObject toContext()
+    {
+        return toContext(_initialContext);
+    }
+
+    /// <summary>
     /// The current context is destroyed before searching, so an unknown name leaves no context and
     /// returns null without raising the event.
     /// </summary>

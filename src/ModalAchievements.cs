@@ -6,7 +6,7 @@ using Ralnorex.Paradigm;
 using UnityEngine;
 using UnityEngine.UI;
 
-using TieIn;
+using static TieIn;
 
 /// <summary>
 /// Shows achievement progress and keeps the completed count live while open.

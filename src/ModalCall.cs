@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using System.Numerics;
 using Ralnorex.Paradigm;
+using static Ralnorex.Paradigm.TypeSelect;
 
 /// <summary>
 /// Caller modal: types out the caller's text, then shows the cash reward and the accept button.

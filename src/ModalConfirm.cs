@@ -11,7 +11,7 @@ using Ralnorex;
 using Ralnorex.Paradigm;
 using Tweening;
 
-using TieIn;
+using static TieIn;
 
 /// <summary>
 /// Yes/no confirmation. The callback goes to the bound view, which runs it on yes.

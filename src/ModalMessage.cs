@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Ralnorex;
 using Ralnorex.Paradigm;
 
-using TieIn;
+using static TieIn;
 using Tweening;
 
 /// <summary>

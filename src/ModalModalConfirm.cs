@@ -7,7 +7,7 @@ using Ralnorex;
 using Ralnorex.Paradigm;
 using Tweening;
 
-using TieIn;
+using static TieIn;
 
 /// <summary>
 /// Confirmation prefab with no data to bind; setup is empty.

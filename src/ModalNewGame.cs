@@ -11,7 +11,7 @@ using Ralnorex;
 using Ralnorex.Paradigm;
 using Tweening;
 
-using TieIn;
+using static TieIn;
 
 /// <summary>
 /// Creates a new game project for a profile from a chosen studio and genre.

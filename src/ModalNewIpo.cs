@@ -11,7 +11,7 @@ using Ralnorex;
 using Ralnorex.Paradigm;
 using Tweening;
 
-using TieIn;
+using static TieIn;
 
 /// <summary>
 /// Takes the company public. The profile's games are rolled into an IPO, the games are deleted,

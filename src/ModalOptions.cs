@@ -10,9 +10,9 @@ using Ralnorex;
 using Ralnorex.Paradigm;
 using Tweening;
 
-using TieIn;
+using static TieIn;
 
-using PublishingEngine;
+using static PublishingEngine;
 
 /// <summary>
 /// Settings: sound, music, language, help links, account and progress reset.

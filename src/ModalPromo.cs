@@ -1,12 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using TieIn;
+using static TieIn;
 using Tweening;
 using Ralnorex;
 using Ralnorex.Paradigm;
 
-using PublishingEngine;
+using static PublishingEngine;
 
 using System;
 using System.Collections.Generic;

@@ -4,14 +4,14 @@ using UnityEngine.UI;
 using Assets.Scripts;
 using Ralnorex.Paradigm;
 
-using TieIn;
+using static TieIn;
 
 using System;
 
 /// <summary>
 /// Rating choice popup; the chosen value goes back to the caller through the callback.
 /// </summary>
-public class ModalRatingMake : MonoModal, IRatingMake {
+public class ModalRatingMake : MonoModal, IRatingMake, IRatingNewMake {
 
 	private Action<int> _afterMake;
 

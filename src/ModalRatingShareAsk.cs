@@ -3,13 +3,13 @@ using UnityEngine.UI;
 
 using Assets.Scripts;
 
-using TieIn;
+using static TieIn;
 using System;
 
 /// <summary>
 /// Asks whether to share now, later or never. Every answer reports back and then closes.
 /// </summary>
-public class ModalRatingShareAsk : MonoModal, IRatingAskShare {
+public class ModalRatingShareAsk : MonoModal, IRatingAskShare, IRatingNewAskShare {
 
 	private Action<RatingGet.ShareResponse> _whenToShare;
 
@@ -37,5 +37,13 @@ public class ModalRatingShareAsk : MonoModal, IRatingAskShare {
     public void make ( Action<RatingGet.ShareResponse> whenToShare )
     {
     	_whenToShare = whenToShare;
+    }
+
+    /// <summary>
+    /// The newer flow's answers carry the same names.
+    /// </summary>
+    public void make ( Action<RatingGetNew.ShareResponse> whenToShare )
+    {
+    	_whenToShare = r => whenToShare( (RatingGetNew.ShareResponse)Enum.Parse( typeof(RatingGetNew.ShareResponse), r.ToString() ) );
     }
 }

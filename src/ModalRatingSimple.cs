@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Assets.Scripts;
 using Ralnorex.Paradigm;
 
-using TieIn;
+using static TieIn;
 
 
 using Tweening;

@@ -7,7 +7,7 @@ using Ralnorex;
 using Ralnorex.Paradigm;
 using Tweening;
 
-using TieIn;
+using static TieIn;
 
 using UnityEngine.EventSystems;
 

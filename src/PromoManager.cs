@@ -87,8 +87,8 @@ public class PromoManager : MonoStateMachine
                 Game.Me["profiles"][_profileId]["last_promo"] = ServerTime.getAccurate();
             }
             _LastPromoTime = Game.Me["profiles"][_profileId].getDouble("last_promo");
-            // Held back one frame so listeners can subscribe first.
-            Game.Singleton.WaitOneFrame(OnUpdate);
+            // Held back one frame so listeners can subscribe first; the handler is read then, not now.
+            Game.Singleton.WaitOneFrame(() => { if (OnUpdate != null) OnUpdate(); });
         }
 
         // Setting 17 caps the multiplier; setting 16 is the wait in seconds.

@@ -92,7 +92,7 @@ public class PublishingEngine
         foreach (AuthenticationPlatform p in use)
         {
             bool prompt = promptFor.Contains(p);
-            Authenication auth = (Authenication)Activator.CreateInstance(_AUTH_CLASS_MAP[p], prompt);
+            Authenication auth = (Authenication)Activator.CreateInstance(_AUTH_CLASS_MAP[p], new object[] { prompt });
             if (prompt)
             {
                 this._authentications.Add(auth);

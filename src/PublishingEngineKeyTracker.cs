@@ -1,4 +1,4 @@
-using PublishingEngine;
+using static PublishingEngine;
 using System.Collections.Generic;
 using UnityEngine;
 

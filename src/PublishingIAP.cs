@@ -6,6 +6,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.Purchasing.Extension;
 #endif
 using Ralnorex.Paradigm;
+using static PublishingEngine;
 
 public class PublishingIAP : StateMachine, IStoreListener
 {
@@ -229,7 +230,7 @@ public class PublishingIAP : StateMachine, IStoreListener
                 typeId = Ralnorex.Paradigm.TypeSelect.Select("iaps").where("itunes_package", e.purchasedProduct.definition.storeSpecificId, "=").first.id;
 
             }
-            else if (Config.DistributionPlatform == DistributionPlatform.GooglePlayStore)
+            else if (Config.DistributionPlatform == DistributionPlatform.GooglePlay)
             {
                 typeId = Ralnorex.Paradigm.TypeSelect.Select("iaps").where("play_package", e.purchasedProduct.definition.storeSpecificId, "=").first.id;
             }
@@ -304,8 +305,8 @@ public class PublishingIAP : StateMachine, IStoreListener
                 {
                     IDs selector = new IDs();
 
-                    string itunes = t.GetString("itunes_package");
-                    string googlePlay = t.GetString("play_package");
+                    string itunes = t.getString("itunes_package");
+                    string googlePlay = t.getString("play_package");
 
 
                     bool shouldAdd = false;
@@ -323,7 +324,7 @@ public class PublishingIAP : StateMachine, IStoreListener
                     }
                     if (shouldAdd)
                     {
-                        builder.AddProduct(t.GetString("id"), ProductType.Consumable, selector);
+                        builder.AddProduct(t.getString("id"), ProductType.Consumable, selector);
                     }
 
 

@@ -40,7 +40,7 @@ public class PublishingLeaderboards
             {
                 continue;
             }
-            if (Config.DistributionPlatform == PublishingEngine.DistributionPlatform.GooglePlayStore)
+            if (Config.DistributionPlatform == PublishingEngine.DistributionPlatform.GooglePlay)
             {
                 if (leader.getString("google_play") != string.Empty)
                 {
@@ -78,12 +78,12 @@ public class PublishingLeaderboards
     {
         // Dev counts as having a native leaderboard so the UI path can be exercised.
         // ShowNativeLeaderboard only logs there.
-        return Config.DistributionPlatform == PublishingEngine.DistributionPlatform.AppleAppStore || Config.DistributionPlatform == PublishingEngine.DistributionPlatform.GooglePlayStore || Config.DistributionPlatform == PublishingEngine.DistributionPlatform.Dev;
+        return Config.DistributionPlatform == PublishingEngine.DistributionPlatform.AppleAppStore || Config.DistributionPlatform == PublishingEngine.DistributionPlatform.GooglePlay || Config.DistributionPlatform == PublishingEngine.DistributionPlatform.Dev;
     }
 
     public static void ShowNativeLeaderboard()
     {
-        if (Config.DistributionPlatform == PublishingEngine.DistributionPlatform.AppleAppStore || Config.DistributionPlatform == PublishingEngine.DistributionPlatform.GooglePlayStore)
+        if (Config.DistributionPlatform == PublishingEngine.DistributionPlatform.AppleAppStore || Config.DistributionPlatform == PublishingEngine.DistributionPlatform.GooglePlay)
         {
             Social.ShowLeaderboardUI();
         }

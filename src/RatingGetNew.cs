@@ -3,7 +3,7 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using PublishingEngine;
+using static PublishingEngine;
 using Ralnorex.Paradigm;
 
 /// <summary>
@@ -204,7 +204,7 @@ public class RatingGetNew : MonoBehaviour
         if(Config.DistributionPlatform==DistributionPlatform.AppleAppStore){
             var url="https://itunes.apple.com/ca/app/redshift-space-battles/idYOUR_APP_ID";
             Application.OpenURL(url);
-        }else if(Config.DistributionPlatform==DistributionPlatform.GooglePlayMainline){
+        }else if(Config.DistributionPlatform==DistributionPlatform.GooglePlay){
             var url="https://play.google.com/store/apps/details?id=YOUR_PACKAGE_ID";
             Application.OpenURL(url);
         }

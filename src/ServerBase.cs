@@ -135,7 +135,7 @@ public class ServerBase {
             string socnetId = string.Empty;
             TypeRow row = TypeSelect.Select("achievements", achievementId);
             
-            if( Config.DistributionPlatform == PublishingEngine.DistributionPlatform.GooglePlayStore ){
+            if( Config.DistributionPlatform == PublishingEngine.DistributionPlatform.GooglePlay ){
                 if( !row.ContainsKey( "gpgs_id" ) ) return;
                 socnetId = row.getString( "gpgs_id" );
             }else if( Config.DistributionPlatform == PublishingEngine.DistributionPlatform.AppleAppStore ){

@@ -7,7 +7,7 @@ using Ralnorex.Paradigm;
 /// <summary>
 /// Slides up, types a comment, then slides away after 5 s or on tap, and calls the finish callback.
 /// </summary>
-public class SharedAchievementToast : MonoBehaviour
+public class SharedAchievementToast : MonoBehaviour, IAchevementClaimed
 {
     [SerializeField]
     GameObject _toast;
@@ -56,6 +56,26 @@ public class SharedAchievementToast : MonoBehaviour
         _teletype.play(achievement.getString("comment"));
         SoundPlayer.PlaySound("crankChime");
 
+        return this;
+    }
+
+    /// <summary>
+    /// AchievementClaimer's claim view: the toast of the group holding the achievement. While
+    /// AchievementChecker.ShowToast is off, or no group holds it, nothing shows and afterClaim runs
+    /// at once.
+    /// </summary>
+    public MonoBehaviour make(int typeId, Action afterClaim)
+    {
+        if (AchievementChecker.ShowToast)
+        {
+            foreach (TypeRow group in TypeSelect.Select("achievement_groups"))
+            {
+                int index = Array.IndexOf(group.getString("achievements").Split(','), typeId.ToString());
+                if (index >= 0) return make(group.id, index, afterClaim);
+            }
+        }
+        Destroy(gameObject);
+        afterClaim();
         return this;
     }
 

@@ -34,7 +34,9 @@ public class SharedTutorial : MonoBehaviour,ITutorialDialog {
     
     static GameObject MusicObject;
 
-    float _delay;
+    // Only the first setText call (Make's, before Start) gets the half-second delay, so typing waits
+    // for the slide-in; setText then clears it, so later lines type at once.
+    float _delay = .5f;
 
     MainInterface _mainInterface;
     IpoInterfaceView _ipoInterface;
@@ -65,9 +67,6 @@ public class SharedTutorial : MonoBehaviour,ITutorialDialog {
             }
         }
 
-        // Only the first setText call gets the half-second delay, so typing waits for the
-        // slide-in; setText then clears it, so later lines type at once.
-        _delay = .5f;
         // The panel slides up 500 relative to its placed position, and close slides it down by the
         // same 500.
         _bottomArea.transform.DOLocalMoveY(500,  .5f).SetRelative();

@@ -81,7 +81,7 @@ public class SkinnerDefinitions
 		/// </summary>
 		public object getValue(GameObject g)
 		{
-			return (_getter)(g);
+			return _getter(g);
 		}
 		
 		/// <summary>
@@ -90,7 +90,7 @@ public class SkinnerDefinitions
 		/// </summary>
 		public void setValue(GameObject g, object v)
 		{
-			(_setter)(g, v);
+			_setter(g, v);
 		}
 		
 		public Type propType

@@ -11,6 +11,8 @@ public class Stringuistics
     public static string DefaultLanguage = "en";
 	///<summary>All allowed languages for your game, set more than just the default if you have added new translations</summary>
     public static string[] AllowableLanguages = new string[]{"en"};
+	///<summary>The translations endpoint the game loads its strings from</summary>
+    public static string DefaultURL = Config.StringuisticsEndpoint;
 
 	/// <summary>
 	/// The main initiation of the stringuistics system. This is required to run before using the library

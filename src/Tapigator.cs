@@ -132,7 +132,9 @@ public class Tapigator
 			{
 				if (_tween != null)
 				{
-					_tween.Kill(true);
+					// An endless loop can't complete: rewound, the target is back at its own scale.
+					_tween.Rewind();
+					_tween.Kill();
 
 					if (_target.GetComponent<UnityEngine.UI.Image>() != null)
 					{

@@ -207,7 +207,7 @@ public class TutorialObject {
     List<string> _texts = new List<string>();
 
     public TutorialStepDialog(TutorialObject t, Dictionary<string, object> def = null) : base(t, def) {
-      _clearing = (Clearing)get<int>("clearing", 0);
+      _clearing = (Clearing)get<int>("clearing", (int)Clearing.Clear);
       _prefab = Resources.Load<GameObject>(get<string>("prefab", null));
       _speaker = get<string>("speaker", "default");
       _texts = new List<string>();

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Ralnorex.Paradigm;
-using PublishingEngine;
+using static PublishingEngine;
 using UnityEngine.Advertisements;
 
 /// <summary>

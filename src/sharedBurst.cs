@@ -143,7 +143,7 @@ public class SharedBurst : MonoBehaviour
         Game.Singleton.DelayedCallback(hideGuy, 1.5f);
 
         // The sound plays immediately, not on the 0.3s particle delay.
-        SoundPlayer.PlaySound("TaDa", loop:false, pitch:1);
+        SoundPlayer.PlaySound("TaDa", pitchMin:1, pitchMax:1);
 
     }
     
@@ -169,7 +169,7 @@ public class SharedBurst : MonoBehaviour
         // hid guy
         Game.Singleton.DelayedCallback(hideGuy, 2f);
 
-        SoundPlayer.PlaySound("TaDa", loop:false, pitch:1);
+        SoundPlayer.PlaySound("TaDa", pitchMin:1, pitchMax:1);
 
     }
     

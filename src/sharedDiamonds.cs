@@ -63,7 +63,7 @@ public class SharedDiamonds : MonoBehaviour
         _image.sprite = Helpers.create<Sprite>(ipo.getString("ceo_flat"));
         
         // set text
-        _text.text = TypeSelect.Select("upgrades", ipo.getInt("upgrade")).getString("name");
+        _text.text = TypeSelect.Select("ipo_upgrades", ipo.getInt("upgrade")).getString("name");
         _altText.text = altText;
     
         // view         
@@ -79,7 +79,7 @@ public class SharedDiamonds : MonoBehaviour
         // hid guy
         Game.Singleton.DelayedCallback(hide, 2f);
 
-        SoundPlayer.PlaySound("TaDa", loop:false, pitch:1);
+        SoundPlayer.PlaySound("TaDa", pitchMin:1, pitchMax:1);
 
     }
 

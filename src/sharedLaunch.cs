@@ -87,13 +87,13 @@ public class SharedLaunch : MonoBehaviour
         Game.Singleton.DelayedCallback(playSound, 1.05f);
 
         // incomeUp plays at once and slap plays 1.05s later, once the scale-in has settled.
-        SoundPlayer.PlaySound("incomeUp", loop:false, pitch:1);
+        SoundPlayer.PlaySound("incomeUp", pitchMin:1, pitchMax:1);
 
     }
     
     void playSound()
     {
-        SoundPlayer.PlaySound("slap", loop:false, pitch:.8f);
+        SoundPlayer.PlaySound("slap", pitchMin:.8f, pitchMax:.8f);
     }
 
     void hideGuy()

@@ -1,10 +1,7 @@
-namespace TieIn
-{
 	/// <summary>
 	/// Can change a DataSource before it is dispatched, and returns the one to use.
 	/// </summary>
 	public interface IDispatchInterceptor
 	{
-		TieIn.DataSource process(DataSource d);
+		TieIn.DataSource process(TieIn.DataSource d);
 	}
-}

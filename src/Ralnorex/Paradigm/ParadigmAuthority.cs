@@ -57,6 +57,8 @@ namespace Ralnorex.Paradigm {
                 } else {
                     _objects[type][id] = new ParadigmObject(id, type, this);
                 }   
+                // Saved data comes back before create() below would seed a new object.
+                _write.read(_objects[type][id]);
             }
 
             // On the device authority create() runs on every call, not only on first creation, so

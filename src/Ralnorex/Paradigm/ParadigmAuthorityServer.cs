@@ -10,9 +10,8 @@ namespace Ralnorex.Paradigm {
         }
 
         public override User me {
-            // Resolves through the cache each time; before sign-in the id is null and the lookup
-            // key is invalid.
-            get { return get(_userId, "user") as User; }
+            // Resolves through the cache each time; null before sign-in.
+            get { return _userId == null ? null : get(_userId, "user") as User; }
         }
 
         private string _userId;

@@ -1,0 +1,257 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Ralnorex.Paradigm;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The economy jobs (IPOs and portfolio, shop, promo and piggy bank, achievements, incoming calls,
+// adventurers), each from its start through the game's own classes, on the booted game and its data files.
+public class EconomyJobsTests : IDisposable
+{
+	readonly string _dir = Path.Combine(Path.GetTempPath(), "economy-" + Guid.NewGuid().ToString("N"));
+	readonly string _oldPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+	readonly string _oldNet = Environment.GetEnvironmentVariable("UNITY_INTERNET");
+
+	public EconomyJobsTests()
+	{
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir);
+		Environment.SetEnvironmentVariable("UNITY_INTERNET", "off");
+		Scene.Reset();
+	}
+
+	public void Dispose()
+	{
+		Scene.Reset();
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _oldPath);
+		Environment.SetEnvironmentVariable("UNITY_INTERNET", _oldNet);
+		if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
+	}
+
+	// The scene as the player loads it, booted to the first context.
+	static User Boot()
+	{
+		Scene.Build();
+		Assert.True(Scene.Run(() => BootStrap.Complete, 5), "" + PlayerLoop.LastError);
+		return Game.Me;
+	}
+
+	static void Step(float seconds)
+	{
+		Scene.Run(() => false, seconds, 0.1f);
+	}
+
+	// Launched games of profile 1, as ModalNewGame makes them and ChickletGame launches them.
+	static void LiveGames(int count, string dpsBase = "1000")
+	{
+		for (int i = Game.Me["games"].count + 1; count > 0; i++, count--)
+			Game.Me["games"].create(new Dictionary<string, object> { { "profile_id", 1 }, { "dps_base", dpsBase },
+				{ "dps_mult", 1.0f }, { "state", "live" } }, 1, i);
+	}
+
+	static BigInteger Amount(int currency)
+	{
+		return Game.Me["currencies"].getOrCreate(currency, 1).get<BigInteger>("amount");
+	}
+
+	// A chicklet from its placeholder prefab; Start runs on the next frame. Its states are recorded.
+	static T Make<T>(string path, List<string> states) where T : MonoStateMachine
+	{
+		T c = Helpers.create(path).GetComponent<T>();
+		c.onStateChanged += (now, before) => states.Add(now.GetType().Name);
+		return c;
+	}
+
+	// The texts of the open message boxes.
+	static List<string> Messages()
+	{
+		List<string> l = new List<string>();
+		foreach (MonoModal m in MonoModal.OpenModals)
+			if (m is ModalMessage) l.Add(m.GetComponent<TieInDispatcher>().lastDataSource.getString("message"));
+		return l;
+	}
+
+	static string Last(List<string> l) { return l.Count == 0 ? null : l[l.Count - 1]; }
+
+	static object Get(object o, string name)
+	{
+		for (Type t = o.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+			if (f != null) return f.GetValue(o);
+		}
+		throw new MissingFieldException(name);
+	}
+
+	[Fact]
+	public void IpoCardAndStageTeaserFollowGamesIposAndTheAlertSeen()
+	{
+		User me = Boot();
+		List<string> states = new List<string>();
+		Make<ChickletNewIpo>("chicklets/chickletNewIpo", states);
+		Step(0.2f);
+		Assert.Equal("StateNotReady", Last(states));
+
+		// One live game of the 2 the alert needs (settings ipo_teaser_teaser_req 1, ipo_teaser_req 2).
+		LiveGames(1);
+		ChickletNewIpo card = Make<ChickletNewIpo>("chicklets/chickletNewIpo", states);
+		Step(0.2f);
+		Assert.Equal("StateTeaser", Last(states));
+		Assert.Equal("Launch 2 games to unlock IPOs", card.transform.Find("StateTeaser").GetComponent<TieInDispatcher>().lastDataSource.getString("teaser_text"));
+
+		// 2 games: the alert (its tutorial points at the card's alert button); once viewed, 2 of the 3
+		// games the first IPO needs: in progress.
+		LiveGames(1);
+		new GameObject("buttonAlert").AddComponent<Button>();
+		card = Make<ChickletNewIpo>("chicklets/chickletNewIpo", states);
+		Step(0.2f);
+		Assert.Equal("StateAlert", Last(states));
+		card.tapViewAlert();
+		Assert.Equal(1, me["profiles"][1].getInt("ipo_alert_seen"));
+		Assert.Equal("StateInProgress", Last(states));
+		TieIn.DataSource shown = card.transform.Find("StateInProgress").GetComponent<TieInDispatcher>().lastDataSource;
+		Assert.Equal("2/3 games", shown.getString("barText"));
+		card.tapLaunchIpo();
+		Assert.Null(UnityEngine.Object.FindObjectOfType<ModalNewIpo>());
+
+		LiveGames(1);
+		card = Make<ChickletNewIpo>("chicklets/chickletNewIpo", states);
+		Step(0.2f);
+		Assert.Equal("StateReady", Last(states));
+		card.tapLaunchIpo();
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<ModalNewIpo>());
+
+		// The stage teaser: no IPOs, then 2 (soon), then the 3 of setting teaser_req: the alert, and once
+		// tapped, ready.
+		ChickletStageTeaser teaser = Make<ChickletStageTeaser>("chicklets/chickletStageTeaser", states);
+		Step(0.2f);
+		Assert.Equal("StateNotReady", Last(states));
+		me["ipos"].create(new Dictionary<string, object> { { "dps", "1" } }, 1, 1);
+		me["ipos"].create(new Dictionary<string, object> { { "dps", "1" } }, 1, 2);
+		Assert.Equal("StateSoon", Last(states));
+		Assert.Equal("Release 3 IPOs to unlock", teaser.transform.Find("StateSoon").GetComponent<TieInDispatcher>().lastDataSource.getString("message"));
+		me["ipos"].create(new Dictionary<string, object> { { "dps", "1" } }, 1, 3);
+		Assert.Equal("StateAlert", Last(states));
+		teaser.tapAlert();
+		Assert.Equal(3, me["profiles"][1].getInt("ipo_alert_seen"));
+		Assert.Equal("StateReady", Last(states));
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	// The main screen's game list (a tray whose grid holds a card per game), as ContextMain's prefab has it.
+	static Transform GameList(int cards)
+	{
+		Transform list = Game.Context.transform.Find("screen/scrollView/mask/container/gameList/list");
+		GameObject grid = new GameObject("grid");
+		grid.transform.SetParent(list, false);
+		grid.AddComponent<VerticalLayoutGroup>();
+		for (int i = 0; i < cards; i++)
+			new GameObject("chickletGame").transform.SetParent(grid.transform, false);
+		list.GetComponent<MonoTray>();
+		return grid.transform;
+	}
+
+	[Fact]
+	public void NewIpoRollsTheGamesIntoAnIpoAndOpensThePortfolio()
+	{
+		User me = Boot();
+		// 3 games of 1234567 dps: 3703701 in all, 7 digits, so the IPO earns 7^3 = 343 a second.
+		LiveGames(3, "1234567");
+		me["currencies"][1, 1]["amount"] = "99999";
+		Transform cards = GameList(3);
+
+		ModalNewIpo modal = ModalNewIpo.Make(1).GetComponent<ModalNewIpo>();
+		string company = ((InputField)Get(modal, "_companyName")).text;
+		Assert.NotNull(TypeSelect.Select("companies").where("name", company).first);
+		modal.tapPressCreate();
+		modal.tapPressCreate();
+
+		ParadigmRow ipo = me["ipos"][1, 1];
+		Assert.Equal(1, me["ipos"].count);
+		Assert.Equal("343", ipo.getString("dps"));
+		Assert.Equal(1, ipo.getInt("upgrade"));
+		Assert.Equal(3, ipo.getInt("games"));
+		Assert.Equal(company, ipo.getString("company_name"));
+		Assert.Equal(0, me["games"].count);
+		Assert.Equal(1, me["profiles"][1].getInt("max_games"));
+		Assert.Equal("130", Amount(1).ToString());
+		Assert.Equal("10000", Amount(2).ToString());
+
+		// The cards go one by one, the release banner shows, then the portfolio opens.
+		Assert.True(Scene.Run(() => Game.Context.name == "ContextPortfolio", 10), "" + PlayerLoop.LastError);
+		Assert.Equal(0, cards.childCount);
+		Step(0.2f);
+		Assert.Equal("130", Amount(1).ToString());
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void IposPayWhileAwayAndEverySecondOnThePortfolio()
+	{
+		User me = Boot();
+		// The portfolio context holds the away payer beside the payer.
+		((List<GameObject>)Get(Game.Singleton, "_contexts"))[2].AddComponent<IpoAwayPayer>();
+		List<string> states = new List<string>();
+		IpoContextButton button = Make<IpoContextButton>("shared/ipoContextButton", states);
+		Step(0.2f);
+		Assert.Equal("StateDisabled", Last(states));
+
+		// Two IPOs, last collected 100 s ago.
+		me["ipos"].create(new Dictionary<string, object> { { "dps", "300" }, { "last_collect", ServerTime.getAccurate() - 100 } }, 1, 1);
+		me["ipos"].create(new Dictionary<string, object> { { "dps", "43" } }, 1, 2);
+		Assert.Equal("StateEnabled", Last(states));
+		me["currencies"].getOrCreate(2, 1)["amount"] = "10000";
+
+		button.tapSwitchContext();
+		Step(0.1f);
+		Assert.Equal("ContextPortfolio", Game.Context.name);
+		Assert.Equal("44300", Amount(2).ToString());
+		Assert.Equal(new[] { "Your companies earned 34.3 <size=60>thousand</size> while you were away!" }, Messages());
+
+		Step(3.5f);
+		Assert.Equal("45329", Amount(2).ToString());
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void IpoUpgradeChargesAppliesItsEffectAndRerollsAnotherNext()
+	{
+		User me = Boot();
+		ParadigmRow ipo = me["ipos"].create(new Dictionary<string, object> { { "dps", "343" }, { "upgrade", 1 },
+			{ "upgrade_count", 0 }, { "games", 3 }, { "ceo_flat", "flats/heads/ceo_01" } }, 1, 1);
+		me["currencies"].getOrCreate(2, 1)["amount"] = "100000000";
+		// The portfolio's card for the IPO, filled as its tray fills it.
+		ChickletIpo card = Helpers.create("chicklets/chickletIpo").GetComponent<ChickletIpo>();
+		card.GetComponent<TieInDispatcher>().dispatch(new TieIn.DataSource(ipo));
+		Step(0.2f);
+		Assert.Equal("343/sec", card.GetComponent<TieInDispatcher>().lastDataSource.getString("dps_text"));
+		TieIn.DataSource next = ((TieInDispatcher)Get(card, "_upgradeDispatcher")).lastDataSource;
+		Assert.Equal("Ad Blitz", next.getString("name"));
+		Assert.Equal("Income x2", next.getString("ability_description"));
+
+		// Upgrade 1 (ipos[1].upgrade_cost at level 1: 5000 IPO dollars) doubles the income, adds a game
+		// and rerolls the next upgrade; the pop-up names the upgrade bought.
+		card.tapUpgrade();
+		Assert.Equal("99995000", Amount(2).ToString());
+		Assert.Equal("686", ipo.getString("dps"));
+		Assert.Equal(1, ipo.getInt("upgrade_count"));
+		Assert.Equal(4, ipo.getInt("games"));
+		SharedDiamonds pop = UnityEngine.Object.FindObjectOfType<SharedDiamonds>();
+		Assert.Equal("Ad Blitz", ((Text)Get(pop, "_text")).text);
+		Assert.Equal("+1 GAMES", ((Text)Get(pop, "_altText")).text);
+
+		// The next upgrade is never the one just bought; the price doubles each time.
+		for (int i = 2; i <= 10; i++)
+		{
+			int before = ipo.getInt("upgrade");
+			Assert.NotEqual(before, ((TieInDispatcher)Get(card, "_upgradeDispatcher")).lastDataSource.getInt("type") == before ? 0 : before);
+			card.tapUpgrade();
+			Assert.NotEqual(before, ipo.getInt("upgrade"));
+			Assert.Equal(i, ipo.getInt("upgrade_count"));
+		}
+		Assert.Equal("94885000", Amount(2).ToString());
+		Assert.Null(PlayerLoop.LastError);
+	}
+}

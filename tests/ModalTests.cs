@@ -1,0 +1,89 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Modal framing: a modal made by its Make opens on the Modal layer inside its blocker, closes through
+// close(), and MonoModal.CloseAll() closes every open one.
+public class ModalTests : IDisposable
+{
+	public ModalTests()
+	{
+		Scene.Reset();
+		new GameObject("Canvas").AddComponent<CanvasScaler>();
+		new GameObject("CanvasManager").AddComponent<CanvasManager>();
+		// The modal prefab holds a ModalBlocker, as the game's modal prefabs do.
+		Resources.Load<GameObject>("modals/ModalMessage").AddComponent<ModalBlocker>();
+	}
+
+	public void Dispose()
+	{
+		Scene.Reset();
+	}
+
+	static void StepSeconds(float seconds)
+	{
+		for (float t = 0; t < seconds; t += 0.05f) PlayerLoop.Step(0.05f);
+	}
+
+	[Fact]
+	public void ModalOpensAndClosesWithItsBlocker()
+	{
+		MonoModal modal = ModalMessage.Make("hello");
+		GameObject blocker = modal.transform.parent.gameObject;
+		Assert.Equal(new[] { modal }, MonoModal.OpenModals);
+		Assert.Same(CanvasManager.GetLayer(CanvasManager.Layer.Modal), blocker.transform.parent);
+		StepSeconds(0.5f);
+
+		int closed = 0;
+		MonoModal announced = null;
+		int openWhenAnnounced = -1;
+		Action<MonoModal> listener = m => { announced = m; openWhenAnnounced = MonoModal.OpenModals.Count; };
+		modal.onClose += () => closed++;
+		MonoModal.OnModalClose += listener;
+		try { modal.close(); }
+		finally { MonoModal.OnModalClose -= listener; }
+
+		Assert.Equal(1, closed);
+		Assert.Same(modal, announced);
+		Assert.Equal(0, openWhenAnnounced);
+		StepSeconds(0.5f);
+		Assert.True(modal == null);
+		Assert.True(blocker == null);
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void CloseAllClosesEveryOpenModal()
+	{
+		MonoModal first = ModalMessage.Make("one");
+		MonoModal second = ModalMessage.Make("two", false);
+		GameObject firstBlocker = first.transform.parent.gameObject;
+		int closed = 0;
+		first.onClose += () => closed++;
+		second.onClose += () => closed++;
+
+		MonoModal.CloseAll();
+
+		Assert.Equal(2, closed);
+		Assert.Empty(MonoModal.OpenModals);
+		StepSeconds(0.5f);
+		Assert.True(first == null && second == null);
+		Assert.True(firstBlocker == null);
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void TutorialWaitingForNoModalsGoesOnWhenTheLastCloses()
+	{
+		MonoModal first = ModalMessage.Make("one");
+		MonoModal second = ModalMessage.Make("two");
+		bool done = false;
+		new TutorialObject.TutorialStepWaitForNoModals(null).play(() => done = true);
+
+		first.close();
+		Assert.False(done);
+		second.close();
+		Assert.True(done);
+	}
+}
