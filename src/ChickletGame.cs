@@ -928,7 +928,7 @@ public class ChickletGame : MonoChicklet
         BigInteger income = _dst * (int)(1000 * multi);
         _cash["amount"] = (_cash["amount"] as BigInteger) + income / 1000;
       }
-      Game.Me["stats"]["collects"]["c"] = Game.Me["stats"]["collects"].getInt("c") + 1;
+      Game.Me["stats"].getOrCreate("collects")["c"] = Game.Me["stats"]["collects"].getInt("c") + 1;
 
       if (!isDirectDeposit && newTime - _lastExplosion > 0.2)
       {
@@ -956,8 +956,8 @@ public class ChickletGame : MonoChicklet
 
       BigInteger moneyIncrease = 
         _dps * 
-        Game.Me["profiles"][_chicklet._profileId].getInt("dps_mult") * 
-        ms;
+        (int)(Game.Me["profiles"][_chicklet._profileId].getFloat("dps_mult") * 1000) * 
+        ms / 1000;
       
       bool hitMax = moneyIncrease >= _dst1000;
 

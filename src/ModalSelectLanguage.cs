@@ -12,9 +12,13 @@ using static TieIn;
 using UnityEngine.EventSystems;
 
 /// <summary>
-/// Language picker. Callers react through onClose, as ModalOptions does, since setup binds nothing.
+/// Language picker: one ChickletLanguage per allowed "languages" row. Callers react through
+/// onClose, as ModalOptions does.
 /// </summary>
 public class ModalSelectLanguage : MonoModal {
+
+	[SerializeField]
+	private MonoTray _tray;
 
 	public static GameObject Make ()
 	{
@@ -26,6 +30,10 @@ public class ModalSelectLanguage : MonoModal {
 
 	private void setup ()
 	{
+		foreach ( TypeRow row in TypeSelect.Select( "languages" ) )
+		{
+			if ( System.Array.IndexOf( Stringuistics.AllowableLanguages, row.getString( "code" ) ) >= 0 ) _tray.addDefaultChicklet( new DataSource( row ) );
+		}
 	}
 
 }

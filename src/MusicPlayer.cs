@@ -146,6 +146,10 @@ public class MusicPlayer : MonoBehaviour
 			// The wait scales by 2 - pitch: at pitch 1.2 a 100 s clip is timed at 80 s.
 			// Single-track lists rely on the source itself and get no timer.
 			float num = 1f - this._currentPlaylist[this._currentTrack].pitchPercent + 1f;
+			if (this._playNextTrackCoroutine != null)
+			{
+				base.StopCoroutine(this._playNextTrackCoroutine);
+			}
 			this._playNextTrackCoroutine = this.songIsDone(this._audioSource.clip.length * num);
 			base.StartCoroutine(this._playNextTrackCoroutine);
 		}

@@ -16,7 +16,8 @@ public class ResolveCurrency
 
     /// <summary>
     /// Pass through a Cost* instance.
-    /// Success is called at once if already affordable, otherwise a modal is shown
+    /// Success is called at once if already affordable, otherwise a modal is shown; one offering
+    /// the shop calls it when the shop closes with the cost affordable
     /// </summary>
     public ResolveCurrency(CostML cost, Action success, Action fail = null)
     {
@@ -48,6 +49,7 @@ public class ResolveCurrency
 
     void resolve(CostMLLeaf token)
     {
+        _profileId = token.getInt("rarity");
         var currencyRow = TypeSelect.Select("currencies", token.getInt("typeId"));
 
         // Matching shop entry for the currency.
@@ -77,5 +79,7 @@ public class ResolveCurrency
     void openShop()
     {
         var modal = ModalShop.Make(_profileId, ModalShop.ScrollToBehaviour.Premium);
+        // Once the shop closes with the cost affordable, the job handed over runs.
+        modal.onClose += () => { if (_cost.canAfford && _success != null) _success(); };
     }
 }

@@ -35,6 +35,12 @@ public class SessionTracker : MonoBehaviour
         _sessionLength["c"] = 0;
     }
 
+    // The timer outlives the context, so it stops with the tracker that made it.
+    void OnDestroy()
+    {
+        if (_timer != null) _timer.dispose();
+    }
+
     void increment()
     {
         _timePlayed["c"] = _timePlayed.getInt("c") + 1;

@@ -133,6 +133,9 @@ public class Stringuistics
 
 		// Offline start uses cached data only and leaves the state at Loading.
 		if (Application.internetReachability == NetworkReachability.NotReachable) {
+			if (OnTranslationsLoaded != null) {
+				OnTranslationsLoaded ();
+			}
 			if (_Callback != null) {
 				_Callback();
 			}

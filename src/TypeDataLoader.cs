@@ -23,9 +23,10 @@ public class TypeDataLoader {
 		}
 		_AlreadyLoaded = true;
 		_callback = callback;
-		loadFromFile ();
-
+		// Subscribed first: offline, the load calls back at once and the boot goes straight on to
+		// load the strings.
 		Stringuistics.OnTranslationsLoaded += translationsLoaded;
+		loadFromFile ();
 	}
 
 	void translationsLoaded(){

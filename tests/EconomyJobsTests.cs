@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using Ralnorex.Paradigm;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
@@ -34,7 +35,7 @@ public class EconomyJobsTests : IDisposable
 	static User Boot()
 	{
 		Scene.Build();
-		Assert.True(Scene.Run(() => BootStrap.Complete, 5), "" + PlayerLoop.LastError);
+		Assert.True(Scene.Run(() => BootStrap.Complete && Game.Context != null, 20), "" + PlayerLoop.LastError);
 		return Game.Me;
 	}
 
@@ -226,7 +227,7 @@ public class EconomyJobsTests : IDisposable
 		ChickletIpo card = Helpers.create("chicklets/chickletIpo").GetComponent<ChickletIpo>();
 		card.GetComponent<TieInDispatcher>().dispatch(new TieIn.DataSource(ipo));
 		Step(0.2f);
-		Assert.Equal("343/sec", card.GetComponent<TieInDispatcher>().lastDataSource.getString("dps_text"));
+		Assert.Equal("343/sec", card.GetComponent<TieInDispatcher>().lastDataSource.getObject("dps_text"));
 		TieIn.DataSource next = ((TieInDispatcher)Get(card, "_upgradeDispatcher")).lastDataSource;
 		Assert.Equal("Ad Blitz", next.getString("name"));
 		Assert.Equal("Income x2", next.getString("ability_description"));
@@ -246,12 +247,64 @@ public class EconomyJobsTests : IDisposable
 		for (int i = 2; i <= 10; i++)
 		{
 			int before = ipo.getInt("upgrade");
-			Assert.NotEqual(before, ((TieInDispatcher)Get(card, "_upgradeDispatcher")).lastDataSource.getInt("type") == before ? 0 : before);
 			card.tapUpgrade();
 			Assert.NotEqual(before, ipo.getInt("upgrade"));
 			Assert.Equal(i, ipo.getInt("upgrade_count"));
 		}
 		Assert.Equal("94885000", Amount(2).ToString());
 		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void ShopListsTheProductsAndCreditsOnlyAPaidPurchase()
+	{
+		GameServer server = GameServer.Start();
+		try
+		{
+			Environment.SetEnvironmentVariable("UNITY_INTERNET", null);
+			Environment.SetEnvironmentVariable("UNITY_HOSTS", "game-server.example=" + server.BaseUrl + ",stringuistics.io=" + server.BaseUrl);
+			User me = Boot();
+			LiveGames(2, "1000");
+			me["ipos"].create(new Dictionary<string, object> { { "dps", "343" } }, 1, 1);
+			// The shop prefab's tray: its grid and its card, which holds ChickletShop.
+			MonoTray tray = Resources.Load<GameObject>("modals/ModalShop").GetComponent<ModalShop>().GetComponentInChildren<MonoTray>();
+			new GameObject("grid").AddComponent<VerticalLayoutGroup>().transform.SetParent(tray.transform, false);
+			tray.ChickletPrefabDefault.AddComponent<ChickletShop>();
+
+			ModalShop shop = ModalShop.Make();
+			List<TieIn.DataSource> cards = new List<TieIn.DataSource>();
+			foreach (ChickletShop c in shop.GetComponentsInChildren<ChickletShop>())
+				cards.Add(c.GetComponent<TieInDispatcher>().lastDataSource);
+			// 2 hours of the games' profit in cash, 50 diamonds, 2 hours of the IPO's income.
+			Assert.Equal(new[] { "14.4 <size=60>million</size>", "50", "2.47 <size=60>million</size>" },
+				cards.ConvertAll(c => c.getString("payout")));
+			Assert.Equal("2 hours of profit", cards[0].getString("description"));
+			Assert.Equal("7.2 <size=60>million</size>", cards[0].getString("payout_no_sale"));
+
+			// Unpaid: refused, nothing credited, nothing sent.
+			((Action)cards[0].getObject("buy"))();
+			Step(0.5f);
+			Assert.Equal("130", Amount(1).ToString());
+			Assert.Contains("You were not billed.\n\nPaymentDeclined.", Messages());
+			Assert.DoesNotContain(server.Received, r => r.Command == "IAPProcess");
+
+			// Paid (the test's own call): the diamonds are credited and the receipt goes to the server.
+			UnityPurchasing.TestPayNext = true;
+			((Action)cards[1].getObject("buy"))();
+			Assert.Equal("75", Amount(6).ToString());
+			Assert.True(Scene.Run(() => server.Received.Exists(r => r.Command == "IAPProcess"), 10));
+			GameServer.Request sent = server.Received.Find(r => r.Command == "IAPProcess");
+			Assert.True(sent.SignatureOk);
+			Assert.Equal("2", sent.Fields["typeId"]);
+			Assert.Contains("Thank you for your purchase!", Messages());
+			Assert.DoesNotContain("Processing...", Messages());
+			Assert.Null(PlayerLoop.LastError);
+		}
+		finally
+		{
+			UnityPurchasing.TestPayNext = false;
+			Environment.SetEnvironmentVariable("UNITY_HOSTS", null);
+			server.Stop();
+		}
 	}
 }

@@ -191,4 +191,211 @@ public class StudioJobsTests : IDisposable
 			TypeSelect.Select("game_names").Select(r => r.getString("name")));
 		Assert.Null(PlayerLoop.LastError);
 	}
+
+	[Fact]
+	public void CreateChargesTheStudioAndStartsTheGameOnItsCard()
+	{
+		ChickletNewGame button = NewGameButton();
+		MonoTray list = GameList();
+		Cash["amount"] = 1000;
+		ParadigmRow game = MakeGame(2);
+
+		// The office's $300 and 3 s; the first game type's stats times the office's factor 1.5.
+		Assert.Equal("700", Cash.getString("amount"));
+		Assert.Equal(new object[] { "dev", 2, 1, 1, 3, "6", "30", "3", 1 },
+			new object[] { game.getString("state"), game.getInt("studio"), game.getInt("genre"), game.getInt("version"), game.getInt("create_time_cost"),
+				game.getString("dps_base"), game.getString("dst_base"), game.getString("dps_incr"), game.getInt("profile_id") });
+		Assert.Contains(game.getString("game_name"), TypeSelect.Select("game_names").Select(r => r.getString("name")));
+		Assert.Matches("^(Sam|Max|Ada|Zoe) \"(Code|Bug)\" (Lee|Park)$", game.getString("leader_name"));
+		Assert.Null(Open<ModalNewGame>());
+		Assert.Equal(1, list.chicklets.childCount);
+		Step(0.1f);
+		Assert.Equal("StateDev", _state);
+		// The profile's one slot is taken.
+		Assert.False(button.gameObject.activeSelf);
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void DevelopmentCountsDownAndRushFinishesItForDiamonds()
+	{
+		MonoTray list = GameList();
+		ParadigmRow game = MakeGame();
+		ChickletGame card = list.chicklets.GetChild(0).GetComponent<ChickletGame>();
+		Step(2);
+		Assert.Equal("StateDev", _state);
+		Assert.InRange(card.transform.Find("_devProgressBar").GetComponent<Image>().fillAmount, 0.3f, 0.5f);
+
+		// The garage's rush is a tenth of a diamond a second of the 5 s, rounded up.
+		card.tapRush();
+		ModalConfirm confirm = Open<ModalConfirm>();
+		Assert.Equal("1", Shown(confirm).getString("cost_amount"));
+		Yes(confirm);
+		Assert.Equal("24", Game.Me["currencies"]["6|1"].getString("amount"));
+		Assert.Equal(0, game.getInt("create_time_cost"));
+		Assert.Equal("StateReadyToLaunch", _state);
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void LaunchTakesTheGameLive()
+	{
+		int launched = 0;
+		ChickletGame.GameLaunchedEvent += () => launched++;
+		MonoTray list = GameList();
+		ParadigmRow game = MakeGame();
+		ChickletGame card = list.chicklets.GetChild(0).GetComponent<ChickletGame>();
+		Assert.True(Scene.Run(() => _state == "StateReadyToLaunch", 6));
+		card.tapLaunch();
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<SharedLaunch>());
+		Assert.Equal("StateLaunching", _state);
+		Assert.Equal("dev", game.getString("state"));
+		Step(1.1f);
+		Assert.Equal("live", game.getString("state"));
+		Assert.InRange(ServerTime.getAccurate() - game.getDouble("last_collect"), 0, 0.2);
+		Assert.Equal(1, launched);
+		Assert.Equal("StateLive", _state);
+		Assert.Equal("$4/sec", Text(card, "_profitProgressText"));
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void CollectPaysAFullBarTimesTheProfileAndPromoMultipliers()
+	{
+		Resources.Load<GameObject>("etc/cashExplosion").GetComponent<SpriteList>().sprites = TwoSprites();
+		ChickletGame card = LiveCard(GameList());
+		// A profile upgrade's x1.5 and a promo's +0.2: the $20 stack fills at $6/s and pays $34.
+		Game.Me["profiles"][1]["dps_mult"] = 1.5;
+		typeof(PromoManager).GetField("_CurMult", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 1.2f);
+		Button collect = card.transform.Find("_profitButton").GetComponent<Button>();
+		Step(3);
+		Assert.False(collect.interactable);
+		Step(0.4f);
+		Assert.True(collect.interactable);
+
+		card.tapCollect();
+		Assert.Equal("64", Cash.getString("amount"));
+		Assert.Equal(1, Game.Me["stats"]["collects"].getInt("c"));
+		Step(0.1f);
+		Assert.False(collect.interactable);
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void DirectDepositIsBoughtOnceThenCollectsByItself()
+	{
+		ChickletGame card = LiveCard(GameList());
+		ParadigmRow game = Game.Me["games"]["1|1"];
+		Cash["amount"] = 230;
+		card.tapBuyDirectDeposits();
+		Assert.Equal(1, game.getInt("dd_enabled"));
+		Assert.Equal("130", Cash.getString("amount"));
+		Assert.False(card.transform.Find("_profitButton").gameObject.activeSelf);
+
+		// A full bar of the $4/s game is paid in without a tap, about every 5 s.
+		Step(10.2f);
+		Assert.InRange(int.Parse(Cash.getString("amount")), 170, 172);
+		Assert.Equal(2, Game.Me["stats"]["collects"].getInt("c"));
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void VersionUpByTapAndWhileHeld()
+	{
+		ChickletGame card = LiveCard(GameList());
+		ParadigmRow game = Game.Me["games"]["1|1"];
+		Cash["amount"] = 1000;
+		// Version 1 to 2 costs 5*1.2 and adds the $2/s increment.
+		card.tapVersion();
+		Assert.Equal(2, game.getInt("version"));
+		Assert.Equal("994", Cash.getString("amount"));
+		Assert.Equal("6", game.getString("dps_base"));
+		Assert.Equal("$6/sec", Text(card, "_profitProgressText"));
+
+		card.tapBuyDown();
+		Step(1);
+		card.tapBuyUp();
+		int held = game.getInt("version");
+		Assert.InRange(held, 6, 10);
+		Step(1);
+		Assert.Equal(held, game.getInt("version"));
+		Assert.Equal((4 + 2 * (held - 1)).ToString(), game.getString("dps_base"));
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void UpgradeAppliesItsEntriesToTheGameAndProfile()
+	{
+		ChickletGame card = LiveCard(GameList());
+		ParadigmRow game = Game.Me["games"]["1|1"];
+		TieInDispatcher next = card.transform.Find("_nextUpgradeDispatcher").GetComponent<TieInDispatcher>();
+		Assert.Equal("Profit x2", next.lastDataSource.getString("upgrade_description"));
+		Cash["amount"] = 250;
+
+		// Better Graphics: the game's profit x2 and one more game slot for the profile.
+		card.tapBuyUpgrade();
+		Assert.Equal(1, game.getInt("upgrade"));
+		Assert.Equal("0", Cash.getString("amount"));
+		Assert.Equal("$8/sec", Text(card, "_profitProgressText"));
+		Assert.Equal(2, Game.Me["profiles"][1].getInt("max_games"));
+		Assert.Equal("Cash stack x2", next.lastDataSource.getString("upgrade_description"));
+		Assert.Equal("1/25", next.lastDataSource.getString("progress_text"));
+
+		// The next ($1000) can't be afforded: the shop is offered.
+		card.tapBuyUpgrade();
+		Assert.Equal(1, game.getInt("upgrade"));
+		Yes(Open<ModalConfirm>());
+		Assert.NotNull(Open<ModalShop>());
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void UnaffordableCostOffersTheShopThenRunsTheJob()
+	{
+		Cash["amount"] = 40;
+		ModalNewGame modal = ModalNewGame.Make(1).GetComponent<ModalNewGame>();
+		Step(0.1f);
+		modal.tabCreate();
+		ModalConfirm confirm = Open<ModalConfirm>();
+		Assert.Equal("Not enough Dollars. Get more in the shop?", Shown(confirm).getString("message"));
+		Yes(confirm);
+		ModalShop shop = Open<ModalShop>();
+		Assert.Equal(0, Game.Me["games"].count);
+
+		// A purchase in the shop brings the cash; when the shop closes the game is made.
+		Cash["amount"] = 140;
+		shop.close();
+		Assert.Equal("40", Cash.getString("amount"));
+		Assert.Equal("dev", Game.Me["games"]["1|1"].getString("state"));
+
+		// A currency the shop doesn't sell gets a plain message, and the job doesn't run.
+		bool ran = false;
+		new ResolveCurrency(CostML<BigInteger>.Make("[{\"type\":\"currency\",\"typeId\":4,\"rarity\":1,\"amount\":5}]"), () => ran = true);
+		Assert.NotNull(Open<ModalMessage>());
+		Assert.False(ran);
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void SessionTrackerCountsSessionsAndTimeOnContextStart()
+	{
+		// Last run: a 75 s session, and an upgraded game that earned a slot.
+		Game.Me["stats"].getOrCreate("session_length")["c"] = 75;
+		Game.Me["games"].create(new Dictionary<string, object> { { "upgrade", 1 } }, 1, 1);
+		Resources.Load<GameObject>("contexts/ContextMain").AddComponent<SessionTracker>();
+		Game.Singleton.toContext("ContextMain");
+		Step(3.05f);
+
+		Assert.Equal(1, Game.Me["stats"]["sessions"].getInt("c"));
+		Assert.Equal(3, Game.Me["stats"]["session_length"].getInt("c"));
+		Assert.Equal(3, Game.Me["stats"]["time_played"].getInt("c"));
+		Assert.Equal(2, Game.Me["profiles"][1].getInt("max_games"));
+
+		// The next context start counts a short session as none.
+		Game.Singleton.toContext("ContextMain");
+		Step(1.05f);
+		Assert.Equal(1, Game.Me["stats"]["sessions"].getInt("c"));
+		Assert.Equal(4, Game.Me["stats"]["time_played"].getInt("c"));
+		Assert.Null(PlayerLoop.LastError);
+	}
 }

@@ -236,4 +236,66 @@ public class TutorialJobsTests : IDisposable
 		Assert.Equal(1, Row("stats", "queued").getInt("c"));
 		Assert.Null(PlayerLoop.LastError);
 	}
+
+	[Fact]
+	public void IpoAndTeaserTutorialsStepTheAlertStage()
+	{
+		ParadigmRow profile = Row("profiles", 1);
+		for (int type = 1; type <= 2; type++) Game.Me["games"].getOrCreate(1, type)["state"] = "live";
+		// Two live games: the new-IPO chicklet alerts; the alert button (the prefab's) views the alert.
+		Button alert = Target("buttonAlert", -30);
+		ChickletNewIpo newIpo = Helpers.create("chicklets/chickletNewIpo").GetComponent<ChickletNewIpo>();
+		alert.onClick.AddListener(newIpo.tapViewAlert);
+		Step(0.1f);
+		Assert.False(alert.interactable);
+		Assert.False(AchievementChecker.ShowToast);
+		Read(2);
+		Assert.True(alert.interactable);
+		Step(0.6f);
+		Tap(alert);
+		Assert.Equal(1, profile.getInt("ipo_alert_seen"));
+		Read();
+		Step(0.6f);
+		Assert.Null(Panel());
+		Assert.True(AchievementChecker.ShowToast);
+
+		// With the first IPO, on the portfolio: the upgrade, then back through the context button.
+		Game.Me["ipos"].getOrCreate(1, 1)["dps"] = "1";
+		Game.Singleton.toContext(2);
+		Button upgrade = Target("buttonArea/upgradeButton", -30), back = Target("contextButton", 30);
+		Game.Context.AddComponent<IpoTutorial2>();
+		Read(2);
+		Step(0.6f);
+		Tap(upgrade);
+		Assert.Equal(2, profile.getInt("ipo_alert_seen"));
+		Read();
+		Step(2);
+		Tap(back);
+		Assert.Equal("ContextMain", Game.Context.name);
+		Step(0.6f);
+		Assert.Null(Panel());
+
+		// Three IPOs: the stage teaser alerts, then its ready button tells of what comes.
+		for (int type = 2; type <= 3; type++) Game.Me["ipos"].getOrCreate(1, type)["dps"] = "1";
+		ChickletStageTeaser teaser = Helpers.create("chicklets/chickletStageTeaser").GetComponent<ChickletStageTeaser>();
+		Button teaserAlert = teaser.transform.Find("StateAlert/background/buttonAlert").GetComponent<Image>().GetComponent<Button>();
+		teaserAlert.onClick.AddListener(teaser.tapAlert);
+		Read(3);
+		Step(0.6f);
+		Tap(teaserAlert);
+		Assert.Equal(3, profile.getInt("ipo_alert_seen"));
+		Read();
+		Step(0.6f);
+		teaser.tapReady();
+		Read(2);
+		Assert.Single(MonoModal.OpenModals);
+		Assert.Equal(4, profile.getInt("ipo_alert_seen"));
+		Read(5);
+		teaser.tapReady();
+		Assert.Equal(2, MonoModal.OpenModals.Count);
+		Step(0.6f);
+		Assert.Null(Panel());
+		Assert.True(AchievementChecker.ShowToast);
+		Assert.Null(PlayerLoop.LastError);
+	}
 }

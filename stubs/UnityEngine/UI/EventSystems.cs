@@ -1,5 +1,7 @@
-// Stand-in for Unity's UnityEngine.EventSystems (holds values, no pointer input: raycasts hit nothing)
+// Stand-in for Unity's UnityEngine.EventSystems (holds values, no pointer input; raycasts hit the UI graphics' rects)
 using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
@@ -18,7 +20,14 @@ namespace UnityEngine.EventSystems
 		protected virtual void OnDestroy() { if (current == this) current = null; }
 		// No pointer is ever over a UI object: nothing is rendered.
 		public bool IsPointerOverGameObject() { return false; }
-		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { }
+		// The active raycast-target graphics whose rect holds the position, the top one (higher canvas sortingOrder, then later drawn) first.
+		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+		{
+			raycastResults.AddRange(PlayerLoop.SceneComponents().OfType<Graphic>()
+				.Where(g => g.raycastTarget && g.isActiveAndEnabled && RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position))
+				.Select((g, i) => (g, i)).OrderByDescending(h => h.g.GetComponentInParent<Canvas>()?.sortingOrder ?? 0).ThenByDescending(h => h.i)
+				.Select(h => new RaycastResult { gameObject = h.g.gameObject }));
+		}
 	}
 
 	public abstract class BaseRaycaster : UIBehaviour { }

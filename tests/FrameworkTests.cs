@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Ralnorex.Paradigm;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The framework the jobs rest on: MonoStateMachine (its fade swap, the deferred Start through Game.WaitOneFrame,
+// states driven by the frame loop), Game.DelayedCallback, and Game's context switch.
+public class FrameworkTests : IDisposable
+{
+	readonly string _dir = Path.Combine(Path.GetTempPath(), "framework-" + Guid.NewGuid().ToString("N"));
+	readonly string _oldPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+	readonly string _oldNet = Environment.GetEnvironmentVariable("UNITY_INTERNET");
+
+	public FrameworkTests()
+	{
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir);
+		Environment.SetEnvironmentVariable("UNITY_INTERNET", "off");
+		Scene.Reset();
+		Scene.Build();
+		Assert.True(Scene.Run(() => BootStrap.Complete, 5), "" + PlayerLoop.LastError);
+	}
+
+	public void Dispose()
+	{
+		Scene.Reset();
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _oldPath);
+		Environment.SetEnvironmentVariable("UNITY_INTERNET", _oldNet);
+		if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
+	}
+
+	static void Step(float seconds) { Scene.Run(() => false, seconds, 0.05f); }
+
+	static FieldInfo Field(object o, string name)
+	{
+		for (Type t = o.GetType(); ; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+			if (f != null) return f;
+		}
+	}
+
+	static object Get(object o, string name) { return Field(o, name).GetValue(o); }
+
+	[Fact]
+	public void EndGameIntroFadesItsStatePanelsTypesTheStoryAndShowsThePrompts()
+	{
+		// The prefab's machine swaps its two state panels by fading them.
+		GameObject prefab = Resources.Load<GameObject>("shared/sharedEndGameIntro");
+		SharedEndGameIntro p = prefab.GetComponent<SharedEndGameIntro>();
+		Field(p, "_automaticStateSwap").SetValue(p, true);
+		Field(p, "_stateTransition").SetValue(p, MonoStateMachine.StateTransition.Fade);
+		Field(p, "_stateObjects").SetValue(p, new List<GameObject> { prefab.transform.Find("StateText").gameObject, prefab.transform.Find("StateAnimation").gameObject });
+
+		SharedEndGameIntro intro = SharedEndGameIntro.Make();
+		List<string> states = new List<string>();
+		intro.onStateChanged += (now, before) => states.Add(now.GetType().Name);
+		CanvasGroup text = intro.transform.Find("StateText").GetComponent<CanvasGroup>(), anim = intro.transform.Find("StateAnimation").GetComponent<CanvasGroup>();
+		Text typed = ((Teletype)Get(intro, "_text")).GetComponent<Text>(), prompt = (Text)Get(intro, "_continueText"), prompt2 = (Text)Get(intro, "_continueText2");
+		Step(0.3f);
+		Assert.Same(CanvasManager.GetLayer(CanvasManager.Layer.BottomMost), intro.transform.parent);
+		Assert.True(text.alpha == 1 && text.interactable && text.blocksRaycasts && text.gameObject.activeSelf);
+		Assert.True(anim.alpha == 0 && !anim.interactable && !anim.blocksRaycasts && anim.gameObject.activeSelf);
+		Assert.Equal(0, prompt.color.a);
+
+		// StateText's Start (a frame after enter) waits 3 s, then the story is typed; a tap before it ends does nothing.
+		Step(2.5f);
+		Assert.Equal("", typed.text);
+		Assert.True(Scene.Run(() => typed.text.Length > 0, 1));
+		intro.tapAnywhere();
+		Assert.Empty(states);
+		Assert.True(Scene.Run(() => prompt.color.a == 1, 15), "" + PlayerLoop.LastError);
+		Assert.Equal(Get(intro, "_text1") + "<color=#00000000></color>", typed.text);
+
+		// A tap once typed: the animation panel fades in, and its prompt 3 s later.
+		intro.tapAnywhere();
+		Assert.Equal(new[] { "StateAnimation" }, states);
+		Step(0.3f);
+		Assert.True(text.alpha == 0 && !text.interactable && anim.alpha == 1 && anim.interactable && anim.blocksRaycasts);
+		Assert.Equal(0, prompt2.color.a);
+		Step(2.5f);
+		Assert.Equal(0, prompt2.color.a);
+		Step(1.1f);
+		Assert.Equal(1, prompt2.color.a);
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void WaitOneFrameRunsNextFrameAndAContextChangeDestroysTheOldAtTheFrameEnd()
+	{
+		Game game = Game.Singleton;
+		List<string> log = new List<string>();
+		game.WaitOneFrame(() => { log.Add("a"); game.WaitOneFrame(() => log.Add("b")); });
+		Assert.Empty(log);
+		PlayerLoop.Step(0.01f);
+		Assert.Equal(new[] { "a" }, log);
+		PlayerLoop.Step(0.01f);
+		Assert.Equal(new[] { "a", "b" }, log);
+
+		// The handler still sees the old context; it is gone once the frame ends.
+		GameObject main = Game.Context, from = null, to = null;
+		bool oldAlive = false;
+		int events = 0;
+		game.onContextChange += (o, n) => { events++; from = o; to = n; oldAlive = o != null; };
+		GameObject fresh = game.toContext(0);
+		Assert.True(from == main && oldAlive && to == fresh && Game.Context == fresh && fresh != main);
+		Assert.Equal("ContextMain", fresh.name);
+		Assert.Same(game.transform, fresh.transform.parent);
+		Assert.True(main != null);
+		PlayerLoop.Step(0.01f);
+		Assert.True(main == null);
+
+		// -1 only clears (no event); the next switch reports no old context.
+		Assert.Null(game.toContext(-1));
+		Assert.Null(Game.Context);
+		Assert.Equal(1, events);
+		GameObject back = game.toContext("ContextMain");
+		Assert.True(events == 2 && from == null && to == back && Game.Context == back);
+		PlayerLoop.Step(0.01f);
+		Assert.True(fresh == null);
+		Assert.Null(PlayerLoop.LastError);
+	}
+}
