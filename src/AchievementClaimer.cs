@@ -9,7 +9,7 @@ using UnityEngine;
 public class AchievementClaimer : MonoBehaviour
 {
     [SerializeField]
-    private string _typeTableName = "achievements", _typeReqColumnName = "req";
+    private string _typeTableName = "achievements", _typeReqColumnName = "requires";
     [SerializeField]
     private string _rowSetName = "achievements", _rowSetClaimedColumnName = "claimed";
     [SerializeField]
@@ -81,6 +81,14 @@ public class AchievementClaimer : MonoBehaviour
         } else {
 
             Game.Me[_rowSetName].getOrCreate(id)[_rowSetClaimedColumnName] = 1;
+
+            // The group's card (ChickletAchievement reads cur_index) moves on to the next achievement.
+            foreach (TypeRow g in TypeSelect.Select("achievement_groups"))
+            {
+                string[] ids = g.getString("achievements").Split(',');
+                int index = System.Array.IndexOf(ids, id.ToString());
+                if (index >= 0) Game.Me["achievement_groups"].getOrCreate(1, g.id)["cur_index"] = System.Math.Min(index + 1, ids.Length - 1);
+            }
 
             //tell the social networks
             ServerBase.PEAchievementClaim.SocnetClaim(id);

@@ -744,14 +744,10 @@ public class ChickletGame : MonoChicklet
     public void updateCache(bool fromVersionUp = false)
     {
       int curUp = _row.getInt("upgrade");
-      bool setUpgradeBtn = true;
-      if (_chicklet._checkUpgrade)
-      {
-        var upgradeCap = TypeSelect.Select("settings")
-                                    .where("name", ParadigmRowSet.Operator.Equals, "game_upgrade_cap").first.getInt("value");
+      var upgradeCap = TypeSelect.Select("settings")
+                                  .where("name", ParadigmRowSet.Operator.Equals, "game_upgrade_cap").first.getInt("value");
 
-        setUpgradeBtn = curUp < upgradeCap;
-      }
+      bool setUpgradeBtn = curUp < upgradeCap;
       int curDown = _row.getInt("version");
       int curGenre = _row.getInt("genre");
 
@@ -759,7 +755,7 @@ public class ChickletGame : MonoChicklet
 
       _versionCost.setFuncLevel(curDown);
 
-      bool someUpgrade = true;
+      bool someUpgrade = setUpgradeBtn;
       if (setUpgradeBtn && _chicklet._checkUpgrade)
       {
         _nextUpgradeCost.setFuncLevel(curUp + 1);

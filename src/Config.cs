@@ -71,7 +71,9 @@ public class Config
             ""ipos"": [""profile"",""type""],
             ""adventurers"":[""profile"",""type""],
             ""personal"":[],
-            ""call_events"":[""type""]
+            ""call_events"":[""type""],
+            ""referral_rewards"":[""id""],
+            ""achievements"":[""type""]
         }
 	}";
 

@@ -86,9 +86,9 @@ public class PublishingRatings
     {
         Dictionary<string, string> gets = new Dictionary<string, string>();
         gets["rating"] = string.Empty + rating;
-        // The store prompt only follows once the server has answered this save, through
-        // ratingSaved.
-        ServerRequest r = new ServerRequest("PERatingMade", ratingSaved, gets, null, true, true, ServerRequest.SendBehaviour.InQueue);
+        // The store prompt only follows a top rating, once the server has answered this save,
+        // through ratingSaved.
+        ServerRequest r = new ServerRequest("PERatingMade", rating < 5 ? null : (Action<ServerRequest>)ratingSaved, gets, null, true, true, ServerRequest.SendBehaviour.InQueue);
 
         if (_ratingMade != null)
         {

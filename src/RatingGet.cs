@@ -151,9 +151,8 @@ public class RatingGet : MonoBehaviour
     {
         get{
             int ratingShareTime = Game.Me["personal"].getOrCreate(string.Empty).getInt("rating_share_time");
-            // Only a future time counts as pending, so once it has passed the player is not
-            // prompted.
-            return ratingShareTime != 0 && ratingShareTime > ServerTime.get();
+            // A Later time counts as pending once it has passed.
+            return ratingShareTime != 0 && ratingShareTime <= ServerTime.get();
         }
     }
     //============================================================================================

@@ -10,6 +10,7 @@ public class User : ParadigmObject
 
 	internal void processPush(Dictionary<string, object> message, Action doneProcess)
 	{
+		doneProcess();
 	}
 
 	/// <summary>

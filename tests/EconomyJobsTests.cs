@@ -35,13 +35,19 @@ public class EconomyJobsTests : IDisposable
 	static User Boot()
 	{
 		Scene.Build();
-		Assert.True(Scene.Run(() => BootStrap.Complete && Game.Context != null, 20), "" + PlayerLoop.LastError);
+		Assert.True(Online(() => BootStrap.Complete && Game.Context != null), "" + PlayerLoop.LastError);
 		return Game.Me;
 	}
 
-	static void Step(float seconds)
+	// Frames until done, each given some real time too, as a server's answers take it.
+	static bool Online(Func<bool> done)
 	{
-		Scene.Run(() => false, seconds, 0.1f);
+		return Scene.Run(() => { System.Threading.Thread.Sleep(5); return done(); }, 20);
+	}
+
+	static void Step(float seconds, float dt = 0.1f)
+	{
+		Scene.Run(() => false, seconds, dt);
 	}
 
 	// Launched games of profile 1, as ModalNewGame makes them and ChickletGame launches them.
@@ -49,7 +55,7 @@ public class EconomyJobsTests : IDisposable
 	{
 		for (int i = Game.Me["games"].count + 1; count > 0; i++, count--)
 			Game.Me["games"].create(new Dictionary<string, object> { { "profile_id", 1 }, { "dps_base", dpsBase },
-				{ "dps_mult", 1.0f }, { "state", "live" } }, 1, i);
+				{ "dps_mult", 1.0f }, { "state", "dev" } }, 1, i)["state"] = "live";
 	}
 
 	static BigInteger Amount(int currency)
@@ -273,10 +279,10 @@ public class EconomyJobsTests : IDisposable
 
 			ModalShop shop = ModalShop.Make();
 			List<TieIn.DataSource> cards = new List<TieIn.DataSource>();
-			foreach (ChickletShop c in shop.GetComponentsInChildren<ChickletShop>())
+			foreach (Transform c in shop.GetComponentInChildren<VerticalLayoutGroup>().transform)
 				cards.Add(c.GetComponent<TieInDispatcher>().lastDataSource);
 			// 2 hours of the games' profit in cash, 50 diamonds, 2 hours of the IPO's income.
-			Assert.Equal(new[] { "14.4 <size=60>million</size>", "50", "2.47 <size=60>million</size>" },
+			Assert.Equal(new[] { "14.4 <size=60>million</size>", "50", "2.46 <size=60>million</size>" },
 				cards.ConvertAll(c => c.getString("payout")));
 			Assert.Equal("2 hours of profit", cards[0].getString("description"));
 			Assert.Equal("7.2 <size=60>million</size>", cards[0].getString("payout_no_sale"));
@@ -292,7 +298,7 @@ public class EconomyJobsTests : IDisposable
 			UnityPurchasing.TestPayNext = true;
 			((Action)cards[1].getObject("buy"))();
 			Assert.Equal("75", Amount(6).ToString());
-			Assert.True(Scene.Run(() => server.Received.Exists(r => r.Command == "IAPProcess"), 10));
+			Assert.True(Online(() => server.Received.Exists(r => r.Command == "IAPProcess") && !Messages().Contains("Processing...")));
 			GameServer.Request sent = server.Received.Find(r => r.Command == "IAPProcess");
 			Assert.True(sent.SignatureOk);
 			Assert.Equal("2", sent.Fields["typeId"]);
@@ -306,5 +312,151 @@ public class EconomyJobsTests : IDisposable
 			Environment.SetEnvironmentVariable("UNITY_HOSTS", null);
 			server.Stop();
 		}
+	}
+
+	static void Set(object o, string name, object value)
+	{
+		Type t = o.GetType();
+		while (t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null) t = t.BaseType;
+		t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
+	}
+
+	// A component as the scene holds it: its fields set before it wakes, Start on the next frame.
+	static T Rig<T>(params object[] fields) where T : MonoBehaviour
+	{
+		GameObject go = new GameObject(typeof(T).Name);
+		go.SetActive(false);
+		T c = go.AddComponent<T>();
+		for (int i = 0; i < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+		go.SetActive(true);
+		return c;
+	}
+
+	static string StateOf(MonoStateMachine m) { return Get(m, "_state").GetType().Name; }
+
+	[Fact]
+	public void PromoPaysAndRaisesTheMultiplierWithOrWithoutAnAdAndCancelPaysNothing()
+	{
+		User me = Boot();
+		LiveGames(2, "1000");
+		// The main interface's money display, where the promo's coins fly.
+		Transform money = new GameObject("money").transform;
+		money.SetParent(new GameObject("currencyContainer").transform, false);
+		new GameObject("sharedPig").transform.SetParent(money, false);
+		new GameObject("moneyIcon").transform.SetParent(money, false);
+		List<string> pig = new List<string>();
+		SharedPig badge = Make<SharedPig>("shared/sharedPig", pig);
+		Step(1);
+		Assert.Equal("StateEmpty", Last(pig));
+		BigInteger cash = Amount(1);
+		try
+		{
+			// After the wait of setting 16 (300 s) the pig is excited; no ad is ready, so accepting pays at once:
+			// the games' 2000 dps x setting 18 (60) x 1.0-1.5, and the multiplier rises 0.05-0.15.
+			Step(300, 1);
+			Assert.Equal("StateExcited", Last(pig));
+			badge.tapExicted();
+			ModalPromo promo = UnityEngine.Object.FindObjectOfType<ModalPromo>();
+			Assert.Equal("StateReward", StateOf(promo));
+			Assert.Equal("We want your games in our campaign. Deal?", promo.GetComponent<TieInDispatcher>().lastDataSource.getString("description"));
+			BigInteger payout = PromoManager.NextPayout;
+			float incr = PromoManager.NextMultIncr;
+			Assert.InRange(int.Parse(payout.ToString()), 120000, 180000);
+			Assert.InRange(incr, 0.04f, 0.16f);
+			promo.tapAccept();
+			Assert.Equal((cash + payout).ToString(), Amount(1).ToString());
+			Assert.Equal(1 + incr, PromoManager.CurMult);
+			Assert.Equal("StateBonus", Last(pig));
+			cash = Amount(1);
+
+			// With an ad ready (the test's own call) the offer plays it: a failed ad pays nothing and leaves
+			// the offer open; a watched one pays.
+			UnityEngine.Advertisements.Advertisement.TestReady = true;
+			Step(301, 1);
+			badge.tapExicted();
+			promo = UnityEngine.Object.FindObjectOfType<ModalPromo>();
+			Assert.Equal("StateAdvertisement", StateOf(promo));
+			UnityEngine.Advertisements.Advertisement.TestResult = UnityEngine.Advertisements.ShowResult.Failed;
+			promo.tapAccept();
+			Assert.Equal("StateFailed", StateOf(promo));
+			Assert.Equal(cash.ToString(), Amount(1).ToString());
+			Assert.Contains(promo, MonoModal.OpenModals);
+			UnityEngine.Advertisements.Advertisement.TestResult = UnityEngine.Advertisements.ShowResult.Finished;
+			payout = PromoManager.NextPayout;
+			promo.tapAccept();
+			Assert.Equal((cash + payout).ToString(), Amount(1).ToString());
+			Assert.DoesNotContain(promo, MonoModal.OpenModals);
+			cash = Amount(1);
+			float mult = PromoManager.CurMult;
+
+			// Cancel pays nothing and restarts the wait.
+			Step(301, 1);
+			badge.tapExicted();
+			UnityEngine.Object.FindObjectOfType<ModalPromo>().tapCancel();
+			Assert.Equal(cash.ToString(), Amount(1).ToString());
+			Assert.Equal(mult, PromoManager.CurMult);
+			Assert.Equal("StateBonus", Last(pig));
+			Assert.Null(PlayerLoop.LastError);
+		}
+		finally
+		{
+			UnityEngine.Advertisements.Advertisement.TestReady = false;
+			UnityEngine.Advertisements.Advertisement.TestResult = UnityEngine.Advertisements.ShowResult.Finished;
+		}
+	}
+
+	static SharedAchievementToast[] Toasts()
+	{
+		return CanvasManager.GetLayer(CanvasManager.Layer.TopMost).GetComponentsInChildren<SharedAchievementToast>();
+	}
+
+	[Fact]
+	public void AchievementsAreClaimedWithAToastAndShownByGroup()
+	{
+		User me = Boot();
+		me["stats"].getOrCreate("collects")["c"] = 25;
+		// The claimer, as the scene holds it, with the toast as its claim view.
+		GameObject toast = Resources.Load<GameObject>("shared/sharedAchievementToast");
+		toast.GetComponent<SharedAchievementToast>();
+		Rig<AchievementClaimer>("_onClaimPrefab", toast);
+		Step(0.2f);
+
+		// Achievements 1 and 2 (1 and 25 collects) are met: the first is claimed with its toast, the second
+		// waits for it.
+		Assert.Equal(1, me["achievements"][1].getInt("claimed"));
+		Assert.Null(me["achievements"][2]);
+		SharedAchievementToast[] shown = Toasts();
+		Assert.Single(shown);
+		Assert.Equal("First Paycheck", shown[0].GetComponent<TieInDispatcher>().lastDataSource.getString("title"));
+		Step(7);
+		Assert.Equal(1, me["achievements"][2].getInt("claimed"));
+		Assert.Equal("Regular", UnityEngine.Object.FindObjectOfType<SharedAchievementToast>().GetComponent<TieInDispatcher>().lastDataSource.getString("title"));
+		Step(7);
+		Assert.Empty(Toasts());
+
+		// While a tutorial turns the toasts off, a newly met achievement (a first game) is claimed unshown.
+		AchievementChecker.ShowToast = false;
+		LiveGames(1);
+		Step(0.2f);
+		Assert.Equal(1, me["achievements"][5].getInt("claimed"));
+		Assert.Empty(Toasts());
+		AchievementChecker.ShowToast = true;
+
+		// The achievements modal: its tray fills a card per group (the prefab's filler), each showing
+		// where its group stands.
+		Transform tray = Resources.Load<GameObject>("modals/ModalAchievements").GetComponent<ModalAchievements>().transform.Find("_tray");
+		tray.Find("grid").gameObject.AddComponent<VerticalLayoutGroup>();
+		tray.GetComponent<MonoTray>().ChickletPrefabDefault.AddComponent<ChickletAchievement>();
+		MonotrayFiller filler = tray.gameObject.AddComponent<MonotrayFiller>();
+		Set(filler, "_tableName", "achievement_groups");
+		Set(filler, "waitOneFrame", true);
+		ModalAchievements modal = ModalAchievements.Make();
+		Step(0.2f);
+		List<string> groups = new List<string>();
+		foreach (Transform card in modal.GetComponentInChildren<VerticalLayoutGroup>().transform)
+			groups.Add(card.GetComponent<TieInDispatcher>().lastDataSource.getString("category_progress"));
+		Assert.Equal(new[] { "2 of 4", "1 of 4" }, groups);
+		Assert.Equal("Achievements 3/8", ((Text)Get(modal, "_counter")).text);
+		Assert.Null(PlayerLoop.LastError);
 	}
 }

@@ -95,11 +95,11 @@ public class OptionsJobsTests : IDisposable
 		return Game.Me[rowSet].getOrCreate(keys);
 	}
 
-	// Runs until the server stand-in has received the command (signed), and returns its fields.
-	System.Collections.Generic.Dictionary<string, string> Received(string command)
+	// Runs until the server stand-in has received the command nth time (signed), and returns its fields.
+	Dictionary<string, string> Received(string command, int nth = 1)
 	{
-		Assert.True(Run(() => _server.Received.Any(r => r.Command == command), 10), command + " not received");
-		GameServer.Request req = _server.Received.Last(r => r.Command == command);
+		Assert.True(Run(() => _server.Received.Count(r => r.Command == command) >= nth, 10), command + " not received");
+		GameServer.Request req = _server.Received.Where(r => r.Command == command).ElementAt(nth - 1);
 		Assert.True(req.SignatureOk);
 		return req.Fields;
 	}
@@ -257,6 +257,7 @@ public class OptionsJobsTests : IDisposable
 	{
 		Boot();
 		AudioSource music = MusicPlayer.Singleton.GetComponent<AudioSource>();
+		Assert.Same(Game.Context.GetComponent<MusicPlayList>()[0].clip, music.clip);
 		AudioClip a = new AudioClip { name = "a", length = 10 }, b = new AudioClip { name = "b", length = 10 };
 		List<MusicPlayList.MusicTrack> tracks = new List<MusicPlayList.MusicTrack>();
 		foreach (AudioClip clip in new[] { a, b })
@@ -290,6 +291,173 @@ public class OptionsJobsTests : IDisposable
 		Game.Singleton.toContext(0);
 		Step(0.1f);
 		Assert.True(pool == null);
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	const string Qualify = "[{\"type\":\"cell\",\"rowSet\":\"profiles\",\"rowKey\":\"1\",\"column\":\"max_games\",\"operator\":\">=\",\"target\":1}]";
+
+	[Fact]
+	public void RatingGetAsksStarsThenShareAndWaitsOutLater()
+	{
+		Boot(true);
+		int done = 0;
+		RatingGet rating = Rig<RatingGet>("_qualifyParadigmML", Qualify, "_modalRatingMake", Prefab<ModalRatingMake>("modal/ratingMake"),
+			"_modalRatingAskShare", Prefab<ModalRatingShareAsk>("modal/ratingShare"), "_modalRatingThankYou", Prefab<MonoModal>("modal/ratingThanks"));
+		Step(0.1f);
+		Open<ModalRatingMake>().tap(5);
+		Open<ModalRatingShareAsk>().tapLater();
+		ParadigmRow personal = Row("personal");
+		Assert.Equal(5, personal.getInt("rating"));
+		Assert.InRange(personal.getInt("rating_share_time") - ServerTime.get(), 20 * 3600 - 5, 20 * 3600);
+
+		rating.run(() => done++);
+		Assert.Equal(1, done);
+		Assert.Empty(MonoModal.OpenModals);
+		personal["rating_share_time"] = ServerTime.get() - 1;
+		rating.run(() => done++);
+		Open<ModalRatingShareAsk>().tapNo();
+		Assert.Equal(0, personal.getInt("rating_share_time"));
+		Assert.Equal(2, done);
+
+		// A low rating gets the thank-you; on the server authority the answers go to the server.
+		personal["rating"] = 0;
+		Config.DefaultAuthorityType = Paradigm.AuthorityType.Server;
+		rating.run(() => done++);
+		Open<ModalRatingMake>().tap(2);
+		Open<MonoModal>().close();
+		Assert.Equal(3, done);
+		Assert.Equal("2", Received("RatingSave")["rating"]);
+		Assert.Equal(0, personal.getInt("rating"));
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void RatingGetNewAsksEnjoymentStarsFeedbackAndShare()
+	{
+		Boot(true);
+		int done = 0;
+		object[] fields = { "_qualifyParadigmML", Qualify, "_modalRatingEnjoying", Prefab<ModalRatingAnswer>("modal/ratingEnjoying"),
+			"_modalRatingMake", Prefab<ModalRatingMake>("modal/ratingMake"), "_modalRatingAskShare", Prefab<ModalRatingShareAsk>("modal/ratingShare"),
+			"_modalRatingGiveFeedback", Prefab<ModalRatingAnswer>("modal/ratingFeedback"), "_modalRatingSupport", Prefab<ModalSupport>("modal/ratingSupport") };
+		RatingGetNew rating = Rig<RatingGetNew>(fields);
+		Step(0.1f);
+		Open<ModalRatingAnswer>().tapNo();
+		Open<ModalRatingAnswer>().tapYes();
+		ModalSupport support = Open<ModalSupport>();
+		ParadigmRow personal = Row("personal");
+		Assert.InRange(personal.getInt("rating_next_popup_time") - ServerTime.get(), 3 * 86400 - 5, 3 * 86400);
+
+		support.close();
+		rating.run(() => done++);
+		Assert.Equal(1, done);
+		Assert.Empty(MonoModal.OpenModals);
+		personal["rating_next_popup_time"] = 0;
+		rating.run(() => done++);
+		Open<ModalRatingAnswer>().tapYes();
+		Open<ModalRatingMake>().tap(5);
+		Open<ModalRatingShareAsk>().tapLater();
+		Assert.Equal(5, personal.getInt("rating"));
+		Assert.Equal(0, personal.getInt("rating_done"));
+		personal["rating_next_popup_time"] = 0;
+		rating.run(() => done++);
+		Open<ModalRatingShareAsk>().tapYes();
+		Assert.Equal(1, personal.getInt("rating_done"));
+		Assert.Equal(3, done);
+
+		personal["rating"] = 0;
+		Config.DefaultAuthorityType = Paradigm.AuthorityType.Server;
+		Rig<RatingGetNew>(fields);
+		Step(0.1f);
+		Open<ModalRatingAnswer>().tapNo();
+		Open<ModalRatingAnswer>().tapNo();
+		Dictionary<string, string> sent = Received("RatingNextPopupTimeSave");
+		Assert.InRange(int.Parse(sent["nextPopupTime"]) - ServerTime.get(), 3 * 86400 - 5, 3 * 86400);
+		Assert.Empty(MonoModal.OpenModals);
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void PublishingRatingsSendsOnlyTopRatersToTheStorePrompt()
+	{
+		Boot(true);
+		Platform(PublishingEngine.DistributionPlatform.GooglePlay);
+		Action<PublishingRatings.ExternalPromptResponse> answer = null;
+		PublishingRatings.Start(made => Helpers.create("modal/ratingMake").GetComponent<ModalRatingMake>().make(made),
+			respond => { answer = respond; ModalRatingSimple.Make(); }, null, r => Row("users", "")["rating"] = r,
+			"https://apps.example/app", "https://play.example/app");
+
+		Assert.True(PublishingRatings.getRatings());
+		Open<ModalRatingMake>().tap(1);
+		Assert.Equal("1", Received("PERatingMade")["rating"]);
+		Step(0.5f);
+		Assert.Null(answer);
+		Assert.False(PublishingRatings.getRatings());
+
+		Row("users", "")["rating"] = 0;
+		Assert.True(PublishingRatings.getRatings());
+		Open<ModalRatingMake>().tap(5);
+		Assert.True(Run(() => answer != null, 5));
+		Assert.NotNull(Open<ModalRatingSimple>());
+		answer(PublishingRatings.ExternalPromptResponse.Later);
+		Dictionary<string, string> status = Received("PERatingSaveStatus");
+		Assert.Equal(new[] { "GooglePlay", "1", "1" }, new[] { status["distribution"], status["status"], status["wait_time"] });
+
+		// What the server keeps comes back in users.rating_data: a Later older than a day asks again.
+		answer = null;
+		Row("users", "")["rating_data"] = "{\"GooglePlay\":{\"status\":1,\"wait_time\":" + (ServerTime.get() - 2 * 86400) + "}}";
+		Assert.True(PublishingRatings.getRatings());
+		answer(PublishingRatings.ExternalPromptResponse.Okay);
+		Assert.Equal("https://play.example/app", Application.LastOpenedURL);
+		Assert.Equal("3", Received("PERatingSaveStatus", 2)["status"]);
+		Row("users", "")["rating_data"] = "{\"GooglePlay\":{\"status\":3}}";
+		Assert.False(PublishingRatings.getRatings());
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void ReferralsPushLeaderboardsNotificationsAndAdLogReachTheServer()
+	{
+		Boot(true);
+		Row("users", "")["ref_by"] = 7;
+		Referrals.Scan();
+		Received("ReferralScan");
+		Row("referral_rewards", 1)["paid"] = 1;
+		Referrals.Scan();
+		Step(0.5f);
+		Assert.Single(_server.Received, r => r.Command == "ReferralScan");
+
+		Row("users", "")["push"] = "[{\"id\":1},{\"id\":2}]";
+		PushListener.start();
+		Row("users", "")["push"] = "[]";
+		Received("PushClear");
+		Assert.Empty((System.Collections.IList)typeof(PushListener).GetField("_QUEUE", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+
+		Row("stats", "collects")["c"] = 42;
+		new ServerBase.CloudSave(1);
+		List<object> top = null;
+		new ServerBase.PELeaderboardsTop(1, 10, s => top = s.parsed["top"] as List<object>);
+		Assert.True(Run(() => top != null, 10));
+		Assert.Equal(42L, ((Dictionary<string, object>)top.Single())["score"]);
+		PublishingLeaderboards.ShowNativeLeaderboard();
+
+		string notif = null;
+		new ServerBase.NotifSchedule(2, ServerTime.get() + 60, new Dictionary<string, object> { { "G", "Space Plumber" } }, s => notif = s.parsed["notifId"] as string);
+		Assert.True(Run(() => notif != null, 10));
+		Assert.True(_server.Users.Single().Notifs.ContainsKey(notif));
+		new ServerBase.NotifUnschedule(notif);
+		Assert.True(Run(() => _server.Users.Single().Notifs.Count == 0, 10));
+
+		UnityEngine.Advertisements.Advertisement.TestReady = true;
+		VideoAds.ViewResult? result = null;
+		try
+		{
+			Assert.True(VideoAds.Available(VideoAds.Placement.Rewarded));
+			VideoAds.Play(VideoAds.Placement.Rewarded, r => result = r);
+		}
+		finally { UnityEngine.Advertisements.Advertisement.TestReady = false; }
+		Assert.True(Run(() => result != null, 5));
+		Assert.Equal(VideoAds.ViewResult.Watched, result);
+		Assert.Equal("UnityAds", Received("VideoAdViewLog")["provider"]);
 		Assert.Null(PlayerLoop.LastError);
 	}
 }

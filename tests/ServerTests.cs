@@ -46,14 +46,20 @@ public class ServerTests : IDisposable
 	{
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir + run);
 		Scene.Build();
-		Assert.True(Scene.Run(() => BootStrap.Complete && Game.Context != null, 30), "" + PlayerLoop.LastError + string.Join(",", BootStrap.Singleton.activeOperations) + string.Join(",", _server.Received.Select(r => r.Path + r.Command)));
+		Assert.True(Run(() => BootStrap.Complete && Game.Context != null), "" + PlayerLoop.LastError);
+	}
+
+	// Frames of game time, each waiting a little real time too (the game gives up on a reply after 15 s of frames).
+	static bool Run(Func<bool> done, float seconds = 30)
+	{
+		return Scene.Run(() => { Thread.Sleep(5); return done(); }, seconds);
 	}
 
 	static ServerRequest Reply(Action<Action<ServerRequest>> send)
 	{
 		ServerRequest reply = null;
 		send(r => reply = r);
-		Assert.True(Scene.Run(() => reply != null, 20), "no reply");
+		Assert.True(Run(() => reply != null), "no reply");
 		return reply;
 	}
 

@@ -3,38 +3,57 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Ralnorex.Paradigm;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 // The studio jobs of the main screen (make, develop, rush, launch, collect, direct deposit, version up,
-// upgrade, unaffordable costs, session stats), booted offline on the shipped type data.
+// upgrade, unaffordable costs, session stats), on the shipped type data; the main screen's button and game
+// list are built as the scene holds them.
 public class StudioJobsTests : IDisposable
 {
 	readonly string _dir = Path.Combine(Path.GetTempPath(), "studio-" + Guid.NewGuid().ToString("N"));
 	readonly string _oldPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
 	readonly string _oldNet = Environment.GetEnvironmentVariable("UNITY_INTERNET");
 	string _state;
+	GameServer _server;
 
 	public StudioJobsTests()
 	{
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir);
 		Environment.SetEnvironmentVariable("UNITY_INTERNET", "off");
 		Scene.Reset();
-		Scene.Build();
-		Assert.True(Scene.Run(() => BootStrap.Complete, 5), "" + PlayerLoop.LastError);
-		// The shop prefab's tray holds its grid.
-		Resources.Load<GameObject>("modals/ModalShop").transform.Find("_tray").gameObject.AddComponent<VerticalLayoutGroup>();
 	}
 
 	public void Dispose()
 	{
 		Scene.Reset();
+		if (_server != null) _server.Stop();
+		Environment.SetEnvironmentVariable("UNITY_HOSTS", null);
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _oldPath);
 		Environment.SetEnvironmentVariable("UNITY_INTERNET", _oldNet);
 		if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
 	}
+
+	// The game started as the player starts it, offline or with the game server stand-in.
+	void Boot(bool online = false)
+	{
+		if (online)
+		{
+			_server = GameServer.Start();
+			Environment.SetEnvironmentVariable("UNITY_INTERNET", null);
+			Environment.SetEnvironmentVariable("UNITY_HOSTS", "game-server.example=" + _server.BaseUrl + ",stringuistics.io=" + _server.BaseUrl);
+		}
+		Scene.Build();
+		Assert.True(Online(() => BootStrap.Complete), "" + PlayerLoop.LastError);
+		// The shop prefab's tray holds its grid.
+		Resources.Load<GameObject>("modals/ModalShop").transform.Find("_tray").gameObject.AddComponent<VerticalLayoutGroup>();
+	}
+
+	// Frames with a little wall time each, for the server's replies.
+	static bool Online(Func<bool> done) { return Scene.Run(() => { Thread.Sleep(2); return done(); }, 20); }
 
 	static ParadigmRow Cash { get { return Game.Me["currencies"]["1|1"]; } }
 
@@ -63,6 +82,7 @@ public class StudioJobsTests : IDisposable
 
 	static ChickletNewGame NewGameButton()
 	{
+		// The prefab, kept from waking while it is dressed.
 		GameObject prefab = Resources.Load<GameObject>("chicklets/chickletNewGame");
 		prefab.SetActive(false);
 		prefab.AddComponent<ChickletNewGame>();
@@ -129,6 +149,7 @@ public class StudioJobsTests : IDisposable
 	[Fact]
 	public void MakeGameOpensTheDialogOrOffersTheShop()
 	{
+		Boot();
 		ChickletNewGame button = NewGameButton();
 		Step(0.5f);
 		Assert.True(button.gameObject.activeSelf);
@@ -151,6 +172,7 @@ public class StudioJobsTests : IDisposable
 	[Fact]
 	public void DialogPicksGenreStudioAndNameWithLockedStudiosShown()
 	{
+		Boot();
 		ModalNewGame modal = ModalNewGame.Make(1).GetComponent<ModalNewGame>();
 		var genres = new List<ChickletGenre>();
 		var studios = new List<ChickletStudio>();
@@ -195,6 +217,7 @@ public class StudioJobsTests : IDisposable
 	[Fact]
 	public void CreateChargesTheStudioAndStartsTheGameOnItsCard()
 	{
+		Boot(true);
 		ChickletNewGame button = NewGameButton();
 		MonoTray list = GameList();
 		Cash["amount"] = 1000;
@@ -208,6 +231,11 @@ public class StudioJobsTests : IDisposable
 		Assert.Contains(game.getString("game_name"), TypeSelect.Select("game_names").Select(r => r.getString("name")));
 		Assert.Matches("^(Sam|Max|Ada|Zoe) \"(Code|Bug)\" (Lee|Park)$", game.getString("leader_name"));
 		Assert.Null(Open<ModalNewGame>());
+		// The game's notification, with the build time and the name, is scheduled on the server.
+		Assert.True(Online(() => game.getString("notif") == "1"));
+		GameServer.Request sent = _server.Received.Find(r => r.Command == "NotifSchedule");
+		Assert.True(sent.SignatureOk);
+		Assert.Equal(new[] { "2", "3", "{\"G\":\"" + game.getString("game_name") + "\"}" }, new[] { sent.Fields["notifTypeId"], sent.Fields["sendTime"], sent.Fields["params"] });
 		Assert.Equal(1, list.chicklets.childCount);
 		Step(0.1f);
 		Assert.Equal("StateDev", _state);
@@ -219,6 +247,7 @@ public class StudioJobsTests : IDisposable
 	[Fact]
 	public void DevelopmentCountsDownAndRushFinishesItForDiamonds()
 	{
+		Boot();
 		MonoTray list = GameList();
 		ParadigmRow game = MakeGame();
 		ChickletGame card = list.chicklets.GetChild(0).GetComponent<ChickletGame>();
@@ -240,6 +269,7 @@ public class StudioJobsTests : IDisposable
 	[Fact]
 	public void LaunchTakesTheGameLive()
 	{
+		Boot();
 		int launched = 0;
 		ChickletGame.GameLaunchedEvent += () => launched++;
 		MonoTray list = GameList();
@@ -262,6 +292,7 @@ public class StudioJobsTests : IDisposable
 	[Fact]
 	public void CollectPaysAFullBarTimesTheProfileAndPromoMultipliers()
 	{
+		Boot();
 		Resources.Load<GameObject>("etc/cashExplosion").GetComponent<SpriteList>().sprites = TwoSprites();
 		ChickletGame card = LiveCard(GameList());
 		// A profile upgrade's x1.5 and a promo's +0.2: the $20 stack fills at $6/s and pays $34.
@@ -284,6 +315,7 @@ public class StudioJobsTests : IDisposable
 	[Fact]
 	public void DirectDepositIsBoughtOnceThenCollectsByItself()
 	{
+		Boot();
 		ChickletGame card = LiveCard(GameList());
 		ParadigmRow game = Game.Me["games"]["1|1"];
 		Cash["amount"] = 230;
@@ -302,6 +334,7 @@ public class StudioJobsTests : IDisposable
 	[Fact]
 	public void VersionUpByTapAndWhileHeld()
 	{
+		Boot();
 		ChickletGame card = LiveCard(GameList());
 		ParadigmRow game = Game.Me["games"]["1|1"];
 		Cash["amount"] = 1000;
@@ -326,10 +359,13 @@ public class StudioJobsTests : IDisposable
 	[Fact]
 	public void UpgradeAppliesItsEntriesToTheGameAndProfile()
 	{
+		Boot();
+		ChickletNewGame button = NewGameButton();
 		ChickletGame card = LiveCard(GameList());
 		ParadigmRow game = Game.Me["games"]["1|1"];
 		TieInDispatcher next = card.transform.Find("_nextUpgradeDispatcher").GetComponent<TieInDispatcher>();
 		Assert.Equal("Profit x2", next.lastDataSource.getString("upgrade_description"));
+		Assert.False(button.gameObject.activeSelf);
 		Cash["amount"] = 250;
 
 		// Better Graphics: the game's profit x2 and one more game slot for the profile.
@@ -338,6 +374,7 @@ public class StudioJobsTests : IDisposable
 		Assert.Equal("0", Cash.getString("amount"));
 		Assert.Equal("$8/sec", Text(card, "_profitProgressText"));
 		Assert.Equal(2, Game.Me["profiles"][1].getInt("max_games"));
+		Assert.True(button.gameObject.activeSelf);
 		Assert.Equal("Cash stack x2", next.lastDataSource.getString("upgrade_description"));
 		Assert.Equal("1/25", next.lastDataSource.getString("progress_text"));
 
@@ -346,12 +383,22 @@ public class StudioJobsTests : IDisposable
 		Assert.Equal(1, game.getInt("upgrade"));
 		Yes(Open<ModalConfirm>());
 		Assert.NotNull(Open<ModalShop>());
+
+		// At the cap (3) none is offered any more, also after a version up.
+		Cash["amount"] = 5100;
+		card.tapBuyUpgrade();
+		card.tapBuyUpgrade();
+		Assert.Equal(3, game.getInt("upgrade"));
+		Assert.False((bool)next.lastDataSource.getObject("available"));
+		card.tapVersion();
+		Assert.False((bool)next.lastDataSource.getObject("available"));
 		Assert.Null(PlayerLoop.LastError);
 	}
 
 	[Fact]
 	public void UnaffordableCostOffersTheShopThenRunsTheJob()
 	{
+		Boot();
 		Cash["amount"] = 40;
 		ModalNewGame modal = ModalNewGame.Make(1).GetComponent<ModalNewGame>();
 		Step(0.1f);
@@ -379,6 +426,7 @@ public class StudioJobsTests : IDisposable
 	[Fact]
 	public void SessionTrackerCountsSessionsAndTimeOnContextStart()
 	{
+		Boot();
 		// Last run: a 75 s session, and an upgraded game that earned a slot.
 		Game.Me["stats"].getOrCreate("session_length")["c"] = 75;
 		Game.Me["games"].create(new Dictionary<string, object> { { "upgrade", 1 } }, 1, 1);

@@ -42,6 +42,15 @@ public class TutorialJobsTests : IDisposable
 	// (Layout groups lay nothing out here, so the layers' full-screen overlays stay 100x100 at the centre.)
 	static Button Target(string path, float x, float y = 0)
 	{
+		Transform t = Place(path);
+		t.localPosition = new Vector3(x, y);
+		((RectTransform)t).sizeDelta = new Vector2(20, 20);
+		t.gameObject.AddComponent<Image>();
+		return t.gameObject.AddComponent<Button>();
+	}
+
+	static Transform Place(string path)
+	{
 		Transform t = GameObject.Find("Canvas").transform;
 		foreach (string name in path.Split('/'))
 		{
@@ -49,10 +58,7 @@ public class TutorialJobsTests : IDisposable
 			next.SetParent(t, false);
 			t = next;
 		}
-		t.localPosition = new Vector3(x, y);
-		((RectTransform)t).sizeDelta = new Vector2(20, 20);
-		t.gameObject.AddComponent<Image>();
-		return t.gameObject.AddComponent<Button>();
+		return t;
 	}
 
 	// A tap as the EventSystem delivers it: the click goes to the top object under the pointer.
@@ -295,6 +301,71 @@ public class TutorialJobsTests : IDisposable
 		Assert.Equal(2, MonoModal.OpenModals.Count);
 		Step(0.6f);
 		Assert.Null(Panel());
+		Assert.True(AchievementChecker.ShowToast);
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void FirstRunTutorialGuidesTheFirstGameToItsUpgrade()
+	{
+		Button make = Target("buttonMakeGame", -30), summary = Target("summary/buttonContainer/button", 30);
+		Button launch = Target("StateReadyToLaunch/button", -30, 30), profit = Target("profitButton", 30, 30);
+		Button dd = Target("ddButton", -30, -30), version = Target("versionBar/right/upgradeButton", 30, -30);
+		Button upgrade = Target("reqLevelBar/upgradeButton", 0, -40), toggle = Target("titleContainer/toggle", 200);
+		ParadigmRow game = null;
+		ChickletGame card = null;
+		// The buttons open the make-game dialog and create the game in it; the game list shows its card.
+		make.onClick.AddListener(() => ModalNewGame.Make());
+		summary.onClick.AddListener(() =>
+		{
+			Object.FindObjectOfType<ModalNewGame>().tabCreate();
+			game = Game.Me["games"].first;
+			card = Helpers.create("chicklets/chickletGame").GetComponent<ChickletGame>();
+			card.GetComponent<TieInDispatcher>().dispatch(new TieIn.DataSource(game));
+		});
+		// The card's buttons: launch, collect, upgrade.
+		launch.onClick.AddListener(() => card.tapLaunch());
+		profit.onClick.AddListener(() => card.tapCollect());
+		upgrade.onClick.AddListener(() => card.tapBuyUpgrade());
+		Place("screen/scrollView").gameObject.AddComponent<ScrollRect>();
+		Helpers.create("shared/sharedPig").GetComponent<SharedPig>(); // the main screen's promo badge
+		Game.Context.AddComponent<Tutorial>();
+		Step(0.1f);
+		Assert.False(PromoManager.Active);
+		Assert.False(AchievementChecker.ShowToast);
+		Assert.Null(PlayerLoop.LastError);
+		Read(3);
+		Step(0.6f);
+		Assert.Null(Panel());
+		Tap(make);
+		Tap(summary);
+		Step(5.2f); // the first game takes 5 s to make
+		Tap(launch);
+		Assert.Null(PlayerLoop.LastError);
+		Step(3.3f);
+		Assert.Equal("live", game.getString("state"));
+		Tap(profit);
+		Assert.False(toggle.interactable);
+		Row("stats", "collects")["c"] = 5;
+		Step(0.6f);
+		Tap(dd);
+		Row("stats", "collects")["c"] = 8;
+		Step(0.6f);
+		Tap(version);
+		game["version"] = 4;
+		Step(0.6f);
+		BigInteger cash = Game.Me["currencies"]["1|1"].get<BigInteger>("amount");
+		game["version"] = 10;
+		Step(0.6f);
+		Assert.Null(PlayerLoop.LastError);
+		Assert.Equal(cash + new BigInteger(250), Game.Me["currencies"]["1|1"].get<BigInteger>("amount"));
+		Tap(upgrade);
+		Assert.Equal(1, game.getInt("upgrade"));
+		Assert.True(toggle.interactable);
+		Read();
+		Step(0.6f);
+		Assert.Null(Panel());
+		Assert.True(PromoManager.Active);
 		Assert.True(AchievementChecker.ShowToast);
 		Assert.Null(PlayerLoop.LastError);
 	}
