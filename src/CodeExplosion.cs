@@ -94,10 +94,10 @@ class CodeExplosion
 
                 // Each highlighted play adds another handler to the shared sequence, and after
                 // this the text turns yellow at every later completion.
-                _s.OnComplete(() =>
+                _s.onComplete += () =>
                 {
                     _text.color = Color.yellow;
-                });
+                };
             }
 
             _g.transform.localScale = Vector3.one;

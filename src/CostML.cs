@@ -729,13 +729,13 @@ public class CostMLCurrency<T> : CostMLLeaf<T>
         get
         {
             object obj = _row["amount"];
-            // A stored value of another type is converted once and written back as T.
+            // A stored value of another type is converted for the reader; writing it back would
+            // be cast back by the row and raise the update that re-reads it, without end.
             if (obj is T)
                 return (T)obj;
             else
             {
                 T val = (T)Activator.CreateInstance(typeof(T), obj);
-                _row["amount"] = val;
                 return val;
             }
         }

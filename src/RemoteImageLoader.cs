@@ -89,7 +89,7 @@ public class RemoteImageLoader
             
             yield return www;
             
-            if( www.texture != null )
+            if( www.error == null && www.texture != null )
             {
                 Rect r = new Rect( 0f, 0f, www.texture.width, www.texture.height );
                 RemoteImageLoader._Cache[url] = Sprite.Create( www.texture, r, new Vector2(0f, 0f) );
@@ -98,8 +98,6 @@ public class RemoteImageLoader
                     if( image == null ) continue;
                     image.sprite = RemoteImageLoader._Cache[url];
                 }
-                RemoteImageLoader._LoadList.Remove( url );
-                
                 if( useCache ){
                     string fileName = RemoteImageLoader._CachePath + Helpers.MD5( url );
                     
@@ -107,6 +105,8 @@ public class RemoteImageLoader
                     File.WriteAllBytes( fileName, cacheData );
                 }
             }
+            // A failed download is dropped as well, so the next request for the url tries again.
+            RemoteImageLoader._LoadList.Remove( url );
             
             yield return null;
         }

@@ -132,18 +132,19 @@ public class EconomyJobsTests : IDisposable
 
 		// The stage teaser: no IPOs, then 2 (soon), then the 3 of setting teaser_req: the alert, and once
 		// tapped, ready.
-		ChickletStageTeaser teaser = Make<ChickletStageTeaser>("chicklets/chickletStageTeaser", states);
+		List<string> stage = new List<string>();
+		ChickletStageTeaser teaser = Make<ChickletStageTeaser>("chicklets/chickletStageTeaser", stage);
 		Step(0.2f);
-		Assert.Equal("StateNotReady", Last(states));
+		Assert.Equal("StateNotReady", Last(stage));
 		me["ipos"].create(new Dictionary<string, object> { { "dps", "1" } }, 1, 1);
 		me["ipos"].create(new Dictionary<string, object> { { "dps", "1" } }, 1, 2);
-		Assert.Equal("StateSoon", Last(states));
+		Assert.Equal("StateSoon", Last(stage));
 		Assert.Equal("Release 3 IPOs to unlock", teaser.transform.Find("StateSoon").GetComponent<TieInDispatcher>().lastDataSource.getString("message"));
 		me["ipos"].create(new Dictionary<string, object> { { "dps", "1" } }, 1, 3);
-		Assert.Equal("StateAlert", Last(states));
+		Assert.Equal("StateAlert", Last(stage));
 		teaser.tapAlert();
 		Assert.Equal(3, me["profiles"][1].getInt("ipo_alert_seen"));
-		Assert.Equal("StateReady", Last(states));
+		Assert.Equal("StateReady", Last(stage));
 		Assert.Null(PlayerLoop.LastError);
 	}
 
@@ -457,6 +458,104 @@ public class EconomyJobsTests : IDisposable
 			groups.Add(card.GetComponent<TieInDispatcher>().lastDataSource.getString("category_progress"));
 		Assert.Equal(new[] { "2 of 4", "1 of 4" }, groups);
 		Assert.Equal("Achievements 3/8", ((Text)Get(modal, "_counter")).text);
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void IncomingCallRingsOnceItsRequirementIsMetAndPaysOnce()
+	{
+		User me = Boot();
+		// The alert prefab with its three phone frames, and the triggerable as the scene sets it up.
+		GameObject prefab = Resources.Load<GameObject>("shared/sharedCallAlert");
+		SpriteList frames = (SpriteList)Get(prefab.GetComponent<SharedCallAlert>(), "_spriteList");
+		frames.sprites = new[] { new SpriteList.SpriteProperty(), new SpriteList.SpriteProperty(), new SpriteList.SpriteProperty() };
+		object[] fields = { "_typeTableName", "call_events", "_paradigmMLColumn", "req", "_rowSetName", "call_events", "_prefab", prefab };
+		Rig<ParadigmMLTriggerable>(fields);
+		Step(0.5f);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<SharedCallAlert>());
+
+		// 10 collects meet the publisher's call: the alert rings, and picking up shows the call.
+		me["stats"].getOrCreate("collects")["c"] = 10;
+		SharedCallAlert alert = UnityEngine.Object.FindObjectOfType<SharedCallAlert>();
+		Assert.Equal(1, me["call_events"][1].getInt("triggered"));
+		Assert.False(((Button)Get(alert, "_button")).interactable);
+		Step(2.5f);
+		Assert.True(((Button)Get(alert, "_button")).interactable);
+		alert.tapPickUp();
+		ModalCall call = UnityEngine.Object.FindObjectOfType<ModalCall>();
+		Assert.Equal("500", call.GetComponent<TieInDispatcher>().lastDataSource.getString("amount"));
+		Assert.False(((GameObject)Get(call, "_button")).activeSelf);
+		call.tapText();
+		Assert.True(((GameObject)Get(call, "_button")).activeSelf);
+		call.tapAccept();
+		Assert.Equal("630", Amount(1).ToString());
+		Step(0.5f);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<ModalCall>());
+		Assert.Null(UnityEngine.Object.FindObjectOfType<SharedCallAlert>());
+
+		// A call already made doesn't ring again in a later scene.
+		Rig<ParadigmMLTriggerable>(fields);
+		me["stats"]["collects"]["c"] = 11;
+		Step(0.5f);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<SharedCallAlert>());
+		Assert.Equal("630", Amount(1).ToString());
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void InceptionBuysASlotLevelsAnAdventurerAndPaysForAKill()
+	{
+		User me = Boot();
+		// The inception context, with its parts, as the scene's context prefab holds them.
+		GameObject inception = Resources.Load<GameObject>("contexts/ContextInception");
+		foreach (Type t in new[] { typeof(InceptionTeamSpawner), typeof(InceptionLevel), typeof(InceptionKiller), typeof(InceptionCodeDropper), typeof(InceptionOneUpText) })
+			inception.AddComponent(t);
+		((List<GameObject>)Get(Game.Singleton, "_contexts")).Add(inception);
+		Game.Singleton.toContext("ContextInception");
+		Game.Context.transform.Find("linesOfCode/text");
+		Game.Context.transform.Find("linesOfCode/image");
+		Step(0.2f);
+
+		// Slot 1 shows once adventurers[1].req (1000 cash) is met, priced by setting 10 at its index.
+		SharedAdventurerSlot slot = SharedAdventurerSlot.Make(1);
+		Assert.Equal("StateHidden", StateOf(slot));
+		me["currencies"][1, 1]["amount"] = "5000";
+		Assert.Equal("StateVisible", StateOf(slot));
+		Assert.Equal("x1\n<size=32>thousand</size>", slot.transform.Find("StateVisible").GetComponent<TieInDispatcher>().lastDataSource.getString("cost"));
+		slot.tapBuy();
+		Assert.Equal("4000", Amount(1).ToString());
+		Assert.Equal(1, me["adventurers"][1, 1].getInt("level"));
+
+		// Its upgrade panel: 500 at level 1, then level 2 with twice the dps.
+		SharedAdventurerUpgrade upgrade = UnityEngine.Object.FindObjectOfType<SharedAdventurerUpgrade>();
+		Assert.Equal("StateSmallAfford", StateOf(upgrade));
+		upgrade.tapExpand();
+		upgrade.tapUpgrade();
+		Assert.Equal("3500", Amount(1).ToString());
+		Assert.Equal(2, me["adventurers"][1, 1].getInt("level"));
+		TieIn.DataSource full = upgrade.transform.Find("StateFull").GetComponent<TieInDispatcher>().lastDataSource;
+		Assert.Equal("DPS: 20", full.getString("dps"));
+		Assert.Equal("1\n<size=32>thousand</size>", full.getString("cost"));
+
+		// An enemy of 100 health: 30 damage leaves 70%, the killing blow pays setting 9 (10 x level 1) once.
+		InceptionCharacter enemy = Helpers.create("inception/enemy").GetComponent<InceptionCharacter>();
+		Step(0.1f);
+		enemy.acceptDamage(new BigInteger(30));
+		Assert.Equal(0.7f, ((GameObject)Get(enemy, "_healthbar")).transform.Find("foreground").GetComponent<Image>().fillAmount, 3);
+		enemy.acceptDamage(new BigInteger(80));
+		enemy.acceptDamage(new BigInteger(80));
+		Assert.Equal("3510", Amount(1).ToString());
+		Step(0.1f);
+		Assert.True(enemy == null);
+
+		// The end-game intro types its story after 3 s; a tap then moves it on.
+		SharedEndGameIntro intro = SharedEndGameIntro.Make();
+		Step(2);
+		intro.tapAnywhere();
+		Assert.Equal("StateText", StateOf(intro));
+		Assert.True(Scene.Run(() => { intro.tapAnywhere(); return StateOf(intro) == "StateAnimation"; }, 60));
+		Step(4);
+		Assert.Equal(1, ((Text)Get(intro, "_continueText2")).color.a);
 		Assert.Null(PlayerLoop.LastError);
 	}
 }

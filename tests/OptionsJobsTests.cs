@@ -215,6 +215,7 @@ public class OptionsJobsTests : IDisposable
 		Assert.True(Run(() => Game.Context.name == "ContextMain", 10));
 		Assert.Equal("130", Row("currencies", 1, 1).getString("amount"));
 		Assert.Null(Game.Me["stats"]["collects"]);
+		Assert.InRange(Row("profiles", 1).getInt("last_promo"), ServerTime.get() - 5, ServerTime.get());
 		Assert.Equal(seq + 1, Game.Me.valInt("cs_seq"));
 		Assert.Null(PlayerLoop.LastError);
 	}

@@ -321,6 +321,12 @@ public class TutorialJobsTests : IDisposable
 			Object.FindObjectOfType<ModalNewGame>().tabCreate();
 			game = Game.Me["games"].first;
 			card = Helpers.create("chicklets/chickletGame").GetComponent<ChickletGame>();
+			// The card's buttons show their own images and (can / can't afford) sprites, as the prefab's do.
+			foreach (Button b in card.GetComponentsInChildren<Button>(true))
+			{
+				b.targetGraphic = b.GetComponent<Image>();
+				b.GetComponent<SpriteList>().sprites = new[] { new SpriteList.SpriteProperty(), new SpriteList.SpriteProperty() };
+			}
 			card.GetComponent<TieInDispatcher>().dispatch(new TieIn.DataSource(game));
 		});
 		// The card's buttons: launch, collect, upgrade.
@@ -328,6 +334,7 @@ public class TutorialJobsTests : IDisposable
 		profit.onClick.AddListener(() => card.tapCollect());
 		upgrade.onClick.AddListener(() => card.tapBuyUpgrade());
 		Place("screen/scrollView").gameObject.AddComponent<ScrollRect>();
+		Resources.Load<GameObject>("etc/cashExplosion").GetComponent<SpriteList>().sprites = new[] { new SpriteList.SpriteProperty() };
 		Helpers.create("shared/sharedPig").GetComponent<SharedPig>(); // the main screen's promo badge
 		Game.Context.AddComponent<Tutorial>();
 		Step(0.1f);

@@ -20,7 +20,8 @@ namespace DG.Tweening
 		internal LoopType loopType;
 		internal Ease ease = Ease.OutQuad;
 		internal bool autoKill = true, playing = true, started, complete, killed, relative, rewinding;
-		internal TweenCallback onComplete, onUpdate;
+		public TweenCallback onComplete;
+		internal TweenCallback onUpdate;
 		internal Sequence parent;
 
 		internal Tween() { TweenManager.Add(this); }

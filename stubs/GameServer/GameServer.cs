@@ -1,4 +1,4 @@
-// Stand-in for the game's servers (authPE.php, index.php, translations): a small in-memory HTTP server on 127.0.0.1.
+// Stand-in for the game's servers (authPE.php, index.php, translations, hosted files): a small in-memory HTTP server on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,6 +29,8 @@ public partial class GameServer {
     public JsonObject Types = new JsonObject();
     /// <summary>Object definitions sent as ObjDef: object -> {row set: [key columns]}.</summary>
     public JsonObject Defs = new JsonObject();
+    /// <summary>Files the server hosts (URL path -> bytes, e.g. "/images/a.png"); a GET of one answers with its bytes.</summary>
+    public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
     public bool Verbose;
 
     private HttpListener _listener;
@@ -131,8 +133,12 @@ public partial class GameServer {
         Dictionary<string, string> fields = ReadFields(ctx.Request);
         JsonObject reply;
         int status = 200;
+        byte[] file = null;
         lock (_lock) {
-            if (path.EndsWith("/authPE.php") || path.EndsWith("/index.php")) {
+            if (ctx.Request.HttpMethod == "GET" && Files.TryGetValue(path, out file)) {
+                _received.Add(new Request { Path = path, Fields = fields, SignatureOk = true });
+                reply = null;
+            } else if (path.EndsWith("/authPE.php") || path.EndsWith("/index.php")) {
                 string sig;
                 bool sigOk = fields.TryGetValue("sig", out sig) && SigMatches(fields, sig);
                 string command;
@@ -148,6 +154,12 @@ public partial class GameServer {
                 status = 404;
                 reply = Fail("not found");
             }
+        }
+        if (file != null) {
+            ctx.Response.ContentLength64 = file.Length;
+            ctx.Response.OutputStream.Write(file, 0, file.Length);
+            ctx.Response.Close();
+            return;
         }
         if (Verbose) Console.WriteLine("GameServer: " + path + " " + (fields.ContainsKey("c") ? fields["c"] : "") + " -> code " + reply["code"]);
         byte[] body = Encoding.UTF8.GetBytes(reply.ToJsonString());
