@@ -50,7 +50,7 @@ public class SkinnerProperty
         {
             _vector = (Vector2)value;
         }
-        else if (_object != null)
+        else
         {
             _object = (UnityEngine.Object)value;
         }
