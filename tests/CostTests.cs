@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using MiniJSON;
 using Ralnorex.Paradigm;
 using UnityEngine;
@@ -8,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // Costs, requirements and their texts, through the type tables, the signed-in player and the studio card.
-public class CostTests : IDisposable
+public class CostTests : SceneTest
 {
 	// Studio 1 as the type data holds it: a cost in cash (currency 1) of the profile, doubling per
 	// game, a build time, and a requirement of one game of the profile.
@@ -19,13 +17,8 @@ public class CostTests : IDisposable
 			""req_func"": ""[{\""type\"":\""rowSet\"",\""rowSet\"":\""games\"",\""test\"":\""count\"",\""where\"":[{\""column\"":\""profile\"",\""operator\"":\""=\"",\""value\"":\""%VAR1%\""}],\""operator\"":\"">=\"",\""value\"":1}]""}}}
 	}";
 
-	readonly string _dir = Path.Combine(Path.GetTempPath(), "costtests-" + Guid.NewGuid().ToString("N"));
-	readonly string _oldPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
-
 	public CostTests()
 	{
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir);
-		Scene.Reset();
 		// Registered as TypeDataLoader registers the server's type data.
 		Dictionary<string, object> tables = Json.Deserialize(TypeData) as Dictionary<string, object>;
 		foreach (KeyValuePair<string, object> pair in tables)
@@ -38,14 +31,6 @@ public class CostTests : IDisposable
 		Game.Singleton = new GameObject("Game").AddComponent<Game>();
 		Game.Singleton.enabled = false;
 		signIn();
-	}
-
-	public void Dispose()
-	{
-		Scene.Reset();
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _oldPath);
-		if (Directory.Exists(_dir))
-			Directory.Delete(_dir, true);
 	}
 
 	// The device sign-in as BootStrap's deviceAuth does it.

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Ralnorex.Paradigm;
@@ -6,28 +5,8 @@ using UnityEngine;
 using Xunit;
 
 // The player's data and the type tables, through the device sign-in, the row sets, the save file and the type data loader.
-public class DataLayerTests : IDisposable
+public class DataLayerTests : SceneTest
 {
-	readonly string _dir = Path.Combine(Path.GetTempPath(), "datalayer-" + Guid.NewGuid().ToString("N"));
-	readonly string _oldPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
-	readonly string _oldNet = Environment.GetEnvironmentVariable("UNITY_INTERNET");
-
-	public DataLayerTests()
-	{
-		Directory.CreateDirectory(_dir);
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir);
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", "off");
-		Scene.Reset();
-	}
-
-	public void Dispose()
-	{
-		Scene.Reset();
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _oldPath);
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", _oldNet);
-		Directory.Delete(_dir, true);
-	}
-
 	// As BootStrap's device sign-in: authenticate, then Game.Me is the session's user.
 	static User SignIn()
 	{
@@ -116,7 +95,7 @@ public class DataLayerTests : IDisposable
 	[Fact]
 	public void TypeDataLoaderLoadsTablesThatSelectFinds()
 	{
-		File.WriteAllText(Path.Combine(_dir, "typeData.json"),
+		File.WriteAllText(Path.Combine(Dir, "typeData.json"),
 			"{\"type\":{\"games\":{\"hash\":\"h1\",\"data\":{" +
 			"\"2\":{\"name\":\"Pong\",\"dps_base\":\"50\"},\"3\":{\"name\":\"Tetris\",\"dps_base\":\"400\"}}}},\"defs\":{}}");
 		bool loaded = false;

@@ -1,54 +1,18 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using Ralnorex.Paradigm;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 // The economy jobs (IPOs and portfolio, shop, promo and piggy bank, achievements, incoming calls,
 // adventurers), each from its start through the game's own classes, on the booted game and its data files.
-public class EconomyJobsTests : IDisposable
+public class EconomyJobsTests : SceneTest
 {
-	readonly string _dir = Path.Combine(Path.GetTempPath(), "economy-" + Guid.NewGuid().ToString("N"));
-	readonly string _oldPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
-	readonly string _oldNet = Environment.GetEnvironmentVariable("UNITY_INTERNET");
-
-	public EconomyJobsTests()
-	{
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir);
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", "off");
-		Scene.Reset();
-	}
-
-	public void Dispose()
-	{
-		Scene.Reset();
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _oldPath);
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", _oldNet);
-		if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-	}
-
-	// The scene as the player loads it, booted to the first context.
-	static User Boot()
-	{
-		Scene.Build();
-		Assert.True(Online(() => BootStrap.Complete && Game.Context != null), "" + PlayerLoop.LastError);
-		return Game.Me;
-	}
-
-	// Frames until done, each given some real time too, as a server's answers take it.
-	static bool Online(Func<bool> done)
-	{
-		return Scene.Run(() => { System.Threading.Thread.Sleep(5); return done(); }, 20);
-	}
-
-	static void Step(float seconds, float dt = 0.1f)
-	{
-		Scene.Run(() => false, seconds, dt);
-	}
+	// Steps of a tenth of a second.
+	static new void Step(float seconds, float dt = 0.1f) { SceneTest.Step(seconds, dt); }
 
 	// Launched games of profile 1, as ModalNewGame makes them and ChickletGame launches them.
 	static void LiveGames(int count, string dpsBase = "1000")
@@ -81,16 +45,6 @@ public class EconomyJobsTests : IDisposable
 	}
 
 	static string Last(List<string> l) { return l.Count == 0 ? null : l[l.Count - 1]; }
-
-	static object Get(object o, string name)
-	{
-		for (Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-			if (f != null) return f.GetValue(o);
-		}
-		throw new MissingFieldException(name);
-	}
 
 	[Fact]
 	public void IpoCardAndStageTeaserFollowGamesIposAndTheAlertSeen()
@@ -265,12 +219,9 @@ public class EconomyJobsTests : IDisposable
 	[Fact]
 	public void ShopListsTheProductsAndCreditsOnlyAPaidPurchase()
 	{
-		GameServer server = GameServer.Start();
 		try
 		{
-			Environment.SetEnvironmentVariable("UNITY_INTERNET", null);
-			Environment.SetEnvironmentVariable("UNITY_HOSTS", "game-server.example=" + server.BaseUrl + ",stringuistics.io=" + server.BaseUrl);
-			User me = Boot();
+			User me = Boot(true);
 			LiveGames(2, "1000");
 			me["ipos"].create(new Dictionary<string, object> { { "dps", "343" } }, 1, 1);
 			// The shop prefab's tray: its grid and its card, which holds ChickletShop.
@@ -293,14 +244,14 @@ public class EconomyJobsTests : IDisposable
 			Step(0.5f);
 			Assert.Equal("130", Amount(1).ToString());
 			Assert.Contains("You were not billed.\n\nPaymentDeclined.", Messages());
-			Assert.DoesNotContain(server.Received, r => r.Command == "IAPProcess");
+			Assert.DoesNotContain(Server.Received, r => r.Command == "IAPProcess");
 
 			// Paid (the test's own call): the diamonds are credited and the receipt goes to the server.
 			UnityPurchasing.TestPayNext = true;
 			((Action)cards[1].getObject("buy"))();
 			Assert.Equal("75", Amount(6).ToString());
-			Assert.True(Online(() => server.Received.Exists(r => r.Command == "IAPProcess") && !Messages().Contains("Processing...")));
-			GameServer.Request sent = server.Received.Find(r => r.Command == "IAPProcess");
+			Assert.True(Run(() => Server.Received.Exists(r => r.Command == "IAPProcess") && !Messages().Contains("Processing..."), 20));
+			GameServer.Request sent = Server.Received.Find(r => r.Command == "IAPProcess");
 			Assert.True(sent.SignatureOk);
 			Assert.Equal("2", sent.Fields["typeId"]);
 			Assert.Contains("Thank you for your purchase!", Messages());
@@ -310,27 +261,7 @@ public class EconomyJobsTests : IDisposable
 		finally
 		{
 			UnityPurchasing.TestPayNext = false;
-			Environment.SetEnvironmentVariable("UNITY_HOSTS", null);
-			server.Stop();
 		}
-	}
-
-	static void Set(object o, string name, object value)
-	{
-		Type t = o.GetType();
-		while (t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null) t = t.BaseType;
-		t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
-	}
-
-	// A component as the scene holds it: its fields set before it wakes, Start on the next frame.
-	static T Rig<T>(params object[] fields) where T : MonoBehaviour
-	{
-		GameObject go = new GameObject(typeof(T).Name);
-		go.SetActive(false);
-		T c = go.AddComponent<T>();
-		for (int i = 0; i < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
-		go.SetActive(true);
-		return c;
 	}
 
 	static string StateOf(MonoStateMachine m) { return Get(m, "_state").GetType().Name; }

@@ -7,45 +7,14 @@ using Ralnorex.Paradigm;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 using Object = UnityEngine.Object;
 
 // What prefabs carry (issue 12): modal framing, pooling, remote images, the effects from their Make or
 // Unity message to their end and cleanup, the polish tweens and the small utilities, on a booted game.
-public class EffectsTests : IDisposable
+public class EffectsTests : SceneTest
 {
-	readonly string _dir = Path.Combine(Path.GetTempPath(), "effects-" + Guid.NewGuid().ToString("N"));
-	readonly string _oldPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
-	readonly string _oldNet = Environment.GetEnvironmentVariable("UNITY_INTERNET");
-	readonly string _oldHosts = Environment.GetEnvironmentVariable("UNITY_HOSTS");
-
-	public EffectsTests()
-	{
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir);
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", "off");
-		Scene.Reset();
-		Scene.Build();
-		Assert.True(Scene.Run(() => BootStrap.Complete, 5), "" + PlayerLoop.LastError);
-	}
-
-	public void Dispose()
-	{
-		Scene.Reset();
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _oldPath);
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", _oldNet);
-		Environment.SetEnvironmentVariable("UNITY_HOSTS", _oldHosts);
-		if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-	}
-
-	static void Step(float seconds) { Scene.Run(() => false, seconds, 0.05f); }
-
-	static void Set(object o, string name, object value)
-	{
-		for (Type t = o.GetType(); ; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-			if (f != null) { f.SetValue(o, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, value) : value); return; }
-		}
-	}
+	public EffectsTests() : base(true) { }
 
 	// CashExplosion and CodeExplosion are internal to the game: made as the game card makes them.
 	static void New(string type, params object[] args) { Activator.CreateInstance(typeof(Game).Assembly.GetType(type), args); }
@@ -103,39 +72,33 @@ public class EffectsTests : IDisposable
 	[Fact]
 	public void RemoteImagesDownloadOnceFromTheServerAndComeBackFromTheCache()
 	{
-		GameServer server = GameServer.Start(0);
-		try
-		{
-			Environment.SetEnvironmentVariable("UNITY_INTERNET", null);
-			Environment.SetEnvironmentVariable("UNITY_HOSTS", "game-server.example=" + server.BaseUrl);
-			Image first = Make("first").AddComponent<Image>(), second = Make("second").AddComponent<Image>();
-			int Gets() { return server.Received.Count(r => r.Path == "/images/logo.png"); }
+		GameServer server = Online();
+		Image first = Make("first").AddComponent<Image>(), second = Make("second").AddComponent<Image>();
+		int Gets() { return server.Received.Count(r => r.Path == "/images/logo.png"); }
 
-			// Not on the server yet: nothing is shown, and the next request tries again.
-			RemoteImageLoader.LoadImage(first, "images/logo.png", true);
-			Step(0.5f);
-			Assert.Null(first.sprite);
+		// Not on the server yet: nothing is shown, and the next request tries again.
+		RemoteImageLoader.LoadImage(first, "images/logo.png", true);
+		Step(0.5f);
+		Assert.Null(first.sprite);
 
-			// A tiny PNG, 8x6 (its header is all the stand-in texture reads).
-			server.Files["/images/logo.png"] = new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 8, 0, 0, 0, 6, 8, 6, 0, 0, 0 };
-			RemoteImageLoader.LoadImage(first, "images/logo.png", true);
-			RemoteImageLoader.LoadImage(second, "https://game-server.example/images/logo.png", true);
-			Assert.True(Scene.Run(() => first.sprite != null && second.sprite != null, 5));
-			Assert.Same(first.sprite, second.sprite);
-			Assert.Equal(8, first.sprite.texture.width);
-			Assert.Equal(1, Gets());
-			Image third = Make("third").AddComponent<Image>();
-			RemoteImageLoader.LoadImage(third, "images/logo.png");
-			Assert.Same(first.sprite, third.sprite);
+		// A tiny PNG, 8x6 (its header is all the stand-in texture reads).
+		server.Files["/images/logo.png"] = new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 8, 0, 0, 0, 6, 8, 6, 0, 0, 0 };
+		RemoteImageLoader.LoadImage(first, "images/logo.png", true);
+		RemoteImageLoader.LoadImage(second, "https://game-server.example/images/logo.png", true);
+		Assert.True(Scene.Run(() => first.sprite != null && second.sprite != null, 5));
+		Assert.Same(first.sprite, second.sprite);
+		Assert.Equal(8, first.sprite.texture.width);
+		Assert.Equal(1, Gets());
+		Image third = Make("third").AddComponent<Image>();
+		RemoteImageLoader.LoadImage(third, "images/logo.png");
+		Assert.Same(first.sprite, third.sprite);
 
-			// After a restart the disk cache answers, with no request.
-			Scene.Reset();
-			Image again = new GameObject().AddComponent<Image>();
-			RemoteImageLoader.LoadImage(again, "images/logo.png", true);
-			Assert.Equal(6, again.sprite.texture.height);
-			Assert.Equal(1, Gets());
-		}
-		finally { server.Stop(); }
+		// After a restart the disk cache answers, with no request.
+		Scene.Reset();
+		Image again = new GameObject().AddComponent<Image>();
+		RemoteImageLoader.LoadImage(again, "images/logo.png", true);
+		Assert.Equal(6, again.sprite.texture.height);
+		Assert.Equal(1, Gets());
 	}
 
 	[Fact]
@@ -204,7 +167,8 @@ public class EffectsTests : IDisposable
 		drop.play(() => dropped = true);
 		Step(1.2f);
 		Assert.True(dropped);
-		Assert.Equal(new Vector3(50, -300), drop.transform.position);
+		// (From its random pop-out point: float rounding leaves it within a thousandth.)
+		Assert.True((drop.transform.position - new Vector3(50, -300)).magnitude < 1e-3f, "" + drop.transform.position);
 		Assert.Null(PlayerLoop.LastError);
 	}
 
@@ -261,7 +225,7 @@ public class EffectsTests : IDisposable
 		Set(step, "_tweenType", 2); // Scale
 		Set(step, "_vector3_1", new Vector3(2, 2, 2));
 		Set(step, "_duration", 0.5f);
-		((IList)typeof(PolishingSequence).GetField("_steps", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sequence)).Add(step);
+		((IList)Get(sequence, "_steps")).Add(step);
 		list.SetActive(true);
 		int played = 0;
 		PolishingSequence.PlayTag("rewards", () => played++);

@@ -1,49 +1,14 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
-using Ralnorex.Paradigm;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 // The framework the jobs rest on: MonoStateMachine (its fade swap, the deferred Start through Game.WaitOneFrame,
 // states driven by the frame loop), Game.DelayedCallback, and Game's context switch.
-public class FrameworkTests : IDisposable
+public class FrameworkTests : SceneTest
 {
-	readonly string _dir = Path.Combine(Path.GetTempPath(), "framework-" + Guid.NewGuid().ToString("N"));
-	readonly string _oldPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
-	readonly string _oldNet = Environment.GetEnvironmentVariable("UNITY_INTERNET");
-
-	public FrameworkTests()
-	{
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir);
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", "off");
-		Scene.Reset();
-		Scene.Build();
-		Assert.True(Scene.Run(() => BootStrap.Complete, 5), "" + PlayerLoop.LastError);
-	}
-
-	public void Dispose()
-	{
-		Scene.Reset();
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _oldPath);
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", _oldNet);
-		if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-	}
-
-	static void Step(float seconds) { Scene.Run(() => false, seconds, 0.05f); }
-
-	static FieldInfo Field(object o, string name)
-	{
-		for (Type t = o.GetType(); ; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-			if (f != null) return f;
-		}
-	}
-
-	static object Get(object o, string name) { return Field(o, name).GetValue(o); }
+	public FrameworkTests() : base(true) { }
 
 	[Fact]
 	public void EndGameIntroFadesItsStatePanelsTypesTheStoryAndShowsThePrompts()
@@ -51,9 +16,9 @@ public class FrameworkTests : IDisposable
 		// The prefab's machine swaps its two state panels by fading them.
 		GameObject prefab = Resources.Load<GameObject>("shared/sharedEndGameIntro");
 		SharedEndGameIntro p = prefab.GetComponent<SharedEndGameIntro>();
-		Field(p, "_automaticStateSwap").SetValue(p, true);
-		Field(p, "_stateTransition").SetValue(p, MonoStateMachine.StateTransition.Fade);
-		Field(p, "_stateObjects").SetValue(p, new List<GameObject> { prefab.transform.Find("StateText").gameObject, prefab.transform.Find("StateAnimation").gameObject });
+		Set(p, "_automaticStateSwap", true);
+		Set(p, "_stateTransition", MonoStateMachine.StateTransition.Fade);
+		Set(p, "_stateObjects", new List<GameObject> { prefab.transform.Find("StateText").gameObject, prefab.transform.Find("StateAnimation").gameObject });
 
 		SharedEndGameIntro intro = SharedEndGameIntro.Make();
 		List<string> states = new List<string>();

@@ -5,25 +5,14 @@ using Xunit;
 
 // Modal framing: a modal made by its Make opens on the Modal layer inside its blocker, closes through
 // close(), and MonoModal.CloseAll() closes every open one.
-public class ModalTests : IDisposable
+public class ModalTests : SceneTest
 {
 	public ModalTests()
 	{
-		Scene.Reset();
 		new GameObject("Canvas").AddComponent<CanvasScaler>();
 		new GameObject("CanvasManager").AddComponent<CanvasManager>();
 		// The modal prefab holds a ModalBlocker, as the game's modal prefabs do.
 		Resources.Load<GameObject>("modals/ModalMessage").AddComponent<ModalBlocker>();
-	}
-
-	public void Dispose()
-	{
-		Scene.Reset();
-	}
-
-	static void StepSeconds(float seconds)
-	{
-		for (float t = 0; t < seconds; t += 0.05f) PlayerLoop.Step(0.05f);
 	}
 
 	[Fact]
@@ -33,7 +22,7 @@ public class ModalTests : IDisposable
 		GameObject blocker = modal.transform.parent.gameObject;
 		Assert.Equal(new[] { modal }, MonoModal.OpenModals);
 		Assert.Same(CanvasManager.GetLayer(CanvasManager.Layer.Modal), blocker.transform.parent);
-		StepSeconds(0.5f);
+		Step(0.5f);
 
 		int closed = 0;
 		MonoModal announced = null;
@@ -47,7 +36,7 @@ public class ModalTests : IDisposable
 		Assert.Equal(1, closed);
 		Assert.Same(modal, announced);
 		Assert.Equal(0, openWhenAnnounced);
-		StepSeconds(0.5f);
+		Step(0.5f);
 		Assert.True(modal == null);
 		Assert.True(blocker == null);
 		Assert.Null(PlayerLoop.LastError);
@@ -67,7 +56,7 @@ public class ModalTests : IDisposable
 
 		Assert.Equal(2, closed);
 		Assert.Empty(MonoModal.OpenModals);
-		StepSeconds(0.5f);
+		Step(0.5f);
 		Assert.True(first == null && second == null);
 		Assert.True(firstBlocker == null);
 		Assert.Null(PlayerLoop.LastError);

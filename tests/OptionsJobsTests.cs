@@ -1,87 +1,29 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using Ralnorex.Paradigm;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 // The player's settings and the publishing services: main-interface buttons, options, language, reset,
 // support, Facebook, music and sound, ratings, referrals, push, leaderboards, notifications, video-ad log.
-public class OptionsJobsTests : IDisposable
+public class OptionsJobsTests : SceneTest
 {
-	readonly string _dir = Path.Combine(Path.GetTempPath(), "options-" + Guid.NewGuid().ToString("N"));
-	readonly string[] _env = { "UNITY_PERSISTENT_DATA_PATH", "UNITY_INTERNET", "UNITY_HOSTS" };
-	readonly string[] _old;
-	GameServer _server;
+	// Frames of game time in steps of 0.05 s.
+	static bool Run(Func<bool> done, float seconds) { return SceneTest.Run(done, seconds, 0.05f); }
 
-	public OptionsJobsTests()
-	{
-		_old = _env.Select(Environment.GetEnvironmentVariable).ToArray();
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir);
-		Scene.Reset();
-	}
-
-	public void Dispose()
-	{
-		Scene.Reset();
-		if (_server != null) _server.Stop();
-		for (int i = 0; i < _env.Length; i++) Environment.SetEnvironmentVariable(_env[i], _old[i]);
-		Directory.Delete(_dir, true);
-	}
-
-	// Builds the scene and runs the boot to the first context, offline or with the game server stand-in.
-	void Boot(bool online = false)
-	{
-		if (online && _server == null) _server = GameServer.Start();
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", online ? null : "off");
-		Environment.SetEnvironmentVariable("UNITY_HOSTS", online ? "game-server.example=" + _server.BaseUrl + ",stringuistics.io=" + _server.BaseUrl : null);
-		Scene.Build();
-		Assert.True(Run(() => BootStrap.Complete && Game.Context != null, 20), "" + PlayerLoop.LastError);
-	}
-
-	// Frames of game time; with the server, each frame also waits a little real time for its replies.
-	bool Run(Func<bool> done, float seconds)
-	{
-		return Scene.Run(() => { if (_server != null) System.Threading.Thread.Sleep(5); return done(); }, seconds, 0.05f);
-	}
-
-	void Restart(bool online = false)
+	static void Restart(bool online = false)
 	{
 		Scene.Reset();
 		Boot(online);
-	}
-
-	void Step(float seconds)
-	{
-		Run(() => false, seconds);
-	}
-
-	static void Set(object o, string name, object value)
-	{
-		Type t = o as Type ?? o.GetType();
-		FieldInfo f = null;
-		for (; f == null; t = t.BaseType) f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-		f.SetValue(o is Type ? null : o, value);
 	}
 
 	static void Platform(PublishingEngine.DistributionPlatform platform)
 	{
 		Set(typeof(Config), "_DistributionPlatformSet", true);
 		Set(typeof(Config), "_DistributionPlatform", platform);
-	}
-
-	// A component as a prefab in the scene holds it: fields set before it wakes, Start on the next frame.
-	static T Rig<T>(params object[] fields) where T : MonoBehaviour
-	{
-		GameObject go = new GameObject(typeof(T).Name);
-		go.SetActive(false);
-		T c = go.AddComponent<T>();
-		for (int i = 0; i < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
-		go.SetActive(true);
-		return c;
 	}
 
 	// A placeholder prefab holding T.
@@ -98,8 +40,8 @@ public class OptionsJobsTests : IDisposable
 	// Runs until the server stand-in has received the command nth time (signed), and returns its fields.
 	Dictionary<string, string> Received(string command, int nth = 1)
 	{
-		Assert.True(Run(() => _server.Received.Count(r => r.Command == command) >= nth, 10), command + " not received");
-		GameServer.Request req = _server.Received.Where(r => r.Command == command).ElementAt(nth - 1);
+		Assert.True(Run(() => Server.Received.Count(r => r.Command == command) >= nth, 10), command + " not received");
+		GameServer.Request req = Server.Received.Where(r => r.Command == command).ElementAt(nth - 1);
 		Assert.True(req.SignatureOk);
 		return req.Fields;
 	}
@@ -110,11 +52,6 @@ public class OptionsJobsTests : IDisposable
 		Transform tray = Prefab<T>(path).transform.Find("_tray");
 		tray.Find("grid").gameObject.AddComponent<VerticalLayoutGroup>();
 		return tray.GetComponent<MonoTray>();
-	}
-
-	static T Open<T>() where T : MonoModal
-	{
-		return MonoModal.OpenModals.OfType<T>().LastOrDefault();
 	}
 
 	[Fact]
@@ -249,7 +186,7 @@ public class OptionsJobsTests : IDisposable
 		Assert.True(Run(() => Open<ModalOptions>() != null && Open<ModalOptions>() != options, 10), "" + PlayerLoop.LastError);
 		options = Open<ModalOptions>();
 		Assert.Equal("Not Connected", options.facebookButton.GetComponentInChildren<Text>().text);
-		Assert.Equal("User ID: " + _server.Users.Single().Id, options.transform.Find("_userId").GetComponent<Text>().text);
+		Assert.Equal("User ID: " + Server.Users.Single().Id, options.transform.Find("_userId").GetComponent<Text>().text);
 		Assert.Null(PlayerLoop.LastError);
 	}
 
@@ -425,13 +362,13 @@ public class OptionsJobsTests : IDisposable
 		Row("referral_rewards", 1)["paid"] = 1;
 		Referrals.Scan();
 		Step(0.5f);
-		Assert.Single(_server.Received, r => r.Command == "ReferralScan");
+		Assert.Single(Server.Received, r => r.Command == "ReferralScan");
 
 		Row("users", "")["push"] = "[{\"id\":1},{\"id\":2}]";
 		PushListener.start();
 		Row("users", "")["push"] = "[]";
 		Received("PushClear");
-		Assert.Empty((System.Collections.IList)typeof(PushListener).GetField("_QUEUE", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+		Assert.Empty((System.Collections.IList)Get(typeof(PushListener), "_QUEUE"));
 
 		Row("stats", "collects")["c"] = 42;
 		new ServerBase.CloudSave(1);
@@ -444,9 +381,9 @@ public class OptionsJobsTests : IDisposable
 		string notif = null;
 		new ServerBase.NotifSchedule(2, ServerTime.get() + 60, new Dictionary<string, object> { { "G", "Space Plumber" } }, s => notif = s.parsed["notifId"] as string);
 		Assert.True(Run(() => notif != null, 10));
-		Assert.True(_server.Users.Single().Notifs.ContainsKey(notif));
+		Assert.True(Server.Users.Single().Notifs.ContainsKey(notif));
 		new ServerBase.NotifUnschedule(notif);
-		Assert.True(Run(() => _server.Users.Single().Notifs.Count == 0, 10));
+		Assert.True(Run(() => Server.Users.Single().Notifs.Count == 0, 10));
 
 		UnityEngine.Advertisements.Advertisement.TestReady = true;
 		VideoAds.ViewResult? result = null;

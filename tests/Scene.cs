@@ -106,17 +106,25 @@ public static class Scene
 		return prefab;
 	}
 
-	static FieldInfo Field(Type t, string name)
+	/// <summary>
+	/// A field of o, or of the type o when o is a Type (then a static one), looked up through its base types.
+	/// </summary>
+	public static FieldInfo Field(object o, string name)
 	{
-		for (; t != null; t = t.BaseType)
+		for (Type t = o as Type ?? o.GetType(); t != null; t = t.BaseType)
 		{
-			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 			if (f != null) return f;
 		}
 		throw new MissingFieldException(name);
 	}
 
-	static object Get(object o, string name) { return Field(o.GetType(), name).GetValue(o); }
+	public static object Get(object o, string name) { return Field(o, name).GetValue(o is Type ? null : o); }
 
-	static void Set(object o, string name, object value) { Field(o.GetType(), name).SetValue(o, value); }
+	/// <summary>Sets a field as Field finds it; an enum field also takes its number.</summary>
+	public static void Set(object o, string name, object value)
+	{
+		FieldInfo f = Field(o, name);
+		f.SetValue(o is Type ? null : o, f.FieldType.IsEnum ? Enum.ToObject(f.FieldType, value) : value);
+	}
 }

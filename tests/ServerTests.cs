@@ -13,47 +13,10 @@ using Xunit;
 
 // The game against its server (the stand-in, in-process): the online boot's sign-in, cloud save and load, the type
 // table refresh, and a refused request, through the game's own ServerBase commands and authorities.
-public class ServerTests : IDisposable
+public class ServerTests : SceneTest
 {
-	readonly string _dir = Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N"));
-	readonly string[] _env = { "UNITY_PERSISTENT_DATA_PATH", "UNITY_INTERNET", "UNITY_HOSTS" };
-	readonly string[] _old;
-	readonly GameServer _server = GameServer.Start(0, Path.Combine(Application.dataPath, "Resources"));
-
-	public ServerTests()
-	{
-		_old = _env.Select(Environment.GetEnvironmentVariable).ToArray();
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", null);
-		Hosts(_server.BaseUrl);
-		Scene.Reset();
-	}
-
-	public void Dispose()
-	{
-		Scene.Reset();
-		_server.Stop();
-		for (int i = 0; i < _env.Length; i++) Environment.SetEnvironmentVariable(_env[i], _old[i]);
-		foreach (string d in Directory.GetDirectories(Path.GetTempPath(), Path.GetFileName(_dir) + "*")) Directory.Delete(d, true);
-	}
-
-	static void Hosts(string url)
-	{
-		Environment.SetEnvironmentVariable("UNITY_HOSTS", "game-server.example=" + url + ",stringuistics.io=" + url);
-	}
-
-	// Builds the scene and boots online to the first context, the save folder named by run (a new one is a reinstall).
-	void Boot(string run = "")
-	{
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir + run);
-		Scene.Build();
-		Assert.True(Run(() => BootStrap.Complete && Game.Context != null), "" + PlayerLoop.LastError);
-	}
-
-	// Frames of game time, each waiting a little real time too (the game gives up on a reply after 15 s of frames).
-	static bool Run(Func<bool> done, float seconds = 30)
-	{
-		return Scene.Run(() => { Thread.Sleep(5); return done(); }, seconds);
-	}
+	// The server runs from the start: a test changes its tables before the boot.
+	public ServerTests() { Online(); }
 
 	static ServerRequest Reply(Action<Action<ServerRequest>> send)
 	{
@@ -66,37 +29,38 @@ public class ServerTests : IDisposable
 	[Fact]
 	public void OnlineBootSignsInAndSendsEveryCommandAsThatUser()
 	{
-		Boot();
+		Boot(true);
 
-		GameServer.Account user = Assert.Single(_server.Users);
+		GameServer.Account user = Assert.Single(Server.Users);
 		Assert.Equal(user.Auth, ParadigmAuthorityServer.Singleton.auth);
 		Assert.Equal(user.Id.ToString(), ParadigmAuthorityServer.Singleton.me.id);
 		Assert.True(user.Platforms.ContainsKey("DeviceID"));
 		string[] signedIn = { "CloudLoad", "PESaveKeys", "GetMe" };
-		Assert.Equal(signedIn, _server.Received.Select(r => r.Command).Where(signedIn.Contains));
-		Assert.All(_server.Received, r => Assert.True(r.SignatureOk));
-		Assert.All(_server.Received.Where(r => signedIn.Contains(r.Command)), r => Assert.Equal(user.Auth, r.Fields["auth"]));
+		Assert.Equal(signedIn, Server.Received.Select(r => r.Command).Where(signedIn.Contains));
+		Assert.All(Server.Received, r => Assert.True(r.SignatureOk));
+		Assert.All(Server.Received.Where(r => signedIn.Contains(r.Command)), r => Assert.Equal(user.Auth, r.Fields["auth"]));
 		Assert.Equal("en", user.Lang);
-		Assert.Contains(_server.Received, r => r.Path.EndsWith("/en/json/en1"));
+		Assert.Contains(Server.Received, r => r.Path.EndsWith("/en/json/en1"));
 		Assert.Null(PlayerLoop.LastError);
 	}
 
 	[Fact]
 	public void CloudSaveComesBackOnAReinstallsBoot()
 	{
-		Boot();
+		Boot(true);
 		Game.Me["currencies"][1, 1]["amount"] = "777000000000000000000";
 		Game.Me["users"].getOrCreate(string.Empty)["cs_seq"] = 3;
 
 		Assert.Equal(1, Reply(done => new ServerBase.CloudSave(0, done)).code);
-		Assert.Equal(3, _server.Users[0].Sequence);
+		Assert.Equal(3, Server.Users[0].Sequence);
 
 		Scene.Reset();
-		Boot("-reinstall");
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Dir + "-reinstall");
+		Boot(true);
 
 		Assert.Equal("777000000000000000000", Game.Me["currencies"][1, 1]["amount"].ToString());
 		Assert.Equal(3, Game.Me.valInt("cs_seq"));
-		Assert.Single(_server.Users);
+		Assert.Single(Server.Users);
 		// Once the device holds the server's sequence, a load leaves its data alone.
 		Game.Me["currencies"][1, 1]["amount"] = "5";
 		Assert.Equal(0, Reply(done => new ServerBase.CloudLoad(done)).code);
@@ -106,37 +70,37 @@ public class ServerTests : IDisposable
 	[Fact]
 	public void TypesGetCachableReplacesATableTheServerChanged()
 	{
-		JsonObject games = (JsonObject)_server.Types["games"];
+		JsonObject games = (JsonObject)Server.Types["games"];
 		games["data"]["2"]["dps_base"] = "45";
 		games["hash"] = "2";
 
-		Boot();
+		Boot(true);
 
 		Assert.Equal("45", TypeSelect.Select("games", 2).getString("dps_base"));
 		Assert.Equal("4", TypeSelect.Select("games", 1).getString("dps_base"));
-		JsonNode cache = JsonNode.Parse(File.ReadAllText(Path.Combine(_dir, "typeData.json")));
+		JsonNode cache = JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "typeData.json")));
 		Assert.Equal("2", cache["type"]["games"]["hash"].ToString());
 		Assert.Equal("45", cache["type"]["games"]["data"]["2"]["dps_base"].ToString());
-		Assert.Equal("1", _server.Received.Single(r => r.Command == "TypesGetCachable").Fields["games_hash"]);
+		Assert.Equal("1", Server.Received.Single(r => r.Command == "TypesGetCachable").Fields["games_hash"]);
 	}
 
 	[Fact]
 	public void ARequestAlteredAfterSigningIsRefusedToTheCaller()
 	{
-		Boot();
-		using (HttpListener tamper = Tamper(_server.BaseUrl, "rating=4", "rating=5", out string url))
+		Boot(true);
+		using (HttpListener tamper = Tamper(Server.BaseUrl, "rating=4", "rating=5", out string url))
 		{
 			Hosts(url);
 			ServerRequest reply = Reply(done => new ServerBase.RatingSave(4, done));
 
 			Assert.Equal(0, reply.code);
 			Assert.Equal("bad signature", reply.parsed["error"]);
-			Assert.False(_server.Received.Last().SignatureOk);
-			Assert.Equal(0, _server.Users[0].Rating);
-			Hosts(_server.BaseUrl);
+			Assert.False(Server.Received.Last().SignatureOk);
+			Assert.Equal(0, Server.Users[0].Rating);
+			Hosts(Server.BaseUrl);
 			// The queue goes on: the next request is sent and answered.
 			Assert.Equal(1, Reply(done => new ServerBase.RatingSave(4, done)).code);
-			Assert.Equal(4, _server.Users[0].Rating);
+			Assert.Equal(4, Server.Users[0].Rating);
 		}
 	}
 

@@ -1,65 +1,28 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using Ralnorex.Paradigm;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 // The studio jobs of the main screen (make, develop, rush, launch, collect, direct deposit, version up,
 // upgrade, unaffordable costs, session stats), on the shipped type data; the main screen's button and game
 // list are built as the scene holds them.
-public class StudioJobsTests : IDisposable
+public class StudioJobsTests : SceneTest
 {
-	readonly string _dir = Path.Combine(Path.GetTempPath(), "studio-" + Guid.NewGuid().ToString("N"));
-	readonly string _oldPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
-	readonly string _oldNet = Environment.GetEnvironmentVariable("UNITY_INTERNET");
 	string _state;
-	GameServer _server;
-
-	public StudioJobsTests()
-	{
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir);
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", "off");
-		Scene.Reset();
-	}
-
-	public void Dispose()
-	{
-		Scene.Reset();
-		if (_server != null) _server.Stop();
-		Environment.SetEnvironmentVariable("UNITY_HOSTS", null);
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _oldPath);
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", _oldNet);
-		if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-	}
 
 	// The game started as the player starts it, offline or with the game server stand-in.
-	void Boot(bool online = false)
+	static new void Boot(bool online = false)
 	{
-		if (online)
-		{
-			_server = GameServer.Start();
-			Environment.SetEnvironmentVariable("UNITY_INTERNET", null);
-			Environment.SetEnvironmentVariable("UNITY_HOSTS", "game-server.example=" + _server.BaseUrl + ",stringuistics.io=" + _server.BaseUrl);
-		}
-		Scene.Build();
-		Assert.True(Online(() => BootStrap.Complete), "" + PlayerLoop.LastError);
+		SceneTest.Boot(online);
 		// The shop prefab's tray holds its grid.
 		Resources.Load<GameObject>("modals/ModalShop").transform.Find("_tray").gameObject.AddComponent<VerticalLayoutGroup>();
 	}
 
-	// Frames with a little wall time each, for the server's replies.
-	static bool Online(Func<bool> done) { return Scene.Run(() => { Thread.Sleep(2); return done(); }, 20); }
-
 	static ParadigmRow Cash { get { return Game.Me["currencies"]["1|1"]; } }
-
-	static void Step(float seconds) { Scene.Run(() => false, seconds, 0.05f); }
-
-	static T Open<T>() where T : MonoModal { return MonoModal.OpenModals.OfType<T>().LastOrDefault(); }
 
 	static TieIn.DataSource Shown(Component c) { return c.GetComponent<TieInDispatcher>().lastDataSource; }
 
@@ -118,11 +81,6 @@ public class StudioJobsTests : IDisposable
 		tray.OnAdd.AddListener(c => c.GetComponent<ChickletGame>().onStateChanged += (now, before) => _state = now.GetType().Name);
 		list.SetActive(true);
 		return tray;
-	}
-
-	static void Set(object o, string field, object value)
-	{
-		o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
 	}
 
 	// A game made through the new-game dialog with the given studio ticked.
@@ -232,8 +190,8 @@ public class StudioJobsTests : IDisposable
 		Assert.Matches("^(Sam|Max|Ada|Zoe) \"(Code|Bug)\" (Lee|Park)$", game.getString("leader_name"));
 		Assert.Null(Open<ModalNewGame>());
 		// The game's notification, with the build time and the name, is scheduled on the server.
-		Assert.True(Online(() => game.getString("notif") == "1"));
-		GameServer.Request sent = _server.Received.Find(r => r.Command == "NotifSchedule");
+		Assert.True(Run(() => game.getString("notif") == "1", 20));
+		GameServer.Request sent = Server.Received.Find(r => r.Command == "NotifSchedule");
 		Assert.True(sent.SignatureOk);
 		Assert.Equal(new[] { "2", "3", "{\"G\":\"" + game.getString("game_name") + "\"}" }, new[] { sent.Fields["notifTypeId"], sent.Fields["sendTime"], sent.Fields["params"] });
 		Assert.Equal(1, list.chicklets.childCount);
@@ -297,7 +255,7 @@ public class StudioJobsTests : IDisposable
 		ChickletGame card = LiveCard(GameList());
 		// A profile upgrade's x1.5 and a promo's +0.2: the $20 stack fills at $6/s and pays $34.
 		Game.Me["profiles"][1]["dps_mult"] = 1.5;
-		typeof(PromoManager).GetField("_CurMult", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 1.2f);
+		Set(typeof(PromoManager), "_CurMult", 1.2f);
 		Button collect = card.transform.Find("_profitButton").GetComponent<Button>();
 		Step(3);
 		Assert.False(collect.interactable);

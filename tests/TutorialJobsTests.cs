@@ -1,40 +1,18 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using Ralnorex.Paradigm;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 using Object = UnityEngine.Object;
 
 // The guided parts (issue 12): the first-run, IPO and teaser tutorials, a scripted tutorial through
 // TutorialPlayer, the pointers and the speech panel, on a game booted offline.
-public class TutorialJobsTests : IDisposable
+public class TutorialJobsTests : SceneTest
 {
-	readonly string _dir = Path.Combine(Path.GetTempPath(), "tutorials-" + Guid.NewGuid().ToString("N"));
-	readonly string _oldPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
-	readonly string _oldNet = Environment.GetEnvironmentVariable("UNITY_INTERNET");
-
-	public TutorialJobsTests()
-	{
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dir);
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", "off");
-		Scene.Reset();
-		Scene.Build();
-		Assert.True(Scene.Run(() => BootStrap.Complete, 5), "" + PlayerLoop.LastError);
-	}
-
-	public void Dispose()
-	{
-		Scene.Reset();
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _oldPath);
-		Environment.SetEnvironmentVariable("UNITY_INTERNET", _oldNet);
-		if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-	}
-
-	static void Step(float seconds) { Scene.Run(() => false, seconds, 0.05f); }
+	public TutorialJobsTests() : base(true) { }
 
 	static ParadigmRow Row(string rowSet, object key) { return Game.Me[rowSet].getOrCreate(key); }
 
@@ -84,11 +62,6 @@ public class TutorialJobsTests : IDisposable
 			if (panel.GetComponentInChildren<Teletype>().isTyping) panel.tapAnywhere();
 			panel.tapAnywhere();
 		}
-	}
-
-	static void Set(object o, string name, object value)
-	{
-		o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
 	}
 
 	static string Cell(string rowKey, string op, int target)
