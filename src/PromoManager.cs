@@ -163,11 +163,11 @@ public class PromoManager : MonoStateMachine
         }
         
         /// <summary>
-        /// Polls each frame so the promo shows up once the wait runs out.
+        /// Polls each frame so the promo shows up once the wait runs out, unless promos are off.
         /// </summary>
         public override void Update()
         {
-            if (AwaitingPromo)
+            if (AwaitingPromo && Active)
                 toState<StatePending>();
         }
     }

@@ -328,6 +328,12 @@ public class EconomyJobsTests : SceneTest
 			Assert.Equal(cash.ToString(), Amount(1).ToString());
 			Assert.Equal(mult, PromoManager.CurMult);
 			Assert.Equal("StateBonus", Last(pig));
+
+			// Turned off, as the first-run tutorial does, the promo stays away when the wait runs out.
+			PromoManager manager = UnityEngine.Object.FindObjectOfType<PromoManager>();
+			manager.setActive(false);
+			Step(301, 1);
+			Assert.Equal("StateRegular", StateOf(manager));
 			Assert.Null(PlayerLoop.LastError);
 		}
 		finally
