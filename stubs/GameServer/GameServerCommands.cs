@@ -47,10 +47,6 @@ public partial class GameServer {
         get { lock (_lock) return _users.Values.ToList(); }
     }
 
-    public Account UserByAuth(string auth) {
-        lock (_lock) return _users.Values.FirstOrDefault(u => u.Auth == auth);
-    }
-
     /// <summary>
     /// authPE.php: payload = Base64 JSON {platform: {isLoggedIn, userId, authKey}}. The user is the one the request's
     /// auth names, else the one a signed-in platform id is linked to, else a new one; unlinked platform ids are linked

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 namespace Facebook.Unity
 {
 	public delegate void InitDelegate();
-	public delegate void HideUnityDelegate(bool isUnityShown);
 	public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
 	public interface IResult
@@ -45,7 +44,7 @@ namespace Facebook.Unity
 	{
 		public static bool IsLoggedIn { get { return false; } }
 
-		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+		public static void Init(InitDelegate onInitComplete)
 		{
 			if (onInitComplete != null)
 				onInitComplete();

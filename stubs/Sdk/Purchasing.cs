@@ -60,7 +60,7 @@ namespace UnityEngine.Purchasing
 		public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
 		{
 			// This desktop stand-in is none of the stores named in storeIDs, so the product's own id is its store id.
-			_products.Add(new Product(new ProductDefinition(id, id, type)));
+			_products.Add(new Product(new ProductDefinition(id, id)));
 			return this;
 		}
 	}
@@ -69,8 +69,7 @@ namespace UnityEngine.Purchasing
 	{
 		public string id { get; private set; }
 		public string storeSpecificId { get; private set; }
-		public ProductType type { get; private set; }
-		public ProductDefinition(string id, string storeSpecificId, ProductType type) { this.id = id; this.storeSpecificId = storeSpecificId; this.type = type; }
+		public ProductDefinition(string id, string storeSpecificId) { this.id = id; this.storeSpecificId = storeSpecificId; }
 	}
 
 	public class ProductMetadata

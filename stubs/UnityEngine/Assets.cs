@@ -38,8 +38,7 @@ namespace UnityEngine
 	{
 		public Rect rect { get; private set; }
 		public Texture2D texture { get; private set; }
-		public Vector2 pivot { get; private set; }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot };
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
 	}
 
 	public sealed class Shader : Object

@@ -3,8 +3,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera }
+	public enum AudioRolloffMode { Linear }
 
 	public sealed class Camera : Behaviour
 	{
@@ -12,7 +12,7 @@ namespace UnityEngine
 		public float orthographicSize = 5;
 		public static Camera main => PlayerLoop.SceneComponents().OfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled);
 		public Vector3 WorldToScreenPoint(Vector3 p) => p;
-		public Ray ScreenPointToRay(Vector3 p) => new Ray(p, new Vector3(0, 0, 1));
+		public Ray ScreenPointToRay(Vector3 p) => new Ray();
 	}
 
 	public sealed class Canvas : Behaviour
@@ -40,8 +40,7 @@ namespace UnityEngine
 
 	public sealed class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; }
-		public void Play() => isPlaying = true;
+		public void Play() { }
 	}
 
 	public sealed class AudioSource : Behaviour

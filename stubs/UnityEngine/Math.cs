@@ -53,7 +53,6 @@ namespace UnityEngine
 		// Holds Euler angles only: the stand-in never composes rotations.
 		internal Vector3 euler;
 		public static Quaternion Euler(float x, float y, float z) => new Quaternion { euler = new Vector3(x, y, z) };
-		public Vector3 eulerAngles { get => euler; set => euler = value; }
 	}
 
 	public struct Color
@@ -81,7 +80,6 @@ namespace UnityEngine
 		public float x, y, width, height;
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 		public Vector2 min => new Vector2(x, y);
-		public Vector2 max => new Vector2(x + width, y + height);
 		public Vector2 size => new Vector2(width, height);
 		public bool Contains(Vector2 p) => p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
 	}
@@ -90,15 +88,10 @@ namespace UnityEngine
 	{
 		public Vector3 center, size;
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
-		public Vector3 extents => size * 0.5f;
-		public Vector3 max => center + extents;
+		public Vector3 max => center + size * 0.5f;
 	}
 
-	public struct Ray
-	{
-		public Vector3 origin, direction;
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction; }
-	}
+	public struct Ray { }
 
 	public struct RaycastHit { public Vector3 point; }
 

@@ -142,10 +142,6 @@ namespace UnityEngine
 			foreach (var c in comps.ToArray()) if (!c.destroyed) any |= Messages.Send(c, method, value);
 			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + method + " has no receiver!");
 		}
-		public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (var g in Tree(false)) g.SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
-		}
 
 		public static GameObject Find(string name)
 		{
@@ -205,7 +201,6 @@ namespace UnityEngine
 		public Transform transform => go?._t;
 		public Component GetComponent(Type type) => go.GetComponent(type);
 		public T GetComponent<T>() => go.GetComponent<T>();
-		public T[] GetComponents<T>() => go.GetComponents<T>();
 		public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
 		public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
@@ -215,7 +210,6 @@ namespace UnityEngine
 		public void SendMessage(string method, object value) => go.SendMessage(method, value);
 		public void SendMessage(string method, SendMessageOptions options) => go.SendMessage(method, options);
 		public void SendMessage(string method, object value, SendMessageOptions options) => go.SendMessage(method, value, options);
-		public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.BroadcastMessage(method, value, options);
 	}
 
 	public class Behaviour : Component

@@ -70,28 +70,19 @@ namespace UnityEngine
 		{
 			foreach (var c in SceneComponents().ToArray()) if (c is MonoBehaviour) Messages.Send(c, "OnApplicationQuit", null);
 		}
-		/// <summary>Sends OnApplicationPause(paused) to every behaviour in the scene.</summary>
-		public static void Pause(bool paused)
-		{
-			foreach (var c in SceneComponents().ToArray()) if (c is MonoBehaviour) Messages.Send(c, "OnApplicationPause", paused);
-		}
 	}
 
 	public static class Time
 	{
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float unscaledTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
-		public static int frameCount { get; private set; }
-		public static float timeScale = 1f;
 		internal static void Advance(float dt)
 		{
-			unscaledDeltaTime = dt; unscaledTime += dt; realtimeSinceStartup += dt;
-			deltaTime = dt * timeScale; time += deltaTime; frameCount++;
+			realtimeSinceStartup += dt;
+			deltaTime = dt; time += deltaTime;
 		}
-		internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0; frameCount = 0; timeScale = 1f; }
+		internal static void Reset() { time = deltaTime = realtimeSinceStartup = 0; }
 	}
 
 	public class YieldInstruction { }

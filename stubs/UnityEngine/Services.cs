@@ -19,7 +19,7 @@ namespace UnityEngine.Audio
 
 namespace UnityEngine.Analytics
 {
-	public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled, TooManyItems, SizeLimitReached, TooManyRequests, InvalidData, UnsupportedPlatform }
+	public enum AnalyticsResult { Ok }
 	public static class Analytics
 	{
 		public static AnalyticsResult CustomEvent(string name) => CustomEvent(name, null);
@@ -35,8 +35,8 @@ namespace UnityEngine.Analytics
 
 namespace UnityEngine.SocialPlatforms
 {
-	public interface IUserProfile { string id { get; } string userName { get; } }
-	public interface ILocalUser : IUserProfile { void Authenticate(Action<bool> callback); bool authenticated { get; } }
+	public interface IUserProfile { string id { get; } }
+	public interface ILocalUser : IUserProfile { void Authenticate(Action<bool> callback); }
 }
 
 namespace UnityEngine
@@ -47,8 +47,6 @@ namespace UnityEngine
 		class NoUser : ILocalUser
 		{
 			public string id => "";
-			public string userName => "";
-			public bool authenticated => false;
 			public void Authenticate(Action<bool> callback) => callback?.Invoke(false);
 		}
 		public static ILocalUser localUser { get; } = new NoUser();

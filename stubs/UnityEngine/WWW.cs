@@ -21,7 +21,6 @@ namespace UnityEngine
 		string _error;
 		byte[] _bytes = Array.Empty<byte>();
 
-		public string url { get; }
 		public bool isDone => done;
 		public string error { get { Wait(); return _error; } }
 		public byte[] bytes { get { Wait(); return _bytes; } }
@@ -31,7 +30,6 @@ namespace UnityEngine
 		public WWW(string url) : this(url, (WWWForm)null) { }
 		public WWW(string url, WWWForm form)
 		{
-			this.url = url;
 			string target = Map(url, out var why);
 			if (target == null) { Fail(why); return; }
 			var request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, target);

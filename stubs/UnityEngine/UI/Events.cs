@@ -15,7 +15,6 @@ namespace UnityEngine.Events
 		protected void Remove(Delegate d) { _listeners.Remove(d); }
 		// A copy, so listeners added or removed while invoking take effect on the next Invoke.
 		protected Delegate[] Snapshot() { return _listeners.ToArray(); }
-		public void RemoveAllListeners() { _listeners.Clear(); }
 	}
 
 	[Serializable]

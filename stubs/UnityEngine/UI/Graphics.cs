@@ -63,7 +63,7 @@ namespace UnityEngine.UI
 		public int resizeTextMaxSize { get; set; } = 40;
 	}
 
-	public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender, MaxUpdateValue }
+	public enum CanvasUpdate { PreRender }
 
 	public interface ICanvasElement
 	{

@@ -48,8 +48,8 @@ namespace UnityEngine.UI
 
 	public class CanvasScaler : UIBehaviour
 	{
-		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-		public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
+		public enum ScaleMode { ScaleWithScreenSize }
+		public enum ScreenMatchMode { MatchWidthOrHeight }
 		public ScaleMode uiScaleMode { get; set; }
 		public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
 		public ScreenMatchMode screenMatchMode { get; set; }
@@ -59,7 +59,7 @@ namespace UnityEngine.UI
 
 	public class GraphicRaycaster : BaseRaycaster
 	{
-		public enum BlockingObjects { None, TwoD, ThreeD, All }
+		public enum BlockingObjects { None }
 		public bool ignoreReversedGraphics { get; set; } = true;
 		public BlockingObjects blockingObjects { get; set; }
 	}

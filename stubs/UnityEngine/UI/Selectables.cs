@@ -61,7 +61,7 @@ namespace UnityEngine.UI
 		public string text { get; set; } = "";
 	}
 
-	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IInitializePotentialDragHandler, IScrollHandler
+	public class ScrollRect : UIBehaviour, IDragHandler
 	{
 		public RectTransform content { get; set; }
 		public bool horizontal { get; set; } = true;
@@ -72,10 +72,6 @@ namespace UnityEngine.UI
 		public virtual void CalculateLayoutInputVertical() { }
 		public virtual void SetLayoutHorizontal() { }
 		public virtual void SetLayoutVertical() { }
-		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { }
-		public virtual void OnBeginDrag(PointerEventData eventData) { }
 		public virtual void OnDrag(PointerEventData eventData) { }
-		public virtual void OnEndDrag(PointerEventData eventData) { }
-		public virtual void OnScroll(PointerEventData eventData) { }
 	}
 }
