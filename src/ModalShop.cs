@@ -14,7 +14,6 @@ public class ModalShop : MonoModal {
 
 	[SerializeField]
 	private MonoTray _tray;
-	private int _profileId = 1;
 
 	public static ModalShop Make ( int profileId = 1, ScrollToBehaviour scrollTo = ScrollToBehaviour.None )
 	{
@@ -23,7 +22,6 @@ public class ModalShop : MonoModal {
 
 	private ModalShop setup ( int profileId, ScrollToBehaviour scrollTo )
 	{
-		_profileId = profileId;
 		TypeTable items = TypeSelect.Select( "iaps" ).where( "active", 1, "=" );
 		List<GameObject> chicklets = _tray.fillWith( items );
 

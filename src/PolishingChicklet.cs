@@ -57,7 +57,7 @@ public class PolishingChicklet : MonoBehaviour
 	{
 		_host = GetComponentInParent<ScrollRect>().transform as RectTransform;
 		_axis = GetComponentInParent<ScrollRect>().horizontal ? Axis.Horizontal : Axis.Vertical;
-		_referenceResolution = CanvasManager.GetLayer(CanvasManager.Layer.UI).GetComponentInParent<CanvasScaler>().referenceResolution;
+		_referenceResolution = CanvasManager.GetLayer(CanvasManager.Layer.UI).GetComponent<CanvasScaler>().referenceResolution;
 	}
 	
 	/// <summary>

@@ -30,20 +30,7 @@ public class CostTests : SceneTest
 		// The scene's Game object, kept from starting the boot.
 		Game.Singleton = new GameObject("Game").AddComponent<Game>();
 		Game.Singleton.enabled = false;
-		signIn();
-	}
-
-	// The device sign-in as BootStrap's deviceAuth does it.
-	static void signIn()
-	{
-		PublishingSession session = null;
-		Paradigm.GetAuthority(Paradigm.AuthorityType.Device).authenticate(s => session = s);
-		for (int i = 0; i < 50 && session == null; i++)
-			PlayerLoop.Step(0.1f);
-		Assert.NotNull(session);
-		Config.UserID = session.userId;
-		Config.Auth = session.auth;
-		Game.Me = Paradigm.DefaultAuthority.get(Config.UserID, "user") as User;
+		SignIn();
 	}
 
 	static ParadigmRow Cash
@@ -116,29 +103,5 @@ public class CostTests : SceneTest
 		// A requirement is checked, never charged.
 		collects.charge();
 		Assert.Equal(6, Game.Me["stats"]["collects"].getInt("c"));
-	}
-
-	[Fact]
-	public void StudioCardShowsPriceAndTimeAndUnlocksWithTheFirstGame()
-	{
-		GameObject modal = Helpers.create("modals/ModalNewGame");
-		modal.GetComponent<ModalNewGame>();
-		GameObject card = Helpers.create("chicklets/chickletStudio");
-		card.transform.SetParent(modal.transform, false);
-		ChickletStudio studio = card.GetComponent<ChickletStudio>();
-		string state = null;
-		studio.onStateChanged += (now, before) => state = now.GetType().Name;
-
-		card.GetComponent<TieInDispatcher>().dispatch(new TieIn.DataSource(TypeSelect.Select("studios", 1)));
-		Assert.Equal("$1.5 <size=60>million</size>", card.transform.Find("_dollarCost").GetComponent<Text>().text);
-		Assert.Equal("1h 1m", card.transform.Find("_timeCost").GetComponent<Text>().text);
-		Assert.Equal("StateLocked", state);
-
-		// With a game of the profile the next one costs double, takes a minute more, and the studio opens.
-		Game.Me["games"].getOrCreate(1, 1)["profile"] = 1;
-		card.GetComponent<TieInDispatcher>().dispatch(new TieIn.DataSource(TypeSelect.Select("studios", 1)));
-		Assert.Equal("$3 <size=60>million</size>", card.transform.Find("_dollarCost").GetComponent<Text>().text);
-		Assert.Equal("1h 2m", card.transform.Find("_timeCost").GetComponent<Text>().text);
-		Assert.Equal("StateUnlocked", state);
 	}
 }

@@ -7,16 +7,6 @@ using Xunit;
 // The player's data and the type tables, through the device sign-in, the row sets, the save file and the type data loader.
 public class DataLayerTests : SceneTest
 {
-	// As BootStrap's device sign-in: authenticate, then Game.Me is the session's user.
-	static User SignIn()
-	{
-		PublishingSession session = null;
-		Paradigm.GetAuthority(Paradigm.AuthorityType.Device).authenticate(s => session = s);
-		Scene.Run(() => session != null, 5);
-		Game.Me = Paradigm.DefaultAuthority.get(session.userId, "user") as User;
-		return Game.Me;
-	}
-
 	[Fact]
 	public void FreshDeviceSignInSeedsThePlayer()
 	{

@@ -485,14 +485,6 @@ public class EconomyJobsTests : SceneTest
 		Step(0.1f);
 		Assert.True(enemy == null);
 
-		// The end-game intro types its story after 3 s; a tap then moves it on.
-		SharedEndGameIntro intro = SharedEndGameIntro.Make();
-		Step(2);
-		intro.tapAnywhere();
-		Assert.Equal("StateText", StateOf(intro));
-		Assert.True(Scene.Run(() => { intro.tapAnywhere(); return StateOf(intro) == "StateAnimation"; }, 60));
-		Step(4);
-		Assert.Equal(1, ((Text)Get(intro, "_continueText2")).color.a);
 		Assert.Null(PlayerLoop.LastError);
 	}
 }

@@ -10,7 +10,7 @@ using Xunit;
 using static Scene;
 using Object = UnityEngine.Object;
 
-// What prefabs carry (issue 12): modal framing, pooling, remote images, the effects from their Make or
+// What prefabs carry (issue 12): pooling, remote images, the effects from their Make or
 // Unity message to their end and cleanup, the polish tweens and the small utilities, on a booted game.
 public class EffectsTests : SceneTest
 {
@@ -28,22 +28,8 @@ public class EffectsTests : SceneTest
 	}
 
 	[Fact]
-	public void ModalBlockerPoolerAndInvokerLiveAndDieWithTheirObjects()
+	public void PoolerAndInvokerLiveAndDieWithTheirObjects()
 	{
-		// A modal closing on a blocker tap: popped in, closed by the tap, its blocker faded and gone.
-		Set(Resources.Load<GameObject>("modals/ModalMessage").AddComponent<ModalBlocker>(), "_closeOnBlockerTap", true);
-		MonoModal modal = ModalMessage.Make("hello");
-		GameObject blocker = modal.transform.parent.gameObject;
-		Assert.Same(CanvasManager.GetLayer(CanvasManager.Layer.Modal), blocker.transform.parent);
-		Step(0.05f);
-		Assert.InRange(modal.transform.localScale.x, 0.01f, 0.9f);
-		Step(0.35f);
-		Assert.Equal(1, blocker.GetComponent<Image>().color.a);
-		blocker.GetComponent<Button>().onClick.Invoke();
-		Assert.Empty(MonoModal.OpenModals);
-		Step(0.4f);
-		Assert.True(blocker == null && modal == null);
-
 		// A pool hands back what it was given, first in first out, kept under an inactive holder.
 		MonoPooler pooler = new GameObject("pooler").AddComponent<MonoPooler>();
 		Set(pooler, "_prefab", Resources.Load<GameObject>("etc/cashExplosion"));

@@ -3,26 +3,30 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Modal framing: a modal made by its Make opens on the Modal layer inside its blocker, closes through
-// close(), and MonoModal.CloseAll() closes every open one.
+// Modal framing: a modal made by its Make pops in on the Modal layer inside its blocker, closes on a
+// blocker tap, and MonoModal.CloseAll() closes every open one.
 public class ModalTests : SceneTest
 {
 	public ModalTests()
 	{
 		new GameObject("Canvas").AddComponent<CanvasScaler>();
 		new GameObject("CanvasManager").AddComponent<CanvasManager>();
-		// The modal prefab holds a ModalBlocker, as the game's modal prefabs do.
-		Resources.Load<GameObject>("modals/ModalMessage").AddComponent<ModalBlocker>();
+		// The modal prefab holds a ModalBlocker closing on a tap, as the game's modal prefabs do.
+		Scene.Set(Resources.Load<GameObject>("modals/ModalMessage").AddComponent<ModalBlocker>(), "_closeOnBlockerTap", true);
 	}
 
 	[Fact]
-	public void ModalOpensAndClosesWithItsBlocker()
+	public void ModalPopsInAndClosesOnABlockerTap()
 	{
 		MonoModal modal = ModalMessage.Make("hello");
 		GameObject blocker = modal.transform.parent.gameObject;
 		Assert.Equal(new[] { modal }, MonoModal.OpenModals);
 		Assert.Same(CanvasManager.GetLayer(CanvasManager.Layer.Modal), blocker.transform.parent);
-		Step(0.5f);
+		// It pops in while its blocker fades in.
+		Step(0.05f);
+		Assert.InRange(modal.transform.localScale.x, 0.01f, 0.9f);
+		Step(0.35f);
+		Assert.Equal(1, blocker.GetComponent<Image>().color.a);
 
 		int closed = 0;
 		MonoModal announced = null;
@@ -30,7 +34,7 @@ public class ModalTests : SceneTest
 		Action<MonoModal> listener = m => { announced = m; openWhenAnnounced = MonoModal.OpenModals.Count; };
 		modal.onClose += () => closed++;
 		MonoModal.OnModalClose += listener;
-		try { modal.close(); }
+		try { blocker.GetComponent<Button>().onClick.Invoke(); }
 		finally { MonoModal.OnModalClose -= listener; }
 
 		Assert.Equal(1, closed);

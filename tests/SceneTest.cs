@@ -1,8 +1,12 @@
-// What the test classes share: a fresh save folder per test, offline; the scene booted offline or online with the
-// game server stand-in; frames that wait for its replies. Dispose stops the server and puts the settings back.
+// What the test classes share: a fresh save folder per test, offline; the scene (stubs/Player/Scene.cs) booted
+// offline or online with the game server stand-in; frames that wait for its replies. Dispose stops the server and
+// puts the settings back. Scene's part that only the tests use (Run, Reset) is at the end.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Ralnorex.Paradigm;
 using UnityEngine;
@@ -90,6 +94,71 @@ public abstract class SceneTest : IDisposable
 		return c;
 	}
 
+	/// <summary>The device sign-in as BootStrap's deviceAuth does it: Game.Me is the session's user.</summary>
+	protected static User SignIn()
+	{
+		PublishingSession session = null;
+		Paradigm.GetAuthority(Paradigm.AuthorityType.Device).authenticate(s => session = s);
+		Assert.True(Scene.Run(() => session != null, 5));
+		Config.UserID = session.userId;
+		Config.Auth = session.auth;
+		Game.Me = Paradigm.DefaultAuthority.get(Config.UserID, "user") as User;
+		return Game.Me;
+	}
+
 	/// <summary>The last open modal of type T, or null.</summary>
 	protected static T Open<T>() where T : MonoModal { return MonoModal.OpenModals.OfType<T>().LastOrDefault(); }
+}
+
+public static partial class Scene
+{
+	/// <summary>
+	/// Steps frames of dt seconds until done() or until seconds of game time have passed; true when done.
+	/// </summary>
+	public static bool Run(Func<bool> done, float seconds = 30, float dt = 1 / 30f)
+	{
+		for (float t = 0; t < seconds; t += dt)
+		{
+			PlayerLoop.Step(dt);
+			if (done()) return true;
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// After a test: PlayerLoop.Reset(), then every static field of the game's classes back to what it held
+	/// when Scene was first used (lists and dictionaries refilled in place, other collections emptied).
+	/// </summary>
+	public static void Reset()
+	{
+		PlayerLoop.Reset();
+		foreach (Tuple<FieldInfo, object, ICollection> s in Statics)
+		{
+			object now = s.Item1.GetValue(null);
+			if (s.Item3 != null && now == s.Item2)
+			{
+				now.GetType().GetMethod("Clear", Type.EmptyTypes).Invoke(now, null);
+				if (s.Item3 is Hashtable h) foreach (DictionaryEntry e in h) ((IDictionary)now).Add(e.Key, e.Value);
+				else if (now is IList l) foreach (object e in s.Item3) l.Add(e);
+			}
+			else if (!s.Item1.IsInitOnly) s.Item1.SetValue(null, s.Item2);
+		}
+	}
+
+	static readonly List<Tuple<FieldInfo, object, ICollection>> Statics = new List<Tuple<FieldInfo, object, ICollection>>();
+
+	static Scene()
+	{
+		foreach (Type t in typeof(Game).Assembly.GetTypes())
+		{
+			if (t.ContainsGenericParameters) continue;
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.IsLiteral) continue;
+				object v = f.GetValue(null);
+				ICollection copy = v is IDictionary d ? new Hashtable(d) : v is ICollection c && !(v is Array) ? new ArrayList(c) : null;
+				Statics.Add(Tuple.Create(f, v, copy));
+			}
+		}
+	}
 }

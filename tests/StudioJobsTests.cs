@@ -169,6 +169,14 @@ public class StudioJobsTests : SceneTest
 		modal.tapRandomName();
 		Assert.Contains(modal.transform.Find("_gameName").GetComponent<InputField>().text,
 			TypeSelect.Select("game_names").Select(r => r.getString("name")));
+
+		// With $500 in hand the office opens; with a game of the profile made, the next costs ten times as much.
+		Cash["amount"] = 500;
+		Game.Me["games"].getOrCreate(1, 1)["profile"] = 1;
+		studios[1].GetComponent<TieInDispatcher>().dispatch(new TieIn.DataSource(TypeSelect.Select("studios", 2)));
+		Assert.Equal("StateUnlocked", states[2]);
+		Assert.Equal("$3 <size=60>thousand</size>", Text(studios[1], "_dollarCost"));
+		Assert.Equal("6s", Text(studios[1], "_timeCost"));
 		Assert.Null(PlayerLoop.LastError);
 	}
 

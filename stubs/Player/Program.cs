@@ -1,4 +1,4 @@
-// Stand-in for the Unity player: builds the scene (tests/Scene.cs), steps frames in real time (about 30 a second)
+// Stand-in for the Unity player: builds the scene (Scene.cs), steps frames in real time (about 30 a second)
 // until stopped or for the seconds given, then sends OnApplicationQuit. Console output is the log.
 using System;
 using System.Diagnostics;

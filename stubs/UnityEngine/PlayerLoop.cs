@@ -33,7 +33,6 @@ namespace UnityEngine
 			Coroutines.Step();
 			foreach (var c in now) if (c.started && Ready(c)) Messages.Send(c, "LateUpdate", null);
 			try { TweenStep?.Invoke(Time.deltaTime); } catch (Exception e) { Report(e); }
-			Coroutines.EndOfFrame();
 			FlushDestroys();
 		}
 		static bool Ready(Component c) => !c.destroyed && c is Behaviour b && b.isActiveAndEnabled && c.go.inScene;
@@ -91,7 +90,6 @@ namespace UnityEngine
 		internal float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
 	public sealed class Coroutine : YieldInstruction
 	{
@@ -164,7 +162,6 @@ namespace UnityEngine
 			WaitForSeconds _ => Time.time >= c.resumeAt,
 			WWW w => w.WaitDone(),
 			Coroutine other => other.done,
-			WaitForEndOfFrame _ => false,
 			_ => true
 		};
 
@@ -176,14 +173,6 @@ namespace UnityEngine
 				if (Dead(c)) { Finish(c); continue; }
 				if (Ready(c)) Advance(c);
 			}
-		}
-		internal static void EndOfFrame()
-		{
-			foreach (var c in running.ToArray())
-				if (!c.done && c.wait is WaitForEndOfFrame)
-				{
-					if (Dead(c)) Finish(c); else Advance(c);
-				}
 		}
 	}
 }

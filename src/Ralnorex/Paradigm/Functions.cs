@@ -2,9 +2,9 @@ using System;
 using System.Globalization;
 
 // Function strings, as type tables and settings hold them (a cost's amount, time_func, dps, ...):
-// an arithmetic expression in x, the level it is run at, e.g. "100*1.15^(x-1)" or "min(3600, 60*x)".
-// Numbers (1.5, 2e12), x, + - * / ^ (power, right to left, above unary -), ( ), floor() ceil()
-// min(a,b) max(a,b). A plain number such as "1500" is not a function string: it is read as it is.
+// an arithmetic expression in x, the level it is run at, e.g. "100*1.15^(x-1)" or "3600+60*x".
+// Numbers (1.5, 2e12), x, + - * / ^ (power, right to left, above unary -), ( ).
+// A plain number such as "1500" is not a function string: it is read as it is.
 namespace Ralnorex.Paradigm {
     /// <summary>
     /// Runs function strings at a level.
@@ -114,17 +114,7 @@ namespace Ralnorex.Paradigm {
                 string name = s.Substring(start, i - start).ToLowerInvariant();
                 if (name == "x")
                     return x;
-                expect('(');
-                double a = sum();
-                double b = eat(',') ? sum() : a;
-                expect(')');
-                switch (name) {
-                    case "floor": return Math.Floor(a);
-                    case "ceil": return Math.Ceiling(a);
-                    case "min": return Math.Min(a, b);
-                    case "max": return Math.Max(a, b);
-                }
-                throw new FormatException("Unknown function '" + name + "' in function string: " + s);
+                throw new FormatException("Unknown name '" + name + "' at " + start + " in function string: " + s);
             }
         }
     }

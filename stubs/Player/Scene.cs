@@ -1,14 +1,13 @@
 // The scene as the Unity player loads it (scenes aren't in the repo): the root objects the scripts look up or
-// need first. Shared by the start (stubs/Player) and the tests.
+// need first. Used by the start (stubs/Player) and linked into the tests (tests/SceneTest.cs adds their part).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
 
-public static class Scene
+public static partial class Scene
 {
 	/// <summary>
 	/// Builds the main camera, the event system, "Canvas" (CanvasScaler, CanvasManager), the music player, and
@@ -24,9 +23,7 @@ public static class Scene
 		canvas.AddComponent<Canvas>();
 		CanvasScaler scaler = canvas.AddComponent<CanvasScaler>();
 		scaler.referenceResolution = new Vector2(750, 1334);
-		canvas.SetActive(false);
-		Set(canvas.AddComponent<CanvasManager>(), "maxWidth", 750f);
-		canvas.SetActive(true);
+		canvas.AddComponent<CanvasManager>();
 
 		GameObject music = new GameObject("MusicPlayer");
 		music.SetActive(false);
@@ -46,56 +43,6 @@ public static class Scene
 		contexts.Add(Context("ContextPortfolio", typeof(IpoPayer)));
 		Set(game, "_initialContext", 0);
 		return game;
-	}
-
-	/// <summary>
-	/// Steps frames of dt seconds until done() or until seconds of game time have passed; true when done.
-	/// </summary>
-	public static bool Run(Func<bool> done, float seconds = 30, float dt = 1 / 30f)
-	{
-		for (float t = 0; t < seconds; t += dt)
-		{
-			PlayerLoop.Step(dt);
-			if (done()) return true;
-		}
-		return false;
-	}
-
-	/// <summary>
-	/// After a test: PlayerLoop.Reset(), then every static field of the game's classes back to what it held
-	/// when Scene was first used (lists and dictionaries refilled in place, other collections emptied).
-	/// </summary>
-	public static void Reset()
-	{
-		PlayerLoop.Reset();
-		foreach (Tuple<FieldInfo, object, ICollection> s in Statics)
-		{
-			object now = s.Item1.GetValue(null);
-			if (s.Item3 != null && now == s.Item2)
-			{
-				now.GetType().GetMethod("Clear", Type.EmptyTypes).Invoke(now, null);
-				if (s.Item3 is Hashtable h) foreach (DictionaryEntry e in h) ((IDictionary)now).Add(e.Key, e.Value);
-				else if (now is IList l) foreach (object e in s.Item3) l.Add(e);
-			}
-			else if (!s.Item1.IsInitOnly) s.Item1.SetValue(null, s.Item2);
-		}
-	}
-
-	static readonly List<Tuple<FieldInfo, object, ICollection>> Statics = new List<Tuple<FieldInfo, object, ICollection>>();
-
-	static Scene()
-	{
-		foreach (Type t in typeof(Game).Assembly.GetTypes())
-		{
-			if (t.ContainsGenericParameters) continue;
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.IsLiteral) continue;
-				object v = f.GetValue(null);
-				ICollection copy = v is IDictionary d ? new Hashtable(d) : v is ICollection c && !(v is Array) ? new ArrayList(c) : null;
-				Statics.Add(Tuple.Create(f, v, copy));
-			}
-		}
 	}
 
 	// A context prefab: a blank placeholder (as Resources gives for prefabs) holding what the code needs there.
