@@ -2,10 +2,9 @@ using System.Collections.Generic;
 using MiniJSON;
 using Ralnorex.Paradigm;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
-// Costs, requirements and their texts, through the type tables, the signed-in player and the studio card.
+// Costs and requirements, through the type tables and the signed-in player.
 public class CostTests : SceneTest
 {
 	// Studio 1 as the type data holds it: a cost in cash (currency 1) of the profile, doubling per
