@@ -738,8 +738,8 @@ public class ChickletGame : MonoChicklet
     /// <summary>
     /// This refreshes every cached value and widget from the row. The upgrade tier lookup runs only
     /// when _checkUpgrade is set, which happens at construction and after buying an upgrade, and
-    /// the flag is cleared here. On other refreshes, "available", "ready" and "progress" reuse the
-    /// stored _curMin and _nextMin.
+    /// the flag is cleared here. On other refreshes, "available", "ready", "progress" and "progress_text"
+    /// reuse the stored _curMin and _nextMin.
     /// </summary>
     public void updateCache(bool fromVersionUp = false)
     {
@@ -793,8 +793,6 @@ public class ChickletGame : MonoChicklet
         _chicklet._nextMin = nextRow != null ? nextRow.getInt("min_version") : 0;
         _chicklet.nextUpgradeD["next_min_version"] = _chicklet._nextMin;
 
-        _chicklet.nextUpgradeD["progress_text"] = someUpgrade ? ( curDown + "/" + _chicklet._nextMin ) : string.Empty;
-
         _chicklet.nextUpgradeD["upgrade_description"] = parseUpgradeDescription(nextInfo);
 
       }
@@ -803,6 +801,7 @@ public class ChickletGame : MonoChicklet
         _chicklet.nextUpgradeD["available"] = false;
       }
       _chicklet.nextUpgradeD["available"] = someUpgrade; 
+      _chicklet.nextUpgradeD["progress_text"] = someUpgrade ? ( curDown + "/" + _chicklet._nextMin ) : string.Empty;
       
       _chicklet.nextUpgradeD["ready"] = someUpgrade ? curDown >= _chicklet._nextMin : false;
       
@@ -916,12 +915,12 @@ public class ChickletGame : MonoChicklet
       {
         // The cast to int overflows once the elapsed seconds times 1000 times multi goes past
         // int.MaxValue.
-        BigInteger income =  _dps * (int)((newTime - _lastCollect) * (int)(1000 * multi));
+        BigInteger income =  _dps * (int)((newTime - _lastCollect) * (int)Math.Round(1000 * multi));
         _cash["amount"] = (_cash["amount"] as BigInteger) + income / 1000;
       }
       else
       {
-        BigInteger income = _dst * (int)(1000 * multi);
+        BigInteger income = _dst * (int)Math.Round(1000 * multi);
         _cash["amount"] = (_cash["amount"] as BigInteger) + income / 1000;
       }
       Game.Me["stats"].getOrCreate("collects")["c"] = Game.Me["stats"]["collects"].getInt("c") + 1;

@@ -261,9 +261,9 @@ public class StudioJobsTests : SceneTest
 		Boot();
 		Resources.Load<GameObject>("etc/cashExplosion").GetComponent<SpriteList>().sprites = TwoSprites();
 		ChickletGame card = LiveCard(GameList());
-		// A profile upgrade's x1.5 and a promo's +0.2: the $20 stack fills at $6/s and pays $34.
+		// A profile upgrade's x1.5 and a promo's +0.1: the $20 stack fills at $6/s and pays $32 (x1.6, rounded, not x1.599).
 		Game.Me["profiles"][1]["dps_mult"] = 1.5;
-		Set(typeof(PromoManager), "_CurMult", 1.2f);
+		Set(typeof(PromoManager), "_CurMult", 1.1f);
 		Button collect = card.transform.Find("_profitButton").GetComponent<Button>();
 		Step(3);
 		Assert.False(collect.interactable);
@@ -271,7 +271,7 @@ public class StudioJobsTests : SceneTest
 		Assert.True(collect.interactable);
 
 		card.tapCollect();
-		Assert.Equal("64", Cash.getString("amount"));
+		Assert.Equal("62", Cash.getString("amount"));
 		Assert.Equal(1, Game.Me["stats"]["collects"].getInt("c"));
 		Step(0.1f);
 		Assert.False(collect.interactable);
@@ -310,6 +310,8 @@ public class StudioJobsTests : SceneTest
 		Assert.Equal("994", Cash.getString("amount"));
 		Assert.Equal("6", game.getString("dps_base"));
 		Assert.Equal("$6/sec", Text(card, "_profitProgressText"));
+		TieInDispatcher next = card.transform.Find("_nextUpgradeDispatcher").GetComponent<TieInDispatcher>();
+		Assert.Equal("2/10", next.lastDataSource.getString("progress_text"));
 
 		card.tapBuyDown();
 		Step(1);
