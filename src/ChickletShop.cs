@@ -116,7 +116,7 @@ public class ChickletShop : MonoChicklet, IDispatchInterceptor {
     /// used through reflection, so any numeric wrapper that defines it works.
     /// </summary>
     void bought() {
-        ParadigmRow row = Game.Me["currencies"][_row.getInt("currency") + "|" + _profileId];
+        ParadigmRow row = Game.Me["currencies"].getOrCreate(_row.getInt("currency"), _profileId);
         Type amountType = row["amount"].GetType();
         row["amount"] = amountType.GetMethod("op_Addition").Invoke(null, new object[] { row["amount"], _payout });
     }

@@ -246,14 +246,15 @@ public class EconomyJobsTests : SceneTest
 			Assert.Contains("You were not billed.\n\nPaymentDeclined.", Messages());
 			Assert.DoesNotContain(Server.Received, r => r.Command == "IAPProcess");
 
-			// Paid (the test's own call): the diamonds are credited and the receipt goes to the server.
+			// Paid (the test's own call): the IPO dollars, never held before, are credited and the receipt goes to the server.
+			Assert.Null(me["currencies"][2, 1]);
 			UnityPurchasing.TestPayNext = true;
-			((Action)cards[1].getObject("buy"))();
-			Assert.Equal("75", Amount(6).ToString());
+			((Action)cards[2].getObject("buy"))();
+			Assert.Equal("2469600", Amount(2).ToString());
 			Assert.True(Run(() => Server.Received.Exists(r => r.Command == "IAPProcess") && !Messages().Contains("Processing..."), 20));
 			GameServer.Request sent = Server.Received.Find(r => r.Command == "IAPProcess");
 			Assert.True(sent.SignatureOk);
-			Assert.Equal("2", sent.Fields["typeId"]);
+			Assert.Equal("3", sent.Fields["typeId"]);
 			Assert.Contains("Thank you for your purchase!", Messages());
 			Assert.DoesNotContain("Processing...", Messages());
 			Assert.Null(PlayerLoop.LastError);
