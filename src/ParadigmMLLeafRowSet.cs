@@ -44,9 +44,10 @@ public class ParadigmMLLeafRowSet : ParadigmMLLeaf
 	{
 		base.addEventListeners();
 		string rowSetName = this._data["rowSet"] as string;
-		// The event handler hooks whole-set updates, so any row change in the set reports
-		// progress.
+		// The event handler hooks whole-set updates and additions, so any row change or new row in
+		// the set reports progress.
 		this.who[rowSetName].onUpdate += new ParadigmRowSet.OnUpdateHandler(this.rowSetUpdate);
+		this.who[rowSetName].onAdd += new ParadigmRowSet.OnAddHandler(this.rowSetUpdate);
 	}
 
 	internal override void removeEventListeners()
@@ -54,6 +55,7 @@ public class ParadigmMLLeafRowSet : ParadigmMLLeaf
 		base.removeEventListeners();
 		string rowSetName = this._data["rowSet"] as string;
 		this.who[rowSetName].onUpdate -= new ParadigmRowSet.OnUpdateHandler(this.rowSetUpdate);
+		this.who[rowSetName].onAdd -= new ParadigmRowSet.OnAddHandler(this.rowSetUpdate);
 	}
 
 	private void rowSetUpdate(ParadigmRow row)

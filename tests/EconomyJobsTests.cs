@@ -373,9 +373,9 @@ public class EconomyJobsTests : SceneTest
 		Step(7);
 		Assert.Empty(Toasts());
 
-		// While a tutorial turns the toasts off, a newly met achievement (a first game) is claimed unshown.
+		// While a tutorial turns the toasts off, a newly met achievement (a first game, made) is claimed unshown.
 		AchievementChecker.ShowToast = false;
-		LiveGames(1);
+		me["games"].create(new Dictionary<string, object> { { "profile_id", 1 }, { "state", "dev" } }, 1, 1);
 		Step(0.2f);
 		Assert.Equal(1, me["achievements"][5].getInt("claimed"));
 		Assert.Empty(Toasts());
