@@ -117,17 +117,27 @@ public class OptionsJobsTests : SceneTest
 		Boot(true);
 		MonoTray tray = TrayGrid<ModalSelectLanguage>("modals/ModalSelectLanguage");
 		tray.ChickletPrefabDefault.AddComponent<ChickletLanguage>();
-		GameObject main = Game.Context;
-		ModalOptions.Make().GetComponent<ModalOptions>().tapChangeLanguage();
-		ChickletLanguage[] rows = Open<ModalSelectLanguage>().GetComponentInChildren<MonoTray>().chicklets.GetComponentsInChildren<ChickletLanguage>();
-		Assert.Equal(new[] { "en", "es" }, rows.Select(r => r.GetComponent<TieInDispatcher>().lastDataSource.getString("code")));
+		// Options, change language, the row picked: the main context is made anew.
+		Action<int> pick = i =>
+		{
+			GameObject main = Game.Context;
+			ModalOptions.Make().GetComponent<ModalOptions>().tapChangeLanguage();
+			ChickletLanguage[] rows = Open<ModalSelectLanguage>().GetComponentInChildren<MonoTray>().chicklets.GetComponentsInChildren<ChickletLanguage>();
+			Assert.Equal(new[] { "en", "es" }, rows.Select(r => r.GetComponent<TieInDispatcher>().lastDataSource.getString("code")));
+			rows[i].tapLanguage();
+			Assert.Empty(MonoModal.OpenModals);
+			Assert.True(Run(() => Game.Context != null && Game.Context != main, 10));
+			Assert.Equal("ContextMain", Game.Context.name);
+		};
 
-		rows[1].tapLanguage();
-		Assert.Empty(MonoModal.OpenModals);
-		Assert.True(Run(() => Game.Context != null && Game.Context != main, 10));
-		Assert.Equal("ContextMain", Game.Context.name);
+		pick(1);
 		Assert.Equal("Música sí", Stringuistics.Get("ModalOptions", "music_on"));
 		Assert.Equal("Acción", TypeSelect.Select("genres", 1).getString("name"));
+		// English translates no types: the type data as it was.
+		pick(0);
+		Assert.Equal("Music On", Stringuistics.Get("ModalOptions", "music_on"));
+		Assert.Equal("Action", TypeSelect.Select("genres", 1).getString("name"));
+		pick(1);
 
 		Restart();
 		Assert.Equal("Música sí", Stringuistics.Get("ModalOptions", "music_on"));

@@ -58,18 +58,30 @@ namespace Ralnorex.Paradigm {
             get { return _tables; }
         }
 
+        // The cells the last translations wrote over, with their untranslated values.
+        private Dictionary<KeyValuePair<TypeRow, string>, object> _untranslated = new Dictionary<KeyValuePair<TypeRow, string>, object>();
+
         /// <summary>
         /// Each key is a path "table.id.column" and its value the translated text, e.g.
-        /// "games.3.name"; paths to tables or rows not held are skipped.
+        /// "games.3.name"; paths to tables or rows not held are skipped. The cells of the last
+        /// translations are first put back as they were, so a language change starts from the
+        /// untranslated type data.
         /// </summary>
         public void loadStringuisticsTranslations(Dictionary<string, object> typeData) {
+            foreach (KeyValuePair<KeyValuePair<TypeRow, string>, object> cell in _untranslated)
+                cell.Key.Key[cell.Key.Value] = cell.Value;
+            _untranslated.Clear();
             foreach (KeyValuePair<string, object> pair in typeData) {
                 string[] path = pair.Key.Split('.');
                 TypeTable table = select(path[0]);
                 int id;
                 TypeRow row = (path.Length == 3 && table != null && int.TryParse(path[1], out id)) ? table[id] : null;
-                if (row != null)
+                if (row != null) {
+                    object untranslated;
+                    row.TryGetValue(path[2], out untranslated);
+                    _untranslated[new KeyValuePair<TypeRow, string>(row, path[2])] = untranslated;
                     row[path[2]] = pair.Value;
+                }
             }
         }
     }
