@@ -191,7 +191,14 @@ public class PublishingRatings
 
 
 
-        ServerRequest r = new ServerRequest("PERatingSaveStatus", callback, gets, null, true, true, ServerRequest.SendBehaviour.InQueue);
+        ServerRequest r = new ServerRequest("PERatingSaveStatus", callback ?? statusSaved, gets, null, true, true, ServerRequest.SendBehaviour.InQueue);
+    }
+
+    // The server's reply holds what it keeps for every distribution; the readers below find it in
+    // the player's users row.
+    static void statusSaved(ServerRequest r)
+    {
+        Game.Me["users"].getOrCreate(string.Empty)["rating_data"] = r.parsed["rating_data"];
     }
 
 

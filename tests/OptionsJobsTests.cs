@@ -350,14 +350,16 @@ public class OptionsJobsTests : SceneTest
 		Dictionary<string, string> status = Received("PERatingSaveStatus");
 		Assert.Equal(new[] { "GooglePlay", "1", "1" }, new[] { status["distribution"], status["status"], status["wait_time"] });
 
-		// What the server keeps comes back in users.rating_data: a Later older than a day asks again.
+		// What the server keeps comes back in users.rating_data: Later waits a day, then asks again.
 		answer = null;
-		Row("users", "")["rating_data"] = "{\"GooglePlay\":{\"status\":1,\"wait_time\":" + (ServerTime.get() - 2 * 86400) + "}}";
+		Assert.True(Run(() => Game.Me.val("rating_data") is string, 5));
+		Assert.False(PublishingRatings.getRatings());
+		ServerTime.set(ServerTime.get() + 2 * 86400);
 		Assert.True(PublishingRatings.getRatings());
 		answer(PublishingRatings.ExternalPromptResponse.Okay);
 		Assert.Equal("https://play.example/app", Application.LastOpenedURL);
 		Assert.Equal("3", Received("PERatingSaveStatus", 2)["status"]);
-		Row("users", "")["rating_data"] = "{\"GooglePlay\":{\"status\":3}}";
+		Assert.True(Run(() => Game.Me.val("rating_data").ToString().Contains("\"status\":3"), 5));
 		Assert.False(PublishingRatings.getRatings());
 		Assert.Null(PlayerLoop.LastError);
 	}
