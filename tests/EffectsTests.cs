@@ -220,6 +220,10 @@ public class EffectsTests : SceneTest
 		Step(0.3f);
 		Assert.Equal(1, played);
 		Assert.All(list.transform.Cast<Transform>(), t => Assert.Equal(new Vector3(2, 2, 2), t.localScale));
+		// Played again by its tag (its first tweens are killed by now), it calls back again.
+		PolishingSequence.PlayTag("rewards", () => played++);
+		Step(0.55f);
+		Assert.Equal(2, played);
 
 		// A leveling bar fills level by level to the new XP (levels by the games table's dps_base: 4, 40, 400 ...).
 		GameObject barObject = Make("bar");

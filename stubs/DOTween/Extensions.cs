@@ -63,7 +63,8 @@ namespace DG.Tweening
 
 	public static class TweenExtensions
 	{
-		public static float Duration(this Tween t, bool includeLoops = true) { return includeLoops ? t.Full : t.duration; }
+		// A killed tween has none: 0.
+		public static float Duration(this Tween t, bool includeLoops = true) { return t.killed ? 0 : includeLoops ? t.Full : t.duration; }
 		// How far the current loop is, 0..1, going back down on the way back of a yoyo.
 		public static float ElapsedDirectionalPercentage(this Tween t) { return t.duration > 0 ? t.local / t.duration : 1; }
 		// With complete, the tween jumps to its end and runs OnComplete first (not for infinite loops).
