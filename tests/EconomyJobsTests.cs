@@ -153,8 +153,6 @@ public class EconomyJobsTests : SceneTest
 	public void IposPayWhileAwayAndEverySecondOnThePortfolio()
 	{
 		User me = Boot();
-		// The portfolio context holds the away payer beside the payer.
-		((List<GameObject>)Get(Game.Singleton, "_contexts"))[2].AddComponent<IpoAwayPayer>();
 		List<string> states = new List<string>();
 		IpoContextButton button = Make<IpoContextButton>("shared/ipoContextButton", states);
 		Step(0.2f);

@@ -254,8 +254,10 @@ public class TutorialJobsTests : SceneTest
 		Step(0.6f);
 		Assert.Null(Panel());
 
-		// Three IPOs: the stage teaser alerts, then its ready button tells of what comes.
+		// Three IPOs, on the portfolio: the stage teaser alerts, then its ready button tells of what comes;
+		// the portfolio's music plays again after each.
 		for (int type = 2; type <= 3; type++) Game.Me["ipos"].getOrCreate(1, type)["dps"] = "1";
+		Game.Singleton.toContext("ContextPortfolio");
 		ChickletStageTeaser teaser = Helpers.create("chicklets/chickletStageTeaser").GetComponent<ChickletStageTeaser>();
 		Button teaserAlert = teaser.transform.Find("StateAlert/background/buttonAlert").GetComponent<Image>().GetComponent<Button>();
 		teaserAlert.onClick.AddListener(teaser.tapAlert);
@@ -275,6 +277,7 @@ public class TutorialJobsTests : SceneTest
 		Step(0.6f);
 		Assert.Null(Panel());
 		Assert.True(AchievementChecker.ShowToast);
+		Assert.Equal("portfolio", MusicPlayer.Singleton.GetComponent<AudioSource>().clip.name);
 		Assert.Null(PlayerLoop.LastError);
 	}
 

@@ -13,7 +13,7 @@ public static partial class Scene
 	/// Builds the main camera, the event system, "Canvas" (CanvasScaler, CanvasManager), the music player, and
 	/// "Game" with its context prefabs:
 	/// 0 ContextMain (PromoManager, MusicPlayList), 1 the reset context (ResetDataModule), 2 ContextPortfolio
-	/// (IpoPayer). Game.Start, and with it the boot, runs on the next PlayerLoop.Step.
+	/// (IpoPayer, IpoAwayPayer, MusicPlayList). Game.Start, and with it the boot, runs on the next PlayerLoop.Step.
 	/// </summary>
 	public static Game Build()
 	{
@@ -31,16 +31,11 @@ public static partial class Scene
 		music.AddComponent<MusicPlayer>().masterMusicMixer = new AudioMixer();
 		music.SetActive(true);
 
-		GameObject main = Context("ContextMain", typeof(PromoManager), typeof(MusicPlayList));
-		MusicPlayList.MusicTrack track = new MusicPlayList.MusicTrack();
-		Set(track, "_clip", Resources.Load<AudioClip>("music/main"));
-		((List<MusicPlayList.MusicTrack>)Get(main.GetComponent<MusicPlayList>(), "_tracks")).Add(track);
-
 		Game game = new GameObject("Game").AddComponent<Game>();
 		List<GameObject> contexts = (List<GameObject>)Get(game, "_contexts");
-		contexts.Add(main);
+		contexts.Add(Playlist(Context("ContextMain", typeof(PromoManager)), "main"));
 		contexts.Add(Context("ContextReset", typeof(ResetDataModule)));
-		contexts.Add(Context("ContextPortfolio", typeof(IpoPayer)));
+		contexts.Add(Playlist(Context("ContextPortfolio", typeof(IpoPayer), typeof(IpoAwayPayer)), "portfolio"));
 		Set(game, "_initialContext", 0);
 		return game;
 	}
@@ -51,6 +46,15 @@ public static partial class Scene
 		GameObject prefab = Resources.Load<GameObject>("contexts/" + name);
 		foreach (Type t in components) prefab.AddComponent(t);
 		return prefab;
+	}
+
+	// The context's playlist (MusicPlayList) with its one track, music/<clip>.
+	static GameObject Playlist(GameObject context, string clip)
+	{
+		MusicPlayList.MusicTrack track = new MusicPlayList.MusicTrack();
+		Set(track, "_clip", Resources.Load<AudioClip>("music/" + clip));
+		((List<MusicPlayList.MusicTrack>)Get(context.AddComponent<MusicPlayList>(), "_tracks")).Add(track);
+		return context;
 	}
 
 	/// <summary>
