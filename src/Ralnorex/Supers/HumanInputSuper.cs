@@ -44,16 +44,17 @@ namespace Ralnorex.Supers
 
 		void update()
 		{
-			// While the pointer is over UI the whole frame is skipped, including the finger
-			// bookkeeping in beforeUpdate.
-			if (_blockByUi && EventSystem.current.IsPointerOverGameObject())
+			// The state is held so that the removals its beforeUpdate queued are done by its own
+			// afterUpdate, even when its update switches state.
+			StateHumanInput state = _state as StateHumanInput;
+			state.beforeUpdate();
+			// While the pointer is over UI only the state's update is skipped; the touch
+			// bookkeeping still runs, so fingers beginning or ending over UI are tracked.
+			if (!_blockByUi || !EventSystem.current.IsPointerOverGameObject())
 			{
-				return;
+				state.update();
 			}
-
-			(_state as StateHumanInput).beforeUpdate();
-			(_state as StateHumanInput).update();
-			(_state as StateHumanInput).afterUpdate();
+			state.afterUpdate();
 		}
 
 		public override void dispose()
@@ -122,6 +123,12 @@ namespace Ralnorex.Supers
 					
 					_toRemove = null;
 				}
+
+				// A released button ends the mouse touch; the next press makes a new one.
+				if (humanInputSuper.mouseMode && touchCount == 0)
+				{
+					_mouseTouch = null;
+				}
 			}
 			
 			protected TouchWrapper getTouch(int i)
@@ -129,7 +136,8 @@ namespace Ralnorex.Supers
 				if (humanInputSuper.mouseMode)
 				{
 					// Creates the mouse touch only while the button is held and was not released
-					// this frame. After that the same instance is returned on every call.
+					// this frame. After that the same instance is returned until afterUpdate of the
+					// frame the button is released.
 					if (_mouseTouch == null &&
 					    touchCount > 0 &&
 					    !Input.GetMouseButtonUp(0))
