@@ -37,7 +37,10 @@ namespace Ralnorex.Utils {
 		private void addPoint(Vector3 point){
 			Ray ray = Camera.main.ScreenPointToRay (point);
 			RaycastHit hit;
-			Physics.Raycast (ray, out hit, 10000, _controlLayerMask);
+			// A miss has no hit point, so the last point is kept and the object does not move.
+			if (!Physics.Raycast (ray, out hit, 10000, _controlLayerMask) && _points.Count > 0) {
+				hit.point = _points [_points.Count - 1];
+			}
 			_points.Add (hit.point);
 			_secondLastTime = _lastTime;
 			_lastTime = DateTime.Now;
@@ -52,6 +55,10 @@ namespace Ralnorex.Utils {
 			}
 			TimeSpan timeDiff = _lastTime - _secondLastTime;
 			double ms = timeDiff.TotalMilliseconds;
+			// Points recorded within one clock tick give no speed to go on.
+			if (ms <= 0) {
+				return;
+			}
 
 			// Scales the last move to a per-frame speed: a 2-unit step over 30 ms gives 1 unit per
 			// frame.
