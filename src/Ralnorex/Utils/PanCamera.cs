@@ -20,14 +20,16 @@ namespace Ralnorex.Utils {
 			Vector2 p = _positions [_positions.Count - 1];
 			Vector2 l = _positions [_positions.Count - 2];
 			RaycastHit h;
-			// A missed raycast leaves the hit point at zero, so the camera can jump.
-			Physics.Raycast (Camera.main.ScreenPointToRay (l), out h, 10000, _controlLayerMask);
+			// A missed raycast leaves the hit point at zero, so the camera moves only when both hit.
+			bool hit = Physics.Raycast (Camera.main.ScreenPointToRay (l), out h, 10000, _controlLayerMask);
 			Vector3 pp = h.point;
-			Physics.Raycast (Camera.main.ScreenPointToRay (p), out h, 10000, _controlLayerMask);
+			hit &= Physics.Raycast (Camera.main.ScreenPointToRay (p), out h, 10000, _controlLayerMask);
 			Vector3 pe = h.point;
 			// The difference of the previous and current world hits is applied as the camera
 			// translation.
-			Camera.main.transform.Translate (pp - pe, Space.World);
+			if (hit) {
+				Camera.main.transform.Translate (pp - pe, Space.World);
+			}
 		}
 	}
 }
