@@ -111,8 +111,9 @@ public class CanvasManager : MonoBehaviour
 
     public static float LayerScale(Layer layer)
     {
-        // Inverse of the layer's x scale; a layer scaled by 0.5 gives 2.
-        return 1.0f / GetLayer(layer).transform.localScale.x;
+        // Inverse of the layer's x scale; a layer scaled by 0.5 gives 2. Read from the layer
+        // itself, not its container, and without switching it on.
+        return 1.0f / SINGLETON._layers[layer].localScale.x;
     }
 
     public static Transform GetLayerOf(GameObject g)
@@ -281,9 +282,13 @@ public class CanvasManager : MonoBehaviour
             if (_worldSpace == 0)
             {
                 GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
-                // Clears layer 5 again; the canvas keeps its worldCamera, which overlay mode
-                // ignores.
-                Camera.main.cullingMask = Camera.main.cullingMask & ~(1 << 5);
+                // Clears layer 5 again once the bottom layer, which every WorldSpaceOn takes, is
+                // back in overlay, so no layer still renders through the camera; the canvas keeps
+                // its worldCamera, which overlay mode ignores.
+                if (SINGLETON._layers[Layer.ContextOverlay].GetComponent<CanvasLayer>()._worldSpace == 0)
+                {
+                    Camera.main.cullingMask = Camera.main.cullingMask & ~(1 << 5);
+                }
             }
         }
     }

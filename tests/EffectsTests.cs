@@ -144,6 +144,14 @@ public class EffectsTests : SceneTest
 		Assert.Null(GameObject.Find("sharedBurst(Clone)"));
 		Assert.Equal(0, top.Cast<Transform>().Count(t => t.name == "sharedScreenDarken(Clone)"));
 		Assert.Equal(RenderMode.ScreenSpaceOverlay, topCanvas.renderMode);
+		// The camera keeps drawing the UI layer while lower layers still render through it.
+		CanvasManager.WorldSpaceOn(CanvasManager.Layer.UI);
+		SharedBurst.Make("Again!");
+		Step(5);
+		Assert.Null(GameObject.Find("sharedBurst(Clone)"));
+		Assert.NotEqual(0, Camera.main.cullingMask & 1 << 5);
+		CanvasManager.WorldSpaceOff(CanvasManager.Layer.UI);
+		Assert.Equal(0, Camera.main.cullingMask & 1 << 5);
 
 		// A dropped line of code pops out and flies to the lines-of-code counter.
 		GameObject counter = Make("linesOfCode", 50, -300);
@@ -322,6 +330,13 @@ public class EffectsTests : SceneTest
 		Assert.Equal(new Color(1, 0, 0, 1), image.color);
 		SkinnerComponent.apply(skin, "skins/title");
 		Assert.Equal(new Color(1, 0, 0, 1), image.color);
+
+		// With a width-limited middle column, a layer's scale is the layer's own, read without showing it.
+		CanvasManager wide = Rig<CanvasManager>("maxWidth", 750f);
+		Transform modal = (Transform)((IDictionary)Get(wide, "_layers"))[CanvasManager.Layer.Modal];
+		modal.localScale = new Vector3(0.5f, 0.5f, 1);
+		Assert.Equal(2, CanvasManager.LayerScale(CanvasManager.Layer.Modal));
+		Assert.False(modal.gameObject.activeSelf);
 		Assert.Null(PlayerLoop.LastError);
 	}
 }
