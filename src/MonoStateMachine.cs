@@ -85,6 +85,8 @@ public class MonoStateMachine:MonoBehaviour
         protected void swapChildStates(){
             var transitionType=_machine._stateTransition;
             foreach(var g in _machine._stateObjects){
+                // A missing state object was reported in Awake; it has nothing to show or hide.
+                if(g==null) continue;
                 var match=g.name==GetType().Name;
                 if(match){
                     if(transitionType==StateTransition.Active){
@@ -137,6 +139,7 @@ public class MonoStateMachine:MonoBehaviour
             foreach(var g in _stateObjects){
                 if(g==null){
                     Debug.LogError(gameObject.transform.parent.name+"."+gameObject.name+" HAS A MISSING STATE!");
+                    continue;
                 }
                 g.SetActive(false);
             }
