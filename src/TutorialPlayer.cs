@@ -28,13 +28,14 @@ public class TutorialPlayer : MonoBehaviour {
 
 	/// <summary>
 	/// The do-not-play condition is set up first so an already met condition marks the tutorial
-	/// seen before the play-once check below skips it.
+	/// seen and skips it, as a condition met later does.
 	/// </summary>
 	void Start () {
 		if (_doNotPlayOnML != string.Empty) {
 			_doNotPML = ParadigmML.Make (_doNotPlayOnML);
 			if (_doNotPML.canAfford<float>()) {
 				flagSeen ();
+				return;
 			} else {
 				_doNotPML.activateEvents();
 				_doNotPML.onProgress += doNotPMLProgress;
