@@ -44,7 +44,7 @@ public class TutorialBlock : MonoBehaviour, IPointerClickHandler, IPointerEnterH
   }
 
   /// <summary>
-  /// Drag, down and up are all gated on allowDown; allowDrag and allowUp are not read by these
+  /// Drag and down are gated on allowDown and up on allowUp; allowDrag is not read by these
   /// handlers.
   /// </summary>
   public void OnDrag(PointerEventData eventData) {
@@ -87,7 +87,7 @@ public class TutorialBlock : MonoBehaviour, IPointerClickHandler, IPointerEnterH
 
   public void OnPointerUp(PointerEventData eventData)
   {
-    if(allowDown && isOnTarget(eventData)) {
+    if(allowUp && isOnTarget(eventData)) {
       _target.SendMessage("OnPointerUp", eventData);
     }
   }
