@@ -41,10 +41,10 @@ public class AspectRatio{
 	}
 	
 	/// <summary>
-	/// The hash is per instance, so equal ratios can hash differently in hashed collections.
+	/// Built from width and height, as Equals compares, so equal ratios hash alike.
 	/// </summary>
 	public override int GetHashCode ()
 	{
-		return base.GetHashCode ();
+		return width * 31 + height;
 	}
 }
