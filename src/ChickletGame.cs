@@ -738,8 +738,8 @@ public class ChickletGame : MonoChicklet
     /// <summary>
     /// This refreshes every cached value and widget from the row. The upgrade tier lookup runs only
     /// when _checkUpgrade is set, which happens at construction and after buying an upgrade, and
-    /// the flag is cleared here. On other refreshes, "available", "ready", "progress" and "progress_text"
-    /// reuse the stored _curMin and _nextMin.
+    /// the flag is cleared here. On other refreshes, "available" keeps the last lookup's answer, and
+    /// "ready", "progress" and "progress_text" reuse the stored _curMin and _nextMin.
     /// </summary>
     public void updateCache(bool fromVersionUp = false)
     {
@@ -755,7 +755,7 @@ public class ChickletGame : MonoChicklet
 
       _versionCost.setFuncLevel(curDown);
 
-      bool someUpgrade = setUpgradeBtn;
+      bool someUpgrade = setUpgradeBtn && (_chicklet._checkUpgrade || (bool)_chicklet.nextUpgradeD["available"]);
       if (setUpgradeBtn && _chicklet._checkUpgrade)
       {
         _nextUpgradeCost.setFuncLevel(curUp + 1);
@@ -793,7 +793,7 @@ public class ChickletGame : MonoChicklet
         _chicklet._nextMin = nextRow != null ? nextRow.getInt("min_version") : 0;
         _chicklet.nextUpgradeD["next_min_version"] = _chicklet._nextMin;
 
-        _chicklet.nextUpgradeD["upgrade_description"] = parseUpgradeDescription(nextInfo);
+        _chicklet.nextUpgradeD["upgrade_description"] = nextInfo != null ? parseUpgradeDescription(nextInfo) : string.Empty;
 
       }
       else

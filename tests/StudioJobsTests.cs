@@ -352,12 +352,17 @@ public class StudioJobsTests : SceneTest
 		Yes(Open<ModalConfirm>());
 		Assert.NotNull(Open<ModalShop>());
 
-		// At the cap (3) none is offered any more, also after a version up.
+		// At the last tier (the cap raised to 4 finds no 4th) and at the cap (3) none is offered any more, also after a version up.
 		Cash["amount"] = 5100;
 		card.tapBuyUpgrade();
+		TypeRow cap = TypeSelect.Select("settings").where("name", "game_upgrade_cap").first;
+		cap["value"] = 4;
 		card.tapBuyUpgrade();
 		Assert.Equal(3, game.getInt("upgrade"));
 		Assert.False((bool)next.lastDataSource.getObject("available"));
+		card.tapVersion();
+		Assert.False((bool)next.lastDataSource.getObject("available"));
+		cap["value"] = 3;
 		card.tapVersion();
 		Assert.False((bool)next.lastDataSource.getObject("available"));
 		Assert.Null(PlayerLoop.LastError);
