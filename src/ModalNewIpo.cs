@@ -81,7 +81,7 @@ public class ModalNewIpo : MonoModal {
 
 		BigInteger a = new BigInteger();
 
-		ParadigmRowSet games = Game.Me["games"];
+		ParadigmRowSet games = Game.Me["games"].where("profile_id","=",_profileId);
 		foreach( ParadigmRow g in games )
 		{
 			// dps_mult is applied in fixed point with 3 decimals: base 2000 with mult 1.5 adds
@@ -104,7 +104,7 @@ public class ModalNewIpo : MonoModal {
 		d["upgrade_count"] = 0;
 		d["company_name"] = _companyName.text;
 		d["company_symbol"] = _symbol.text;
-		d["games"] = Game.Me["games"].count;
+		d["games"] = games.count;
 		d["show_hierarchy"] = 1;
 		d["last_collect"] = ServerTime.get();
 

@@ -119,8 +119,10 @@ public class EconomyJobsTests : SceneTest
 	public void NewIpoRollsTheGamesIntoAnIpoAndOpensThePortfolio()
 	{
 		User me = Boot();
-		// 3 games of 1234567 dps: 3703701 in all, 7 digits, so the IPO earns 7^3 = 343 a second.
+		// 3 games of 1234567 dps: 3703701 in all, 7 digits, so the IPO earns 7^3 = 343 a second. Another
+		// profile's game counts for nothing and stays.
 		LiveGames(3, "1234567");
+		me["games"].create(new Dictionary<string, object> { { "profile_id", 2 }, { "dps_base", "99999999" }, { "dps_mult", 1.0f } }, 2, 1);
 		me["currencies"][1, 1]["amount"] = "99999";
 		Transform cards = GameList(3);
 
@@ -136,7 +138,7 @@ public class EconomyJobsTests : SceneTest
 		Assert.Equal(1, ipo.getInt("upgrade"));
 		Assert.Equal(3, ipo.getInt("games"));
 		Assert.Equal(company, ipo.getString("company_name"));
-		Assert.Equal(0, me["games"].count);
+		Assert.Equal(1, me["games"].count);
 		Assert.Equal(1, me["profiles"][1].getInt("max_games"));
 		Assert.Equal("130", Amount(1).ToString());
 		Assert.Equal("10000", Amount(2).ToString());
