@@ -88,8 +88,36 @@ public class ChickletIpo : MonoChicklet, IDispatchInterceptor {
             // changes a field.
             var effects = Json.Deserialize(Select("ipo_upgrades", _upgradeId).getString("apply")) as List<object>;
             
-            // Count, next upgrade and game bonus are all advanced inside this loop, so an upgrade
-            // with several effects advances them once per effect.
+            ParadigmRow thisIpo = Game.Me["ipos"][_profileId, _ipoId];
+
+
+            _upgradeCount++;
+            thisIpo["upgrade_count"] = _upgradeCount;
+
+            // Adds 6% to 30% of the current games, at least 1; for example 50 games with a
+            // roll of 0.1 gives 5 more.
+            var d = Math.Max(1, Convert.ToInt64(thisIpo.get<long>("games") * UnityEngine.Random.Range(0.06f, 0.3f)));
+            thisIpo["games"] = thisIpo.get<long>("games") + d;
+
+            // Shown before the reroll, while the row still names the upgrade just bought.
+            SharedDiamonds.Make(thisIpo, Stringuistics.Get("ChickletIpo", "game_up", Helpers.NumberToHuman(d.ToString(), Helpers.NumberToHumanFormat.Standard, 60, 3).ToUpper()));
+
+            int nextUpgradeId;
+            // Rerolls until the pick differs from the upgrade just bought, so the same upgrade
+            // never comes up twice in a row; this needs at least two upgrade rows or it never
+            // ends.
+            do {
+                nextUpgradeId = UnityEngine.Random.Range(0, Select("ipo_upgrades").count);
+            }
+            while (nextUpgradeId + 1 == thisIpo.getInt("upgrade"));
+            
+            // Random.Range's int form excludes the upper bound, so the pick is 0-based; adding
+            // one gives a row id from 1 to count.
+            _upgradeId = nextUpgradeId + 1;
+            thisIpo["upgrade"] = _upgradeId;
+
+            // The count, games and next upgrade above advance once per purchase; each effect of
+            // the upgrade bought is applied once here.
             for (int i = 0; i < effects.Count; i++) {
 
                 var effect = effects[i] as List<object>;
@@ -98,35 +126,6 @@ public class ChickletIpo : MonoChicklet, IDispatchInterceptor {
                 string mode = effect[2].ToString();
                 float value = Convert.ToSingle(effect[3]);
                 
-                ParadigmRow thisIpo = Game.Me["ipos"][_profileId, _ipoId];
-
-
-                _upgradeCount++;
-                thisIpo["upgrade_count"] = _upgradeCount;
-
-                // Adds 6% to 30% of the current games, at least 1; for example 50 games with a
-                // roll of 0.1 gives 5 more.
-                var d = Math.Max(1, Convert.ToInt64(thisIpo.get<long>("games") * UnityEngine.Random.Range(0.06f, 0.3f)));
-                thisIpo["games"] = thisIpo.get<long>("games") + d;
-
-                // Shown before the reroll, while the row still names the upgrade just bought.
-                SharedDiamonds.Make(thisIpo, Stringuistics.Get("ChickletIpo", "game_up", Helpers.NumberToHuman(d.ToString(), Helpers.NumberToHumanFormat.Standard, 60, 3).ToUpper()));
-
-                int nextUpgradeId;
-                // Rerolls until the pick differs from the upgrade just bought, so the same upgrade
-                // never comes up twice in a row; this needs at least two upgrade rows or it never
-                // ends.
-                do {
-                    nextUpgradeId = UnityEngine.Random.Range(0, Select("ipo_upgrades").count);
-                }
-                while (nextUpgradeId + 1 == thisIpo.getInt("upgrade"));
-                
-                // Random.Range's int form excludes the upper bound, so the pick is 0-based; adding
-                // one gives a row id from 1 to count.
-                _upgradeId = nextUpgradeId + 1;
-                thisIpo["upgrade"] = _upgradeId;
-
-
                 if (mode == "*") {
                     var target = thisIpo[field];
                     Type t = target.GetType();
@@ -145,12 +144,12 @@ public class ChickletIpo : MonoChicklet, IDispatchInterceptor {
                         thisIpo[field] = Convert.ToDouble(target) * value;
                     }
                 }
-
-                // Redispatch before updateUpgrade so the panel shows the new count and games
-                // before the next cost is built.
-                GetComponent<TieInDispatcher>().redispatch();
-                updateUpgrade();
             }
+
+            // Redispatch before updateUpgrade so the panel shows the new count and games
+            // before the next cost is built.
+            GetComponent<TieInDispatcher>().redispatch();
+            updateUpgrade();
         }
         else {
             ResolveCurrency rc = new ResolveCurrency(_nextUpgradeCost, tapUpgrade);
@@ -168,6 +167,8 @@ public class ChickletIpo : MonoChicklet, IDispatchInterceptor {
         d["name"] = u.getString("name");
         d["impact"] = u.getString("impact");
         d["ability_description"] = parseUpgradeDescription(u);
+        // The cost built before stops listening, so only the one shown drives the button.
+        if (_nextUpgradeCost != null) _nextUpgradeCost.dispose();
         _nextUpgradeCost = CostML<BigInteger>.Make(Select("ipos", _ipoId).getString("upgrade_cost"), _upgradeCount + 1, profileId: _profileId);
         updateUpgradeButton(_nextUpgradeCost);
         _nextUpgradeCost.activateEvents();

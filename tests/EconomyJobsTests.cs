@@ -193,11 +193,14 @@ public class EconomyJobsTests : SceneTest
 		Assert.Equal("Ad Blitz", next.getString("name"));
 		Assert.Equal("Income x2", next.getString("ability_description"));
 
-		// Upgrade 1 (ipos[1].upgrade_cost at level 1: 5000 IPO dollars) doubles the income, adds a game
-		// and rerolls the next upgrade; the pop-up names the upgrade bought.
+		// Upgrade 1 (ipos[1].upgrade_cost at level 1: 5000 IPO dollars), here with a second effect x1.5,
+		// multiplies the income by both, adds a game and rerolls the next upgrade, each once; the pop-up
+		// names the upgrade bought.
+		TypeSelect.Select("ipo_upgrades", 1)["apply"] = "[[\"ipo\",\"dps\",\"*\",2],[\"ipo\",\"dps\",\"*\",1.5]]";
+		int listeners = ((Delegate)Get(me["currencies"][2, 1], "onUpdate")).GetInvocationList().Length;
 		card.tapUpgrade();
 		Assert.Equal("99995000", Amount(2).ToString());
-		Assert.Equal("686", ipo.getString("dps"));
+		Assert.Equal("1029", ipo.getString("dps"));
 		Assert.Equal(1, ipo.getInt("upgrade_count"));
 		Assert.Equal(4, ipo.getInt("games"));
 		SharedDiamonds pop = UnityEngine.Object.FindObjectOfType<SharedDiamonds>();
@@ -213,6 +216,8 @@ public class EconomyJobsTests : SceneTest
 			Assert.Equal(i, ipo.getInt("upgrade_count"));
 		}
 		Assert.Equal("94885000", Amount(2).ToString());
+		// Only the next upgrade's cost listens to the IPO dollars.
+		Assert.Equal(listeners, ((Delegate)Get(me["currencies"][2, 1], "onUpdate")).GetInvocationList().Length);
 		Assert.Null(PlayerLoop.LastError);
 	}
 
