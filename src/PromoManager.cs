@@ -138,7 +138,6 @@ public class PromoManager : MonoStateMachine
     {
         public override void enter()
         {
-            if (PromoManager.OnUpdate != null) PromoManager.OnUpdate();
             // Adds 0.05, 0.10 or 0.15, but never more than the room left below _MaxMult: with
             // CurMult 1.9 and max 2.0 it adds at most 0.1.
             _NextMultIncr = UnityEngine.Random.Range(1, 4) * .05f;
@@ -153,6 +152,8 @@ public class PromoManager : MonoStateMachine
             // Total × setting 18 × a random 10–15, then / 10, gives 1.0–1.5× the base: 100 × 2 ×
             // 12 / 10 = 240.
             _NextPayout = _NextPayout * (BigInteger)Helpers.settingInt(18) * (BigInteger)UnityEngine.Random.Range(10, 16) / (BigInteger)10;
+            // Listeners are told once the offer's increment and payout are set.
+            if (PromoManager.OnUpdate != null) PromoManager.OnUpdate();
         }
     }
 

@@ -287,6 +287,8 @@ public class EconomyJobsTests : SceneTest
 		Step(1);
 		Assert.Equal("StateEmpty", Last(pig));
 		BigInteger cash = Amount(1);
+		BigInteger told = null;
+		PromoManager.OnUpdate += () => { if (PromoManager.AwaitingPromo) told = PromoManager.NextPayout; };
 		try
 		{
 			// After the wait of setting 16 (300 s) the pig is excited; no ad is ready, so accepting pays at once:
@@ -299,6 +301,8 @@ public class EconomyJobsTests : SceneTest
 			Assert.Equal("We want your games in our campaign. Deal?", promo.GetComponent<TieInDispatcher>().lastDataSource.getString("description"));
 			BigInteger payout = PromoManager.NextPayout;
 			float incr = PromoManager.NextMultIncr;
+			// Listeners told of the offer see its payout.
+			Assert.Equal(payout.ToString(), "" + told);
 			Assert.InRange(int.Parse(payout.ToString()), 120000, 180000);
 			Assert.InRange(incr, 0.04f, 0.16f);
 			promo.tapAccept();
