@@ -23,6 +23,7 @@ public class ChickletStudio : MonoChicklet {
     /// rounds the build time up to whole seconds.
     /// </summary>
     void onDispatch(TieIn.DataSource dataSource) {
+        _profileId = GetComponentInParent<ModalNewGame>().profile;
         int count = Game.Me["games"].where("profile", Ralnorex.Paradigm.ParadigmRowSet.Operator.Equals, GetComponentInParent<ModalNewGame>().profile).count + 1;
         int time = Mathf.CeilToInt(Functions.run(dataSource.getString("time_func"), count));
         BigInteger cost = CostML<BigInteger>.Make(dataSource.getString("cost_func"), count, profileId: _profileId).getTokenCasted<CostMLCurrency<BigInteger>>(0).amount;
