@@ -237,7 +237,7 @@ public class ChickletGame : MonoChicklet
       {
         Debug.Log("COULD NOT PARSE: " + upgradeRow.id);
       }
-      for (int i = 0; i < p.Count; i++)
+      for (int i = 0; p != null && i < p.Count; i++)
       {
         List<object> entry = p[i] as List<object>;
         string type = entry[0].ToString();
@@ -858,7 +858,8 @@ public class ChickletGame : MonoChicklet
         _chicklet._versionUpgradeButton.interactable = false;
       }
       
-      if (_row.getInt("show_hierarchy") == 0)
+      // Hides the upgrade section only while it shows, so the view chosen stays.
+      if (_row.getInt("show_hierarchy") == 0 && _chicklet._upgradeSection.activeInHierarchy)
       {
         _chicklet.tapToggleView();
       }
