@@ -99,6 +99,7 @@ public class SharedPig : MonoStateMachine
         Color[] colorSet2 = new Color[] { new Color(245/255f, 1f, 97/255f), new Color(1f, 236/255f, 99/255f) };
         Color[] colorSet3 = new Color[] { new Color(1f, 206/255f, 79/255f), new Color(1f, 149/255f, 66/255f) };
         Color[] colorSet4 = new Color[] { new Color(1f, 66/255f, 66/255f), new Color(219/255f, 0f, 0f) };
+        Tween _tween;
         
         // ~~~~~~~~
         // StateBonus    
@@ -118,30 +119,35 @@ public class SharedPig : MonoStateMachine
             if (PromoManager.CurMult >= 1.75f)
             {
                 mult.color = colorSet4[0];
-                // The infinite yoyo tween is not killed here, so re-entering this state starts
-                // another one on the same text.
-                mult.DOColor(colorSet4[1], .8f).SetLoops(-1, LoopType.Yoyo);
+                // The infinite yoyo tween is killed when the state exits, re-entering included.
+                _tween = mult.DOColor(colorSet4[1], .8f).SetLoops(-1, LoopType.Yoyo);
             }
             
             else if (PromoManager.CurMult >= 1.5f)
             {
                 mult.color = colorSet3[0];
-                mult.DOColor(colorSet3[1], .8f).SetLoops(-1, LoopType.Yoyo);
+                _tween = mult.DOColor(colorSet3[1], .8f).SetLoops(-1, LoopType.Yoyo);
             }
             
             else if (PromoManager.CurMult >= 1.25f)
             {
                 mult.color = colorSet2[0];
-                mult.DOColor(colorSet2[1], .8f).SetLoops(-1, LoopType.Yoyo);
+                _tween = mult.DOColor(colorSet2[1], .8f).SetLoops(-1, LoopType.Yoyo);
             }
             
             else
             {
                 mult.color = colorSet1[0];
-                mult.DOColor(colorSet1[1], .8f).SetLoops(-1, LoopType.Yoyo);
+                _tween = mult.DOColor(colorSet1[1], .8f).SetLoops(-1, LoopType.Yoyo);
             }
             
             
+        }
+
+        public override void exit ()
+        {
+            _tween.Kill();
+            base.exit ();
         }
     }
     
