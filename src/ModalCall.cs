@@ -57,10 +57,10 @@ public class ModalCall : MonoModal {
     }
 
     /// <summary>
-    /// Pays the reward then closes, so each modal pays only once unless accept is tapped again
-    /// before it closes.
+    /// Hides the accept button, pays the reward, then closes, so each modal pays only once.
     /// </summary>
     public void tapAccept() {
+        _button.SetActive(false);
         _payout.pay();
         SoundPlayer.PlaySound("coinDrop");
         close();
