@@ -163,19 +163,19 @@ public class SoundPlayer
 
                 // Voices are placed through their holder object; with no position they play 2D at
                 // the origin.
-                audio.transform.parent.transform.position = position ?? Vector3.zero;
+                audio.transform.position = position ?? Vector3.zero;
                 audio.spatialBlend = (position == null ? 0.0f : 1.0f);
                 audio.volume = volume;
                 audio.clip = _clip;
                 audio.pitch = pitch;
                 _playingAudioList.Add(audio);
                 audio.Play();
-                // The voice returns to the pool after the unscaled clip length, regardless of
-                // pitch.
+                // The voice returns to the pool once the clip has played at its pitch, e.g. a 2
+                // second clip at pitch 0.5 after 4 seconds.
                 Game.Singleton.DelayedCallback(() =>
                 {
                     returnAudioSource(audio);
-                }, _clip.length);
+                }, _clip.length * (1.0f / pitch));
             }
             return audio;
         }

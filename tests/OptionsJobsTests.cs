@@ -236,6 +236,15 @@ public class OptionsJobsTests : SceneTest
 		Assert.All(pool.GetComponentsInChildren<AudioSource>(), s => Assert.True(s.isPlaying && s.clip == pop));
 		Step(1.2f);
 		Assert.All(pool.GetComponentsInChildren<AudioSource>(), s => Assert.False(s.isPlaying));
+		// Each voice sits where it is played, and a slowed one plays its clip to the end.
+		SoundPlayer.PlaySound(pop, new Vector3(10, 0), pitchMin: 0.5f, pitchMax: 0.5f);
+		SoundPlayer.PlaySound(pop, new Vector3(-10, 0), pitchMin: 0.5f, pitchMax: 0.5f);
+		AudioSource[] slow = pool.GetComponentsInChildren<AudioSource>().Where(s => s.isPlaying).ToArray();
+		Assert.Equal(new[] { 10f, -10f }, slow.Select(s => s.transform.position.x).OrderByDescending(x => x));
+		Step(1.5f);
+		Assert.All(slow, s => Assert.True(s.isPlaying));
+		Step(0.6f);
+		Assert.All(slow, s => Assert.False(s.isPlaying));
 		Game.Singleton.toContext(0);
 		Step(0.1f);
 		Assert.True(pool == null);
