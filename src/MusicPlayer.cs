@@ -90,7 +90,7 @@ public class MusicPlayer : MonoBehaviour
 	{
 		get
 		{
-			return this._audioSource.clip != null;
+			return this._audioSource.isPlaying;
 		}
 	}
 
@@ -143,9 +143,9 @@ public class MusicPlayer : MonoBehaviour
 		}
 		if (this._currentPlaylist.trackCount > 1)
 		{
-			// The wait scales by 2 - pitch: at pitch 1.2 a 100 s clip is timed at 80 s.
+			// The wait divides by the pitch: at pitch 1.25 a 100 s clip is timed at 80 s.
 			// Single-track lists rely on the source itself and get no timer.
-			float num = 1f - this._currentPlaylist[this._currentTrack].pitchPercent + 1f;
+			float num = 1f / this._currentPlaylist[this._currentTrack].pitchPercent;
 			if (this._playNextTrackCoroutine != null)
 			{
 				base.StopCoroutine(this._playNextTrackCoroutine);

@@ -219,6 +219,7 @@ public class OptionsJobsTests : SceneTest
 		Assert.Same(a, music.clip);
 		Assert.True(music.isPlaying);
 		MusicPlayer.MusicMute = true;
+		Assert.False(MusicPlayer.Singleton.isPlaying);
 		Step(1);
 		MusicPlayer.MusicMute = false;
 		Step(11);
