@@ -136,8 +136,8 @@ public class PolishingSequence : MonoBehaviour, ICanvasElement
 			prepareFor(_targetGameObject);
 	}
 	/// <summary>
-	/// Each call adds new tweens to _tweens without removing old ones, so repeated plays accumulate
-	/// tweens that stop, kill and rewind all act on.
+	/// Each call adds new tweens to _tweens; play kills and drops those of an earlier play first,
+	/// so stop, kill and rewind act on the last play's tweens.
 	/// </summary>
 	public void prepareFor(GameObject target)
 	{
@@ -188,6 +188,8 @@ public class PolishingSequence : MonoBehaviour, ICanvasElement
 	{
 		Tween longestDuration = null;
 		// Tweens are rendered fresh on every play so they start from the target's current state.
+		kill();
+		_tweens.Clear();
 		prepare();
 		foreach(var t in _tweens)
 		{

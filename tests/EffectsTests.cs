@@ -232,6 +232,15 @@ public class EffectsTests : SceneTest
 		PolishingSequence.PlayTag("rewards", () => played++);
 		Step(0.55f);
 		Assert.Equal(2, played);
+		// Stopped halfway and played again, it runs afresh and calls back when that run ends.
+		PolishingSequence.PlayTag("rewards", () => played++);
+		Step(0.25f);
+		PolishingSequence.StopTag("rewards");
+		PolishingSequence.PlayTag("rewards", () => played++);
+		Step(0.3f);
+		Assert.Equal(2, played);
+		Step(0.25f);
+		Assert.Equal(3, played);
 
 		// A leveling bar fills level by level to the new XP (levels by the games table's dps_base: 4, 40, 400 ...).
 		GameObject barObject = Make("bar");
