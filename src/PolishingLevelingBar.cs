@@ -53,6 +53,12 @@ public class PolishingLevelingBar : MonoBehaviour
 		
 		public void run(int xpStart, int xpEnd)
 		{
+			// A tween still running is killed, and the new one starts from the XP it was heading to.
+			if(_tween != null && _tween.IsActive())
+			{
+				_tween.Kill();
+				xpStart = _xpEnd;
+			}
 			_xpStart = xpStart;
 			_xpEnd = xpEnd;
 			_levelStart = _bar.xpToLevel(_xpStart);
@@ -220,7 +226,7 @@ public class PolishingLevelingBar : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Level text comes from the current XP, not from the value passed in.
+	/// Level text shows the level the tween has reached, passed in.
 	/// </summary>
 	void onTweenLevelChange(int obj)
 	{
@@ -228,7 +234,7 @@ public class PolishingLevelingBar : MonoBehaviour
 		{
 			if(_levelText != null)
 			{
-				_levelText.text = level.ToString();
+				_levelText.text = obj.ToString();
 			}
 		}
 		else
@@ -236,7 +242,7 @@ public class PolishingLevelingBar : MonoBehaviour
 		{
 			if(_levelTextMesh != null)
 			{
-				_levelTextMesh.text = level.ToString();
+				_levelTextMesh.text = obj.ToString();
 			}
 		}
 	}

@@ -263,6 +263,13 @@ public class EffectsTests : SceneTest
 		Assert.Equal("2", levelText.text);
 		Assert.Equal("50/400", xpText.text);
 		Assert.Equal(10f / 360, fill.fillAmount, 3);
+		// A new value mid-way stops the running fill, which goes on from the value it was heading to.
+		bar.tweenTo(500);
+		Step(0.25f);
+		bar.tweenTo(600);
+		Step(0.55f);
+		Assert.Equal("600/4000", xpText.text);
+		Assert.Equal(200f / 3600, fill.fillAmount, 3);
 
 		// A scroll item grows to full size at the view's lower edge and shrinks away from it.
 		ScrollRect view = Make("view").AddComponent<ScrollRect>();

@@ -67,6 +67,8 @@ namespace DG.Tweening
 		public static float Duration(this Tween t, bool includeLoops = true) { return t.killed ? 0 : includeLoops ? t.Full : t.duration; }
 		// How far the current loop is, 0..1, going back down on the way back of a yoyo.
 		public static float ElapsedDirectionalPercentage(this Tween t) { return t.duration > 0 ? t.local / t.duration : 1; }
+		// False once killed (a finished autokill tween is killed too).
+		public static bool IsActive(this Tween t) { return !t.killed; }
 		// With complete, the tween jumps to its end and runs OnComplete first (not for infinite loops).
 		public static void Kill(this Tween t, bool complete = false) { t.DoKill(complete); }
 		public static T Pause<T>(this T t) where T : Tween { t.playing = false; return t; }
