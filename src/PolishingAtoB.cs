@@ -47,6 +47,7 @@ public class PolishingAtoB
 	private float _duration = 1f;
 	private List< Action > _callbacks = null;
 	private int _threads = 0;
+	private int _made = 0;
 	private float _scale = 1f;
 	private bool _scaleSet = false;
 	
@@ -64,6 +65,7 @@ public class PolishingAtoB
 		// Counts down once per finished copy in endThread; callbacks fire only when it reaches
 		// zero, so a zero or negative amount never fires them.
 		_threads = _amount;
+		_made = 0;
 		
 		for(int i = 0; i < _amount; ++i)
 		{
@@ -161,9 +163,9 @@ public class PolishingAtoB
 	}
 	
 	/// <summary>
-	/// Returns the object to fly: the given object itself, a prefab clone, a prefab loaded from a
-	/// resource path, or a new Image from a sprite path. With no source it returns an empty
-	/// GameObject.
+	/// Returns the object to fly: the given object itself (clones of it for all but the last of
+	/// several copies), a prefab clone, a prefab loaded from a resource path, or a new Image from a
+	/// sprite path. With no source it returns an empty GameObject.
 	/// </summary>
 	public GameObject getTarget()
 	{
@@ -171,7 +173,8 @@ public class PolishingAtoB
 		
 		if(_sourceType == SourceType.GameObject)
 		{
-			target = _source as GameObject;
+			// The given object flies last, so it is still there to be cloned for the others.
+			target = ++_made < _amount ? GameObject.Instantiate(_source as GameObject) as GameObject : _source as GameObject;
 		}
 		else
 			if(_sourceType == SourceType.Prefab)

@@ -179,6 +179,15 @@ public class EffectsTests : SceneTest
 		Step(0.8f);
 		Assert.Equal(1, landed);
 		Assert.Empty(top.GetComponentsInChildren<Image>());
+		// Given art flies in three copies too: two clones of it, then itself.
+		GameObject coin = Make("coin");
+		coin.AddComponent<Image>();
+		PolishingAtoB.Make().setArt(coin).setTo(Make("bank", 200, 300)).setAmount(3).setCallback(() => landed++).play();
+		Assert.Equal(3, top.GetComponentsInChildren<Image>().Length);
+		Step(0.9f);
+		Assert.Equal(2, landed);
+		Assert.True(coin == null);
+		Assert.Empty(top.GetComponentsInChildren<Image>());
 
 		// A number counts to each new value of its ParadigmML while it listens.
 		Game.Me["stats"].getOrCreate("earned")["c"] = 1000;
