@@ -101,7 +101,7 @@ public class PolishingChicklet : MonoBehaviour
 			// Rotation remaps -1..1 to 0..1, so it runs from min at one edge to max at the other,
 			// not symmetrically.
 			distancePct = (distancePct + 1) / 2;
-			transform.eulerAngles = (_vector3Max - _vector3Min) * Mathf.Abs(distancePct) + _vector3Min;
+			transform.localEulerAngles = (_vector3Max - _vector3Min) * Mathf.Abs(distancePct) + _vector3Min;
 		}
 		else if(_applyTo == ApplyTo.LocalPosition)
 		{
