@@ -121,7 +121,7 @@ public class PublishingIAP : StateMachine, IStoreListener
 
     public static string FormattedPrice(int typeId)
     {
-        return _Singleton.formattedPrice(typeId);
+        return Singleton.formattedPrice(typeId);
 
     }
     public string formattedPrice(int typeId)
@@ -227,16 +227,17 @@ public class PublishingIAP : StateMachine, IStoreListener
 
             if (Config.DistributionPlatform == DistributionPlatform.AppleAppStore)
             {
-                typeId = Ralnorex.Paradigm.TypeSelect.Select("iaps").where("itunes_package", e.purchasedProduct.definition.storeSpecificId, "=").first.id;
+                typeId = Ralnorex.Paradigm.TypeSelect.Select("iaps").where("itunes_package", e.purchasedProduct.definition.storeSpecificId, "=").first?.id ?? 0;
 
             }
             else if (Config.DistributionPlatform == DistributionPlatform.GooglePlay)
             {
-                typeId = Ralnorex.Paradigm.TypeSelect.Select("iaps").where("play_package", e.purchasedProduct.definition.storeSpecificId, "=").first.id;
+                typeId = Ralnorex.Paradigm.TypeSelect.Select("iaps").where("play_package", e.purchasedProduct.definition.storeSpecificId, "=").first?.id ?? 0;
             }
 
             if (typeId == 0)
             {
+                toState<StateReady>();
                 return PurchaseProcessingResult.Pending;
             }
 
@@ -245,6 +246,7 @@ public class PublishingIAP : StateMachine, IStoreListener
 
             if (Config.IAPServerValidation == ServerValidation.None)
             {
+                toState<StateReady>();
                 return PurchaseProcessingResult.Complete;
             }
 

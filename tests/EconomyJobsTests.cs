@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Ralnorex.Paradigm;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -262,6 +263,19 @@ public class EconomyJobsTests : SceneTest
 			Assert.Equal("3", sent.Fields["typeId"]);
 			Assert.Contains("Thank you for your purchase!", Messages());
 			Assert.DoesNotContain("Processing...", Messages());
+
+			// Purchases the store brings back unasked (restored, or approved late) leave the shop ready for the next
+			// buy: on Google Play one with no row for its store id, then, with no server check, one with its row.
+			IStoreListener store = PublishingIAP.Initialize();
+			object New(Type t, params object[] args) { return Activator.CreateInstance(t, BindingFlags.Instance | BindingFlags.NonPublic, null, args, null); }
+			PurchaseEventArgs Restored(string storeId) { return (PurchaseEventArgs)New(typeof(PurchaseEventArgs), New(typeof(Product), new ProductDefinition("1", storeId))); }
+			Set(typeof(Config), "_DistributionPlatformSet", true);
+			Set(typeof(Config), "_DistributionPlatform", PublishingEngine.DistributionPlatform.GooglePlay);
+			Assert.Equal(PurchaseProcessingResult.Pending, store.ProcessPurchase(Restored("com.example.gamestudio.none")));
+			Config.IAPServerValidation = PublishingIAP.ServerValidation.None;
+			Assert.Equal(PurchaseProcessingResult.Complete, store.ProcessPurchase(Restored("com.example.gamestudio.cash")));
+			((Action)cards[0].getObject("buy"))();
+			Assert.Equal("You were not billed.\n\nPaymentDeclined.", Last(Messages()));
 			Assert.Null(PlayerLoop.LastError);
 		}
 		finally
