@@ -94,7 +94,8 @@ public class ServerRequest {
 	{
 		List<string> keys = new List<string>();
 		foreach( KeyValuePair<string, string> pair in _data ){
-			keys.Add(pair.Key);
+			// A retried run still holds the sig of the one before, which is not signed.
+			if( pair.Key != "sig" ) keys.Add(pair.Key);
 		}
         keys.Sort();
 	

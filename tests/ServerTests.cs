@@ -102,6 +102,11 @@ public class ServerTests : SceneTest
 			Assert.Equal(1, Reply(done => new ServerBase.RatingSave(4, done)).code);
 			Assert.Equal(4, Server.Users[0].Rating);
 		}
+		// A request sent again after a socket error is signed afresh.
+		Hosts(null);
+		ServerRequest.SOCKET_ERROR_CALLBACK = retry => { Hosts(Server.BaseUrl); retry(); };
+		Assert.Equal(1, Reply(done => new ServerBase.RatingSave(3, done)).code);
+		Assert.Equal(3, Server.Users[0].Rating);
 	}
 
 	// A network path that changes a field of the signed form, then forwards it to the server.
