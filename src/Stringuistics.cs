@@ -105,6 +105,7 @@ public class Stringuistics
 			WWW www = new WWW (url);
 			yield return www;
 			callback (www.text);
+			www.Dispose ();
 		}
 	}
 
@@ -125,7 +126,8 @@ public class Stringuistics
 		}
 
 		var all = File.ReadAllText (JsonFilePath);
-        var json = MiniJSON.Json.Deserialize (all) as Dictionary<string, object>;
+        // A file that does not parse counts as an empty one.
+        var json = MiniJSON.Json.Deserialize (all) as Dictionary<string, object> ?? new Dictionary<string, object>();
 
 		// A cached file without a hash gives an empty hash, so the request path ends in a slash.
 		_HashCode = json.ContainsKey ("new_hash_code") ? json ["new_hash_code"] as string : String.Empty;
@@ -173,7 +175,11 @@ public class Stringuistics
 		}
 		if (data == null) {
 			Debug.Log ("Invalid Stringuistics Endpoint!");
-			_Database = new Dictionary <string, object>();
+			// The translations read from the cached file stay in use.
+			_Database = _Database ?? new Dictionary <string, object>();
+			if (OnTranslationsLoaded != null) {
+				OnTranslationsLoaded ();
+			}
 		} else {
 			// A reply without a hash keeps the cached data and file but still raises
 			// OnTranslationsLoaded.

@@ -44,8 +44,9 @@ public class TypeDataLoader {
 		string fileText = File.ReadAllText (jsonFilePath);
 		Dictionary<string, object> root = Json.Deserialize (fileText) as Dictionary<string, object>;
 
-		// Without a "type" key the "defs" section is ignored as well.
-		if (root.ContainsKey ("type")) {
+		// Without a "type" key the "defs" section is ignored as well; a file that does not parse
+		// counts as empty.
+		if (root != null && root.ContainsKey ("type")) {
 			Dictionary<string, object> typeTables = root ["type"] as Dictionary<string, object>;
 			foreach (KeyValuePair<string, object> pair in typeTables) {
 				string tableName = pair.Key;

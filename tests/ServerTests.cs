@@ -109,6 +109,28 @@ public class ServerTests : SceneTest
 		Assert.Equal(3, Server.Users[0].Rating);
 	}
 
+	[Fact]
+	public void BootGoesOnFromBrokenCachesAndKeepsCachedTranslationsWhenTheirEndpointFails()
+	{
+		File.WriteAllText(Path.Combine(Dir, "typeData.json"), "{\"type\":{\"games\":");
+		PlayerPrefs.SetString("curLang", "es");
+		Environment.SetEnvironmentVariable("UNITY_HOSTS", "game-server.example=" + Server.BaseUrl);
+		Scene.Build();
+		Assert.True(Run(() => BootStrap.Complete && Game.Context != null, 20), "" + PlayerLoop.LastError);
+
+		Assert.Equal("4", TypeSelect.Select("games", 1).getString("dps_base"));
+		Assert.NotNull(JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "typeData.json")))["type"]["games"]);
+		Assert.Equal("Música sí", Stringuistics.Get("ModalOptions", "music_on"));
+		Assert.Equal("Acción", TypeSelect.Select("genres", 1).getString("name"));
+
+		// A broken translations cache: the endpoint's strings replace it.
+		File.WriteAllText(Path.Combine(Dir, "stringuistics.es.json"), "{\"actual_data\":");
+		Scene.Reset();
+		Boot(true);
+		Assert.Equal("Música sí", Stringuistics.Get("ModalOptions", "music_on"));
+		Assert.Null(PlayerLoop.LastError);
+	}
+
 	// A network path that changes a field of the signed form, then forwards it to the server.
 	static HttpListener Tamper(string target, string from, string to, out string url)
 	{
