@@ -17,6 +17,7 @@ public class SessionTracker : MonoBehaviour
     static bool RanFunc = false;
     void Start()
     {
+        bool newSession = !RanFunc;
         if (!RanFunc) {
             RanFunc = true;
             OnSessionStart();
@@ -26,13 +27,14 @@ public class SessionTracker : MonoBehaviour
         _sessionLength = Game.Me["stats"].getOrCreate("session_length");
 
         int sessionNum = _sessionLength.getInt("c");
-        // The previous session counts only if it lasted at least 60 ticks of one second.
-        if (sessionNum >= SESSION_THRESHOLD) {
+        // The previous session counts only if it lasted at least 60 ticks of one second; a later
+        // scene load in the same run goes on with the session.
+        if (newSession && sessionNum >= SESSION_THRESHOLD) {
             Game.Me["stats"].getOrCreate("sessions")["c"] = Game.Me["stats"]["sessions"].getInt("c") + 1;
         }
 
         // Zeroed after that check so the new session is counted from here.
-        _sessionLength["c"] = 0;
+        if (newSession) _sessionLength["c"] = 0;
     }
 
     // The timer outlives the context, so it stops with the tracker that made it.

@@ -412,11 +412,13 @@ public class StudioJobsTests : SceneTest
 		Assert.Equal(3, Game.Me["stats"]["time_played"].getInt("c"));
 		Assert.Equal(2, Game.Me["profiles"][1].getInt("max_games"));
 
-		// The next context start counts a short session as none.
+		// A later context start in the same run, a minute on, goes on with the session.
+		Step(60);
 		Game.Singleton.toContext("ContextMain");
 		Step(1.05f);
 		Assert.Equal(1, Game.Me["stats"]["sessions"].getInt("c"));
-		Assert.Equal(4, Game.Me["stats"]["time_played"].getInt("c"));
+		Assert.Equal(64, Game.Me["stats"]["session_length"].getInt("c"));
+		Assert.Equal(64, Game.Me["stats"]["time_played"].getInt("c"));
 		Assert.Null(PlayerLoop.LastError);
 	}
 }
