@@ -51,10 +51,12 @@ public class RatingGet : MonoBehaviour
             if (_rateAfford.canAfford<double>()) { promptMake(); }
             else {
                 // Checks every 20 and runs the callback now, so the caller is not kept waiting
-                // while the rating prompt waits for qualification.
+                // while the rating prompt waits for qualification; the later prompt does not run it
+                // again.
                 _rateAfford.activateEvents(20);
                 _rateAfford.onProgress+=rateProgress;
                 runCallback();
+                _callback = null;
             }
         }
     }

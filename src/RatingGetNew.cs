@@ -64,10 +64,11 @@ public class RatingGetNew : MonoBehaviour
                     promptEnjoy();
                 }else{
                     // Not yet qualified, so listen for progress and prompt later; the callback
-                    // still runs now, so the caller does not wait for the prompt.
+                    // still runs now, so the caller does not wait for the prompt, and only now.
                     _rateAfford.activateEvents();
                     _rateAfford.onProgress+=rateProgress;
                     runCallback();
+                    _callback=null;
                 }
             }else{
                 runCallback();

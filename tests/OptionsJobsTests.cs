@@ -286,6 +286,15 @@ public class OptionsJobsTests : SceneTest
 		Assert.Equal(3, done);
 		Assert.Equal("2", Received("RatingSave")["rating"]);
 		Assert.Equal(0, personal.getInt("rating"));
+
+		// Not qualified yet: the callback runs at once, and not again after the prompt that comes on qualifying.
+		Row("profiles", 1)["max_games"] = 0;
+		rating.run(() => done++);
+		Assert.Equal(4, done);
+		Row("profiles", 1)["max_games"] = 1;
+		Open<ModalRatingMake>().tap(2);
+		Open<MonoModal>().close();
+		Assert.Equal(4, done);
 		Assert.Null(PlayerLoop.LastError);
 	}
 
@@ -331,6 +340,15 @@ public class OptionsJobsTests : SceneTest
 		Dictionary<string, string> sent = Received("RatingNextPopupTimeSave");
 		Assert.InRange(int.Parse(sent["nextPopupTime"]) - ServerTime.get(), 3 * 86400 - 5, 3 * 86400);
 		Assert.Empty(MonoModal.OpenModals);
+
+		// Not qualified yet: the callback runs at once, and not again at the end of the prompt.
+		Row("profiles", 1)["max_games"] = 0;
+		rating.run(() => done++);
+		Assert.Equal(4, done);
+		Row("profiles", 1)["max_games"] = 1;
+		Open<ModalRatingAnswer>().tapNo();
+		Open<ModalRatingAnswer>().tapNo();
+		Assert.Equal(4, done);
 		Assert.Null(PlayerLoop.LastError);
 	}
 
