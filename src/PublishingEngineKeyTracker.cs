@@ -8,21 +8,22 @@ using UnityEngine;
 /// </summary>
 public class PublishingEngineKeyTracker 
 {
-    private string _oneSignalPlayerId;
-    private string _oneSignalPushToken;
+    private static string _oneSignalPlayerId;
+    private static string _oneSignalPushToken;
+    private bool _sent;
 
     public PublishingEngineKeyTracker()
     {
         setUp();
         // The send waits one frame so the constructor returns first. OneSignal ids can arrive
-        // later than that, and then they are left out of this send.
+        // later than that, and then they are sent again when they arrive.
         Game.Singleton.WaitOneFrame(send);
     }
 
     #region One Signal
     /// <summary>
     /// This flag is static, so only the first tracker subscribes and calls OneSignal.Init. Any
-    /// later instance never has idsAvailable bound to it.
+    /// later instance never has idsAvailable bound to it; it sends the ids the first one got.
     /// </summary>
     private static bool _IsSetUp = false;
     public static event OneSignal.IdsAvailable OnOneSingleIdsAvailable;
@@ -78,6 +79,7 @@ public class PublishingEngineKeyTracker
     {
         _oneSignalPlayerId = playerID;
         _oneSignalPushToken = pushToken;
+        if (_sent) send();
     }
 
     private void handleNotification(string message, Dictionary<string, object> additionalData, bool isActive)
@@ -86,6 +88,7 @@ public class PublishingEngineKeyTracker
 
     private void send()
     {
+        _sent = true;
         Dictionary<string, string> keys = new Dictionary<string, string>();
 
         if (Facebook.Unity.FB.IsLoggedIn)
