@@ -199,6 +199,7 @@ public class Game : MonoBehaviour
     }
     /// <summary>
     /// The callback is only called when the shader is found; otherwise the caller never hears back.
+    /// A failed download gives it null.
     /// </summary>
     private IEnumerator LoadImageR(string url, Action<Material> callback)
     {
@@ -206,7 +207,8 @@ public class Game : MonoBehaviour
         
         yield return loader;
 
-        Texture2D texture = loader.texture;
+        Texture2D texture = loader.error == null ? loader.texture : null;
+        loader.Dispose();
 
         Shader shader = Shader.Find("Unlit/Transparent Colored");
         
@@ -214,7 +216,7 @@ public class Game : MonoBehaviour
         {
             Material material = new Material(shader);
             material.mainTexture = texture;
-            callback(material);
+            callback(texture == null ? null : material);
         }
     }
     public void Request(string url, WWWForm form, Action<WWW> callback, System.Action timeout = null)

@@ -89,10 +89,12 @@ public class RemoteImageLoader
             
             yield return www;
             
-            if( www.error == null && www.texture != null )
+            // Each read of www.texture makes a new texture, so it is read once.
+            Texture2D texture = www.error == null ? www.texture : null;
+            if( texture != null )
             {
-                Rect r = new Rect( 0f, 0f, www.texture.width, www.texture.height );
-                RemoteImageLoader._Cache[url] = Sprite.Create( www.texture, r, new Vector2(0f, 0f) );
+                Rect r = new Rect( 0f, 0f, texture.width, texture.height );
+                RemoteImageLoader._Cache[url] = Sprite.Create( texture, r, new Vector2(0f, 0f) );
                 
                 foreach( Image image in RemoteImageLoader._LoadList[url] ){
                     if( image == null ) continue;
@@ -101,12 +103,13 @@ public class RemoteImageLoader
                 if( useCache ){
                     string fileName = RemoteImageLoader._CachePath + Helpers.MD5( url );
                     
-                    byte[] cacheData = www.texture.EncodeToPNG();
+                    byte[] cacheData = texture.EncodeToPNG();
                     File.WriteAllBytes( fileName, cacheData );
                 }
             }
             // A failed download is dropped as well, so the next request for the url tries again.
             RemoteImageLoader._LoadList.Remove( url );
+            www.Dispose();
             
             yield return null;
         }
