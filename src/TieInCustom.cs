@@ -325,6 +325,7 @@ public class TieInCustom : TieIn {
 
   private TickingTimer _timer;
   private object _initialValue;
+  private UnityEngine.Events.UnityAction _callback;
 
   private void OnDestroy() {
     // Disposing the timer stops ticks from calling fill on a destroyed object.
@@ -371,8 +372,10 @@ public class TieInCustom : TieIn {
       else if (_applyTo == ApplyTo.ButtonCallback) {
         var act = (Action)value;
         var button = gameObject.GetComponent<Button>();
-        // Each fill adds another listener. No earlier listener is removed here.
-        button.onClick.AddListener(()=>{ act(); });
+        // Each fill replaces the listener the previous fill added, so a click runs the action once.
+        if (_callback != null) button.onClick.RemoveListener(_callback);
+        _callback = ()=>{ act(); };
+        button.onClick.AddListener(_callback);
       }
       else if (_applyTo == ApplyTo.ImageColor) {
         gameObject.GetComponent<Image>().color = (Color)value;

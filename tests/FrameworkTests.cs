@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -86,6 +87,26 @@ public class FrameworkTests : SceneTest
 		Assert.True(events == 2 && from == null && to == back && Game.Context == back);
 		PlayerLoop.Step(0.01f);
 		Assert.True(fresh == null);
+		Assert.Null(PlayerLoop.LastError);
+	}
+
+	[Fact]
+	public void TieInButtonRunsItsCallbackOncePerClickThoughFilledOften()
+	{
+		// A yes button bound to its dispatcher's "callback" and refilled on a timer, as a confirm's is.
+		TieInDispatcher dispatcher = new GameObject("dispatcher").AddComponent<TieInDispatcher>();
+		TieInCustom.PostProcess callback = new TieInCustom.PostProcess();
+		Set(callback, "_prop1", "callback");
+		TieInCustom yes = Rig<TieInCustom>("dispatcher", dispatcher, "_applyTo", TieInCustom.ApplyTo.ButtonCallback,
+			"_postProcesses", new List<TieInCustom.PostProcess> { callback }, "_refreshRate", 0.5f);
+		Button button = yes.gameObject.AddComponent<Button>();
+		int said = 0;
+		Dictionary<string, object> d = new Dictionary<string, object> { { "callback", (Action)(() => said++) } };
+		dispatcher.dispatch(new TieIn.DataSource(d));
+		Step(1.1f);
+		dispatcher.dispatch(new TieIn.DataSource(d));
+		button.onClick.Invoke();
+		Assert.Equal(1, said);
 		Assert.Null(PlayerLoop.LastError);
 	}
 }
