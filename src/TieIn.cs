@@ -21,8 +21,17 @@ public abstract class TieIn : MonoBehaviour {
   }
 
   /// <summary>
+  /// Unsubscribes from the dispatcher, which may outlive this widget.
+  /// </summary>
+  protected virtual void OnDestroy() {
+    if (dispatcher != null) {
+      dispatcher.targets.RemoveListener(this.run);
+    }
+  }
+
+  /// <summary>
   /// Called once from Awake if the dispatcher already has data, and again on every dispatch after
-  /// that.
+  /// that until this widget is destroyed.
   /// </summary>
   public abstract void run(DataSource dataSource);
 

@@ -327,7 +327,8 @@ public class TieInCustom : TieIn {
   private object _initialValue;
   private UnityEngine.Events.UnityAction _callback;
 
-  private void OnDestroy() {
+  protected override void OnDestroy() {
+    base.OnDestroy();
     // Disposing the timer stops ticks from calling fill on a destroyed object.
     if (_timer != null) _timer.dispose();
   }

@@ -91,7 +91,7 @@ public class FrameworkTests : SceneTest
 	}
 
 	[Fact]
-	public void TieInButtonRunsItsCallbackOncePerClickThoughFilledOften()
+	public void TieInWidgetsRunACallbackOncePerClickAndLetGoWhenDestroyed()
 	{
 		// A yes button bound to its dispatcher's "callback" and refilled on a timer, as a confirm's is.
 		TieInDispatcher dispatcher = new GameObject("dispatcher").AddComponent<TieInDispatcher>();
@@ -107,6 +107,19 @@ public class FrameworkTests : SceneTest
 		dispatcher.dispatch(new TieIn.DataSource(d));
 		button.onClick.Invoke();
 		Assert.Equal(1, said);
+
+		// A title on the same dispatcher, destroyed while the dispatcher lives on, is filled no more.
+		TieInCustom.PostProcess title = new TieInCustom.PostProcess();
+		Set(title, "_prop1", "title");
+		TieInCustom label = Rig<TieInCustom>("dispatcher", dispatcher, "_postProcesses", new List<TieInCustom.PostProcess> { title });
+		Text text = label.gameObject.AddComponent<Text>();
+		d["title"] = "Sure?";
+		dispatcher.dispatch(new TieIn.DataSource(d));
+		UnityEngine.Object.Destroy(label);
+		Step(0.1f);
+		d["title"] = "Really?";
+		dispatcher.dispatch(new TieIn.DataSource(d));
+		Assert.Equal("Sure?", text.text);
 		Assert.Null(PlayerLoop.LastError);
 	}
 }
