@@ -750,8 +750,8 @@ public class CostMLCurrency<T> : CostMLLeaf<T>
             if (!_absTargetValid)
             {
                 _absTargetValid = true;
-                // Cached after the first read; only setFuncLevel clears the cache, so a rounding
-                // change made later does not affect it.
+                // Cached after the first read; only setFuncLevel and merge clear the cache, so a
+                // rounding change made later does not affect it.
                 _absTarget = (T)(object)getGeneric("amount").round(_rounding);
             }
             return _absTarget;
@@ -809,5 +809,6 @@ public class CostMLCurrency<T> : CostMLLeaf<T>
     {
         // Sums as floats, so amounts are stored back as float whatever T is.
         _token["amount"] = getFloat("amount") + token.getFloat("amount");
+        _absTargetValid = false;
     }
 }

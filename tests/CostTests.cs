@@ -64,6 +64,11 @@ public class CostTests : SceneTest
 		Assert.Equal("1500000", Cash.getString("amount"));
 		Assert.True(first.canAfford);
 		Assert.False(third.canAfford);
+
+		// A similar token merged in after the target was read adds its amount.
+		first.getTokenCasted<CostMLCurrency<BigInteger>>(0).merge(third.getTokenCasted<CostMLCurrency<BigInteger>>(0));
+		Assert.Equal("7500000", first.absoluteTarget.ToString());
+		Assert.False(first.canAfford);
 	}
 
 	[Fact]
