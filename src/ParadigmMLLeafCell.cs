@@ -125,8 +125,10 @@ public class ParadigmMLLeafCell : ParadigmMLLeaf
 
 	public override void merge<T>(ParadigmML with)
 	{
-		// The merged target is written back, which changes the shared data dictionary.
-		this._data["target"] = ConvertibleCalculator.Add<T>(this.target<T>(), with.target<T>());
+		// The merged target is written back, which changes the shared data dictionary. It is stored
+		// without the relative offset, which target() adds again.
+		T t = ConvertibleCalculator.Add<T>(this.target<T>(), with.target<T>());
+		this._data["target"] = this.hasRelativeProgress ? ConvertibleCalculator.Subtract<T>(t, this.relativeProgress<T>()) : t;
 	}
 
 	public override bool isSimilarTo(ParadigmML token)
@@ -146,7 +148,8 @@ public class ParadigmMLLeafCell : ParadigmMLLeaf
 
 	public override void multiplyBy(float multAmount)
 	{
-		// Scaled targets round down, so 3 × 1.5 becomes 4.
-		this._data["target"] = Math.Floor((double)ConvertibleCalculator.Multiply<float>(this.target<float>(), multAmount));
+		// Scaled targets round down, so 3 × 1.5 becomes 4. As in merge, the relative offset is left
+		// out of the stored target.
+		this._data["target"] = Math.Floor((double)ConvertibleCalculator.Multiply<float>(this.target<float>(), multAmount)) - (this.hasRelativeProgress ? this.relativeProgress<double>() : 0);
 	}
 }
