@@ -1,5 +1,6 @@
 using Ralnorex.Paradigm;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -30,9 +31,9 @@ public class ResolveCurrency
 
     void test()
     {
-        // Assumes a CostMLNode; a single leaf cost gives null here and the loop throws.
+        // A single leaf cost is tested as the only token.
         var node = _cost as CostMLNode;
-        foreach(CostML token in node.tokens)
+        foreach(CostML token in node != null ? node.tokens : new List<CostML> { _cost })
         {
             if(!token.canAfford)
             {

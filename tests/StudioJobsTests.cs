@@ -390,9 +390,17 @@ public class StudioJobsTests : SceneTest
 
 		// A currency the shop doesn't sell gets a plain message, and the job doesn't run.
 		bool ran = false;
-		new ResolveCurrency(CostML<BigInteger>.Make("[{\"type\":\"currency\",\"typeId\":4,\"rarity\":1,\"amount\":5}]"), () => ran = true);
+		CostML<BigInteger> five = CostML<BigInteger>.Make("[{\"type\":\"currency\",\"typeId\":4,\"rarity\":1,\"amount\":5}]");
+		new ResolveCurrency(five, () => ran = true);
 		Assert.NotNull(Open<ModalMessage>());
 		Assert.False(ran);
+		// Nor does it when the cost handed over is its single token; an affordable one runs at once.
+		MonoModal.CloseAll();
+		new ResolveCurrency(five.getToken(0), () => ran = true);
+		Assert.NotNull(Open<ModalMessage>());
+		Assert.False(ran);
+		new ResolveCurrency(CostML<BigInteger>.Make("[{\"type\":\"currency\",\"typeId\":1,\"rarity\":1,\"amount\":5}]").getToken(0), () => ran = true);
+		Assert.True(ran);
 		Assert.Null(PlayerLoop.LastError);
 	}
 
