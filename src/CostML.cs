@@ -655,8 +655,8 @@ public abstract class CostMLLeaf<T> : CostML<T>, CostML, CostMLLeaf
 
     public override T1 getTokenCasted<T1>(int index)
     {
-        // Leaves have no children, so the index is ignored and the leaf itself is converted.
-        return (T1)Convert.ChangeType(this, typeof(T1));
+        // Leaves have no children, so the index is ignored and the leaf itself is cast.
+        return (T1)(object)this;
     }
 
     public override CostML<T> getToken(int index)

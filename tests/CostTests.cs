@@ -65,7 +65,9 @@ public class CostTests : SceneTest
 		Assert.True(first.canAfford);
 		Assert.False(third.canAfford);
 
-		// A similar token merged in after the target was read adds its amount.
+		// A leaf hands itself out as any of its cost types; a similar token merged in after the
+		// target was read adds its amount.
+		Assert.Same(first.getToken(0), first.getToken(0).getTokenCasted<CostMLLeaf<BigInteger>>(0));
 		first.getTokenCasted<CostMLCurrency<BigInteger>>(0).merge(third.getTokenCasted<CostMLCurrency<BigInteger>>(0));
 		Assert.Equal("7500000", first.absoluteTarget.ToString());
 		Assert.False(first.canAfford);
