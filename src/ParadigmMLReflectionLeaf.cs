@@ -28,7 +28,9 @@ public class ParadigmMLReflectionLeaf : ParadigmMLLeaf
 	{
 		get
 		{
-			return this._data["params"] as object[];
+			// JSON gives the parameters as a list.
+			List<object> list = this._data["params"] as List<object>;
+			return list == null ? null : list.ToArray();
 		}
 	}
 
