@@ -17,10 +17,11 @@ public class TieInDispatcher : MonoBehaviour {
   public class TieInDispatch : UnityEvent<TieIn.DataSource> { }
 
   void Awake() {
+    // Looked up first, so the first dispatch of the cost passes through it too.
+    _interceptor = GetComponent<IDispatchInterceptor>();
     if(!string.IsNullOrEmpty(_costML)) {
       setML(_costML);
     }
-    _interceptor = GetComponent<IDispatchInterceptor>();
   }
 
   /// <summary>
