@@ -278,10 +278,11 @@ public class CostMLNode<T> : CostML<T>, CostMLNode
     {
         get
         {
-            // True if at least one token can fully afford its own cost.
+            // True if at least one token can afford any of its cost; a leaf only when it can
+            // afford all of it.
             foreach (CostML<T> t in _tokens)
             {
-                if (t.canAfford)
+                if (t.canAffordAny)
                 {
                     return true;
                 }
