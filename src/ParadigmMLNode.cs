@@ -94,8 +94,9 @@ public class ParadigmMLNode : ParadigmML
 			}
 			else
 			{
-				// An unknown type leaves paradigmML null, and it is still added to the token list.
+				// An unknown type is logged and left out of the token list.
 				Debug.Log("Invalid Token Type: " + a);
+				continue;
 			}
 			// Tokens added after events are active get listeners at once so they match their
 			// siblings.
