@@ -422,7 +422,10 @@ public class TieInCustom : TieIn {
         gameObject.GetComponent<TMPro.TextMeshProUGUI>().SetText(value.ToString());
       }
     }
-    catch {}
+    catch (Exception e) {
+      Debug.Log("Failed to apply custom tie in: " + gameObject.name);
+      Debug.Log(e);
+    }
   }
 
   public override void run(DataSource dataSource) {
