@@ -221,7 +221,7 @@ namespace Ralnorex.Paradigm {
 
                 if (Config.ParadigmRowCastingMap.ContainsKey(rowSet.name) && 
                     Config.ParadigmRowCastingMap[rowSet.name].ContainsKey(s) &&
-                    value.GetType() != Config.ParadigmRowCastingMap[rowSet.name][s]) 
+                    value != null && value.GetType() != Config.ParadigmRowCastingMap[rowSet.name][s]) 
                 {
                     if (typeof(IConvertible).IsAssignableFrom(Config.ParadigmRowCastingMap[rowSet.name][s])) {
                         value = Convert.ChangeType(value, Config.ParadigmRowCastingMap[rowSet.name][s]);
