@@ -50,7 +50,8 @@ public class ParadigmMLIndicator : MonoBehaviour {
 				}
 			}
 		} else {
-			if (_hidden) {
+			// A first update with progress shows the group too.
+			if (_hidden || _first) {
 				_hidden = false;
 				if (_first) {
 					_group.alpha = 1;
