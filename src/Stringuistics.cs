@@ -177,9 +177,6 @@ public class Stringuistics
 			Debug.Log ("Invalid Stringuistics Endpoint!");
 			// The translations read from the cached file stay in use.
 			_Database = _Database ?? new Dictionary <string, object>();
-			if (OnTranslationsLoaded != null) {
-				OnTranslationsLoaded ();
-			}
 		} else {
 			// A reply without a hash keeps the cached data and file but still raises
 			// OnTranslationsLoaded.
@@ -189,9 +186,10 @@ public class Stringuistics
 				
 				File.WriteAllText (JsonFilePath, s);
 			}
-			if (OnTranslationsLoaded != null) {
-				OnTranslationsLoaded ();										
-			}
+		}
+		// Raised whatever the reply, so the cached or new translations apply.
+		if (OnTranslationsLoaded != null) {
+			OnTranslationsLoaded ();										
 		}
 
 		if (_Callback != null) {
