@@ -132,7 +132,7 @@ class CashExplosion
     /// A context change may destroy the objects pooled coins are parented to, so the pool is
     /// dropped rather than reused.
     /// </summary>
-    static void onContextChange(GameObject arg1, GameObject arg2)
+    static void onContextChange(GameObject oldContext, GameObject newContext)
     {
         clearPool();
     }
