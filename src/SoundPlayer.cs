@@ -275,7 +275,7 @@ public class SoundPlayer
         }
     }
 
-    static void onContextChange(GameObject o,GameObject o2)
+    static void onContextChange(GameObject oldContext,GameObject newContext)
     {
         Clear();
     }
