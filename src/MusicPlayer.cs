@@ -145,12 +145,12 @@ public class MusicPlayer : MonoBehaviour
 		{
 			// The wait divides by the pitch: at pitch 1.25 a 100 s clip is timed at 80 s.
 			// Single-track lists rely on the source itself and get no timer.
-			float num = 1f / this._currentPlaylist[this._currentTrack].pitchPercent;
+			float inversePitch = 1f / this._currentPlaylist[this._currentTrack].pitchPercent;
 			if (this._playNextTrackCoroutine != null)
 			{
 				base.StopCoroutine(this._playNextTrackCoroutine);
 			}
-			this._playNextTrackCoroutine = this.songIsDone(this._audioSource.clip.length * num);
+			this._playNextTrackCoroutine = this.songIsDone(this._audioSource.clip.length * inversePitch);
 			base.StartCoroutine(this._playNextTrackCoroutine);
 		}
 		this.masterMusicMixer.SetFloat("MasterPitch", this._currentPlaylist[this._currentTrack].pitchPercent);
