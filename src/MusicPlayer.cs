@@ -120,7 +120,7 @@ public class MusicPlayer : MonoBehaviour
 		else
 		{
 			this.transitionMusicOff();
-			Game.Singleton.DelayedCallback(new Action(this.transitionMusicOn), this.getTrackInfo().fadeOutTime);
+			Game.Singleton.DelayedCallback(this.transitionMusicOn, this.getTrackInfo().fadeOutTime);
 		}
 	}
 
