@@ -161,7 +161,6 @@ public class MusicPlayer : MonoBehaviour
 	{
 		yield return new WaitForSeconds(waitTime);
 		this.playNextTrack();
-		yield break;
 	}
 
 	private void playNextTrack()
