@@ -174,18 +174,18 @@ public class PolishingAtoB
 		if(_sourceType == SourceType.GameObject)
 		{
 			// The given object flies last, so it is still there to be cloned for the others.
-			target = ++_made < _amount ? GameObject.Instantiate(_source as GameObject) as GameObject : _source as GameObject;
+			target = ++_made < _amount ? GameObject.Instantiate(_source as GameObject) : _source as GameObject;
 		}
 		else
 			if(_sourceType == SourceType.Prefab)
 		{
-			target = GameObject.Instantiate( _source as GameObject  ) as GameObject;
+			target = GameObject.Instantiate( _source as GameObject  );
 		}
 		else
 			if(_sourceType == SourceType.PrefabPathSprite)
 		{
 			target = new GameObject();
-			Image image = target.AddComponent<Image>() as Image;
+			Image image = target.AddComponent<Image>();
 			image.sprite = Helpers.resourceLoad<Sprite>(_source as string);
 			// SetNativeSize is overridden by the fixed sizeDelta just below; preserveAspect keeps
 			// the sprite's proportions inside that box.
