@@ -72,9 +72,9 @@ public class PolishingChicklet : MonoBehaviour
 		float coeff = _axis == Axis.Horizontal ? Screen.width / _referenceResolution.x : Screen.height / _referenceResolution.y;
 		distanceThresold *= coeff;
 		
-		Vector3 localPosition = _host.TransformPoint(_host.rect.min);
-		Vector3 sworldPosition = GetComponentInParent<MonoChicklet>().transform.position;
-		float distance = _axis == Axis.Vertical ? localPosition.y - sworldPosition.y : localPosition.x - sworldPosition.x;
+		Vector3 hostMinPosition = _host.TransformPoint(_host.rect.min);
+		Vector3 chickletPosition = GetComponentInParent<MonoChicklet>().transform.position;
+		float distance = _axis == Axis.Vertical ? hostMinPosition.y - chickletPosition.y : hostMinPosition.x - chickletPosition.x;
 		// A zero threshold divides by zero on the next line.
 		distance = Mathf.Clamp(distance, -1f * distanceThresold, distanceThresold);
 		float distancePct = distance / distanceThresold;
