@@ -228,13 +228,13 @@ public class PolishingLevelingBar : MonoBehaviour
 	/// <summary>
 	/// Level text shows the level the tween has reached, passed in.
 	/// </summary>
-	void onTweenLevelChange(int obj)
+	void onTweenLevelChange(int reachedLevel)
 	{
 		if(_textType == TextType.Text)
 		{
 			if(_levelText != null)
 			{
-				_levelText.text = obj.ToString();
+				_levelText.text = reachedLevel.ToString();
 			}
 		}
 		else
@@ -242,7 +242,7 @@ public class PolishingLevelingBar : MonoBehaviour
 		{
 			if(_levelTextMesh != null)
 			{
-				_levelTextMesh.text = obj.ToString();
+				_levelTextMesh.text = reachedLevel.ToString();
 			}
 		}
 	}
