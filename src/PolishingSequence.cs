@@ -186,7 +186,7 @@ public class PolishingSequence : MonoBehaviour, ICanvasElement
 	}
 	public void play(Action callback)
 	{
-		Tween longestDuration = null;
+		Tween longestTween = null;
 		// Tweens are rendered fresh on every play so they start from the target's current state.
 		kill();
 		_tweens.Clear();
@@ -198,12 +198,12 @@ public class PolishingSequence : MonoBehaviour, ICanvasElement
 			{
 				// The completion callback hangs on the longest tween by full duration including
 				// loops; with infinite loops it never fires.
-				if(longestDuration == null || longestDuration.Duration(true) < t.Duration(true))
-					longestDuration = t;
+				if(longestTween == null || longestTween.Duration(true) < t.Duration(true))
+					longestTween = t;
 			}
 		}
-		if(longestDuration != null)
-			longestDuration.OnComplete(()=>callback());
+		if(longestTween != null)
+			longestTween.OnComplete(()=>callback());
 	}
 
 	class SequenceCollection
