@@ -22,7 +22,7 @@ public class PolishingSequence : MonoBehaviour, ICanvasElement
 	[SerializeField] List<Step> _steps = new List<Step>();
 
 	// Transient
-	bool _canvasUpdateRegistry;
+	bool _inCanvasUpdateRegistry;
 	List<Tween> _tweens = new List<Tween>();
 	/// <summary>
 	/// Static and shared by every instance, so an entry lives until OnDestroy removes it; a tag
@@ -70,9 +70,9 @@ public class PolishingSequence : MonoBehaviour, ICanvasElement
 	}
 	void OnDestroy()
 	{
-		if(_canvasUpdateRegistry)
+		if(_inCanvasUpdateRegistry)
 		{
-			_canvasUpdateRegistry = false;
+			_inCanvasUpdateRegistry = false;
 			CanvasUpdateRegistry.UnRegisterCanvasElementForRebuild(this);
 		}
 		foreach (var t in _tweens)
@@ -96,7 +96,7 @@ public class PolishingSequence : MonoBehaviour, ICanvasElement
 		{
 			// Set before registering so GraphicUpdateComplete can tell this registration apart and
 			// play only once.
-			_canvasUpdateRegistry = true;
+			_inCanvasUpdateRegistry = true;
 			CanvasUpdateRegistry.RegisterCanvasElementForGraphicRebuild(this);
 		}
 	}
@@ -108,9 +108,9 @@ public class PolishingSequence : MonoBehaviour, ICanvasElement
 	public void LayoutComplete(){}
 	public void GraphicUpdateComplete()
 	{
-		if(_canvasUpdateRegistry)
+		if(_inCanvasUpdateRegistry)
 		{
-			_canvasUpdateRegistry = false;
+			_inCanvasUpdateRegistry = false;
 			// Unregistering is deferred a frame so the registry is not modified during the
 			// callback that is walking it.
 			Game.Singleton.WaitOneFrame(()=>CanvasUpdateRegistry.UnRegisterCanvasElementForRebuild(this));
