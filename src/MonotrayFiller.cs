@@ -52,13 +52,9 @@ public class MonotrayFiller : MonoBehaviour
 				// null or empty list leaves the table as it is.
 				if (this._whereFilters != null)
 				{
-					using (List<MonotrayFiller.WhereFilter>.Enumerator enumerator = this._whereFilters.GetEnumerator())
+					foreach (MonotrayFiller.WhereFilter filter in this._whereFilters)
 					{
-						while (enumerator.MoveNext())
-						{
-							MonotrayFiller.WhereFilter current = enumerator.Current;
-							typeTable = current.apply(typeTable);
-						}
+						typeTable = filter.apply(typeTable);
 					}
 				}
 				// The named column of each row holds rule text. Only rows whose rule passes
@@ -66,18 +62,14 @@ public class MonotrayFiller : MonoBehaviour
 				if (!string.IsNullOrEmpty(this._paradigmMLRequirement))
 				{
 					Dictionary<string, TypeRow> dictionary = new Dictionary<string, TypeRow>();
-					using (IEnumerator<TypeRow> enumerator2 = ((IEnumerable<TypeRow>)typeTable).GetEnumerator())
+					foreach (TypeRow typeRow in typeTable)
 					{
-						while (enumerator2.MoveNext())
+						ParadigmML paradigmML = ParadigmML.Make(typeRow.getString(this._paradigmMLRequirement), 1, null, new object[0]);
+						if (paradigmML.canAfford<double>())
 						{
-							TypeRow current2 = enumerator2.Current;
-							ParadigmML paradigmML = ParadigmML.Make(current2.getString(this._paradigmMLRequirement), 1, null, new object[0]);
-							if (paradigmML.canAfford<double>())
-							{
-								// Rows are keyed by id text, so a repeated id keeps only the last
-								// row seen.
-								dictionary[current2.id.ToString()] = current2;
-							}
+							// Rows are keyed by id text, so a repeated id keeps only the last
+							// row seen.
+							dictionary[typeRow.id.ToString()] = typeRow;
 						}
 					}
 					typeTable = new TypeTable(typeTable.name, dictionary);
@@ -107,13 +99,9 @@ public class MonotrayFiller : MonoBehaviour
 				ParadigmRowSet paradigmRowSet = Game.Me[this._tableName];
 				if (this._whereFilters != null)
 				{
-					using (List<MonotrayFiller.WhereFilter>.Enumerator enumerator3 = this._whereFilters.GetEnumerator())
+					foreach (MonotrayFiller.WhereFilter filter in this._whereFilters)
 					{
-						while (enumerator3.MoveNext())
-						{
-							MonotrayFiller.WhereFilter current3 = enumerator3.Current;
-							paradigmRowSet = current3.apply(paradigmRowSet);
-						}
+						paradigmRowSet = filter.apply(paradigmRowSet);
 					}
 				}
 				IEnumerable<ParadigmRow> rows2;
