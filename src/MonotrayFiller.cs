@@ -104,23 +104,23 @@ public class MonotrayFiller : MonoBehaviour
 						paradigmRowSet = filter.apply(paradigmRowSet);
 					}
 				}
-				IEnumerable<ParadigmRow> rows2;
+				IEnumerable<ParadigmRow> rows;
 				if (!string.IsNullOrEmpty(this._sortColumn))
 				{
 					UnityEngine.Debug.Log("Sorting on " + this._sortColumn);
-					rows2 = paradigmRowSet.sort(this._sortColumn, this._sortDescending);
+					rows = paradigmRowSet.sort(this._sortColumn, this._sortDescending);
 				}
 				else
 				{
-					rows2 = paradigmRowSet;
+					rows = paradigmRowSet;
 				}
 				if (this._lazyFill)
 				{
-					new MonoTray.LazyFiller(base.GetComponent<MonoTray>(), 30).fillWith(rows2).fill();
+					new MonoTray.LazyFiller(base.GetComponent<MonoTray>(), 30).fillWith(rows).fill();
 				}
 				else
 				{
-					base.GetComponent<MonoTray>().fillWith(rows2);
+					base.GetComponent<MonoTray>().fillWith(rows);
 				}
 			}
 			// The listener is attached even when the fill type matched neither branch. New rows
