@@ -180,7 +180,7 @@ public class MonotrayFiller : MonoBehaviour
 		/// </summary>
 		public ParadigmRowSet apply(ParadigmRowSet input)
 		{
-			return input.where(this._column, this._operator, (object)this._value);
+			return input.where(this._column, this._operator, this._value);
 		}
 
 		public TypeTable apply(TypeTable input)
