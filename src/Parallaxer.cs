@@ -30,11 +30,11 @@ public class Parallaxer : MonoBehaviour
 	{
 		for (int i = 0; i < base.transform.childCount; i++)
 		{
-			GameObject gameObject = base.transform.GetChild(i).gameObject;
-			if (gameObject.name.StartsWith("layer"))
+			GameObject child = base.transform.GetChild(i).gameObject;
+			if (child.name.StartsWith("layer"))
 			{
 				// The name needs a numeric part after the first underscore, or Start throws.
-				this._layers[gameObject] = Convert.ToSingle(gameObject.name.Split(new char[]
+				this._layers[child] = Convert.ToSingle(child.name.Split(new char[]
 				{
 					'_'
 				})[1]) / -1000f;
