@@ -43,7 +43,7 @@ public class CanvasManager : MonoBehaviour
         int i = 0;
         foreach (object o in sortedLayers)
         {
-            Layer t = (Layer)(int)o;
+            Layer t = (Layer)o;
             // A new layer is a root object, not a child of the canvas; it only takes its scaler
             // settings.
             _layers[t] = MakeLayer().transform;
@@ -90,7 +90,7 @@ public class CanvasManager : MonoBehaviour
         System.Array sortedLayers = System.Enum.GetValues(typeof(Layer));
         foreach (object o in sortedLayers)
         {
-            Layer lay = (Layer)(int)o;
+            Layer lay = (Layer)o;
             SINGLETON._layers[lay].GetComponent<CanvasLayer>().worldSpaceOn();
 
             if (lay == untilLayer) break;
@@ -102,7 +102,7 @@ public class CanvasManager : MonoBehaviour
         System.Array sortedLayers = System.Enum.GetValues(typeof(Layer));
         foreach (object o in sortedLayers)
         {
-            Layer lay = (Layer)(int)o;
+            Layer lay = (Layer)o;
             SINGLETON._layers[lay].GetComponent<CanvasLayer>().worldSpaceOff();
 
             if (lay == untilLayer) break;
