@@ -25,7 +25,7 @@ public class PrefabInvoker : MonoBehaviour {
     void Awake () 
     {
 	    // The instance is not parented to this object, so only OnDestroy removes it.
-	    _target = Instantiate(_prefab) as GameObject;
+	    _target = Instantiate(_prefab);
 	}
 
     //========================================================================
