@@ -110,7 +110,7 @@ public class Dragigator
 	public Dragigator(GameObject from, GameObject to, GameObject arrowPrefab, DragTerminator terminator, Action callback)
 	{
 		_callback = callback;
-		_arrow = MonoBehaviour.Instantiate(arrowPrefab) as GameObject;
+		_arrow = MonoBehaviour.Instantiate(arrowPrefab);
 		_arrow.transform.SetParent(CanvasManager.GetLayerOf(from), false);
 		_arrow.transform.position = from.transform.position;
 		_tween = _arrow.transform.DOMove(to.transform.position, 1f).SetLoops(-1);
