@@ -31,7 +31,7 @@ public class TapOption
 
 		_targetObject = GameObject.Find(_target);
 		
-		_arrow = MonoBehaviour.Instantiate(_arrowPrefab) as GameObject;
+		_arrow = MonoBehaviour.Instantiate(_arrowPrefab);
 		// false keeps local values, and the arrow goes into the same canvas layer as the target.
 		_arrow.transform.SetParent(CanvasManager.GetLayerOf(_targetObject), false);
 		
