@@ -219,7 +219,7 @@ public class Tapigator
 	private void makeArrow(Vector3 invokationPosition)
 	{
 		// The prefab wins. The name is used only when no prefab was given.
-		_arrow = _arrowPrefab == null ? Helpers.create(_arrowPrefabName) : MonoBehaviour.Instantiate(_arrowPrefab) as GameObject;
+		_arrow = _arrowPrefab == null ? Helpers.create(_arrowPrefabName) : MonoBehaviour.Instantiate(_arrowPrefab);
 		_arrow.transform.SetParent(_block.transform, false);
 
 		// Set after parenting because SetParent with false would otherwise change the world
