@@ -121,7 +121,7 @@ public class SharedLoading : MonoBehaviour
         transform.SetCanvasLayer(CanvasManager.Layer.Modal);
         
         Game.Singleton.WaitOneFrame(delegate {
-            GameObject modal = ModalSupport.Make();
+            ModalSupport.Make();
         });
         
     }
