@@ -226,7 +226,7 @@ public class Tapigator
 		// position.
 		_arrow.transform.position = invokationPosition;
 		
-		Arrow arrow = _arrow.AddComponent<Arrow>();
+		_arrow.AddComponent<Arrow>();
 	}
 
 	class Arrow : MonoBehaviour
