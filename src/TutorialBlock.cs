@@ -23,7 +23,7 @@ public class TutorialBlock : MonoBehaviour, IPointerClickHandler, IPointerEnterH
     // A clear Image still receives raycasts, so the overlay blocks input without being visible.
     i.color = Color.clear;
 
-    TutorialBlock block = result.AddComponent<TutorialBlock>();
+    result.AddComponent<TutorialBlock>();
 
     result.transform.SetParent(CanvasManager.GetLayer(layer), false);
     return result;
