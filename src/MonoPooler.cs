@@ -15,8 +15,7 @@ public class MonoPooler:MonoBehaviour
         if(_poolQueue.Count==0){
             return Instantiate(_prefab);
         }else{
-            var result=_poolQueue.Dequeue();
-            return result;
+            return _poolQueue.Dequeue();
         }
     }
 
