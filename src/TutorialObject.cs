@@ -399,14 +399,14 @@ public class TutorialObject {
     public override void play(System.Action callback)
     {
       _playCallback = callback;
-      GameObject o1 = GameObject.Find(_from);
-      GameObject o2 = _to == "@sibling" ? o1.transform.parent.GetChild(o1.transform.GetSiblingIndex()+1).gameObject : GameObject.Find(_to);
+      GameObject fromObject = GameObject.Find(_from);
+      GameObject toObject = _to == "@sibling" ? fromObject.transform.parent.GetChild(fromObject.transform.GetSiblingIndex()+1).gameObject : GameObject.Find(_to);
       if(_terminationMethod == Dragigator.TerminationMethod.UnityEvent) {
         Dragigator.DragTerminatorEvent d = new Dragigator.DragTerminatorEvent(findModuleByName(_endEventModule), _endEventName);
-        _playDragigator = new Dragigator(o1, o2, _arrowPrefab, d, afterDragigator);
+        _playDragigator = new Dragigator(fromObject, toObject, _arrowPrefab, d, afterDragigator);
       } else if (_terminationMethod == Dragigator.TerminationMethod.ParadigmML) {
         Dragigator.DragTerminatorML d = new Dragigator.DragTerminatorML(ParadigmML.Make(_endEventModule));
-        _playDragigator = new Dragigator(o1, o2, _arrowPrefab, d, afterDragigator);
+        _playDragigator = new Dragigator(fromObject, toObject, _arrowPrefab, d, afterDragigator);
       }
     }
     Dragigator _playDragigator;
