@@ -402,11 +402,11 @@ public class TutorialObject {
       GameObject fromObject = GameObject.Find(_from);
       GameObject toObject = _to == "@sibling" ? fromObject.transform.parent.GetChild(fromObject.transform.GetSiblingIndex()+1).gameObject : GameObject.Find(_to);
       if(_terminationMethod == Dragigator.TerminationMethod.UnityEvent) {
-        Dragigator.DragTerminatorEvent d = new Dragigator.DragTerminatorEvent(findModuleByName(_endEventModule), _endEventName);
-        _playDragigator = new Dragigator(fromObject, toObject, _arrowPrefab, d, afterDragigator);
+        Dragigator.DragTerminatorEvent terminator = new Dragigator.DragTerminatorEvent(findModuleByName(_endEventModule), _endEventName);
+        _playDragigator = new Dragigator(fromObject, toObject, _arrowPrefab, terminator, afterDragigator);
       } else if (_terminationMethod == Dragigator.TerminationMethod.ParadigmML) {
-        Dragigator.DragTerminatorML d = new Dragigator.DragTerminatorML(ParadigmML.Make(_endEventModule));
-        _playDragigator = new Dragigator(fromObject, toObject, _arrowPrefab, d, afterDragigator);
+        Dragigator.DragTerminatorML terminator = new Dragigator.DragTerminatorML(ParadigmML.Make(_endEventModule));
+        _playDragigator = new Dragigator(fromObject, toObject, _arrowPrefab, terminator, afterDragigator);
       }
     }
     Dragigator _playDragigator;
