@@ -198,8 +198,8 @@ public class Tutorial : MonoBehaviour
         ParadigmRow g = Game.Me["games"].first;
         // Pays the next upgrade's cost for the player, so the forced upgrade can always be
         // afforded.
-        CostML<BigInteger> game = CostML<BigInteger>.Make(TypeSelect.Select("games", g.getInt("type")).getString("upgrade_cost"), g.getInt("upgrade") + 1, null, new object[] {_profileId});
-        game.pay();
+        CostML<BigInteger> upgradeCost = CostML<BigInteger>.Make(TypeSelect.Select("games", g.getInt("type")).getString("upgrade_cost"), g.getInt("upgrade") + 1, null, new object[] {_profileId});
+        upgradeCost.pay();
         SoundPlayer.PlaySound("coinDrop");
 	}
 
