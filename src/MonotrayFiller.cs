@@ -128,7 +128,7 @@ public class MonotrayFiller : MonoBehaviour
 			if (this._listenForRecords)
 			{
 				this._rowSet = Game.Me[this._tableName];
-				this._rowSet.onAdd += new ParadigmRowSet.OnAddHandler(this.onAdd);
+				this._rowSet.onAdd += this.onAdd;
 				return;
 			}
 		}
@@ -136,7 +136,7 @@ public class MonotrayFiller : MonoBehaviour
 		{
 			this.waited = true;
 			// Awake runs again through the game's frame delay, and waited stops a second deferral.
-			Game.Singleton.WaitOneFrame(new Action(this.Awake));
+			Game.Singleton.WaitOneFrame(this.Awake);
 		}
 	}
 
@@ -152,7 +152,7 @@ public class MonotrayFiller : MonoBehaviour
 	{
 		if (this._rowSet != null)
 		{
-			this._rowSet.onAdd -= new ParadigmRowSet.OnAddHandler(this.onAdd);
+			this._rowSet.onAdd -= this.onAdd;
 		}
 	}
 
