@@ -88,38 +88,38 @@ public class ParadigmMLLeafCell : ParadigmMLLeaf
 	/// </summary>
 	public override void pay<T>()
 	{
-		string text = this._data["operator"] as string;
-		string text2 = this._data["column"] as string;
-		if (text == ">")
+		string op = this._data["operator"] as string;
+		string columnName = this._data["column"] as string;
+		if (op == ">")
 		{
-			this.row[text2] = ConvertibleCalculator.Add<T>(this.row.get<T>(text2), this.target<T>());
+			this.row[columnName] = ConvertibleCalculator.Add<T>(this.row.get<T>(columnName), this.target<T>());
 		}
-		else if (text == ">=")
+		else if (op == ">=")
 		{
-			this.row[text2] = ConvertibleCalculator.Add<T>(this.row.get<T>(text2), this.target<T>());
+			this.row[columnName] = ConvertibleCalculator.Add<T>(this.row.get<T>(columnName), this.target<T>());
 		}
-		else if (text == "<")
+		else if (op == "<")
 		{
-			this.row[text2] = ConvertibleCalculator.Subtract<T>(this.row.get<T>(text2), this.target<T>());
+			this.row[columnName] = ConvertibleCalculator.Subtract<T>(this.row.get<T>(columnName), this.target<T>());
 		}
-		else if (text == "<=")
+		else if (op == "<=")
 		{
-			this.row[text2] = ConvertibleCalculator.Subtract<T>(this.row.get<T>(text2), this.target<T>());
+			this.row[columnName] = ConvertibleCalculator.Subtract<T>(this.row.get<T>(columnName), this.target<T>());
 		}
-		else if (text == "=")
+		else if (op == "=")
 		{
-			this.row[text2] = this.target<T>();
+			this.row[columnName] = this.target<T>();
 		}
-		else if (text == "+" || text == "+=")
+		else if (op == "+" || op == "+=")
 		{
-			this.row[text2] = ConvertibleCalculator.Add<T>(this.row.get<T>(text2), this.target<T>());
+			this.row[columnName] = ConvertibleCalculator.Add<T>(this.row.get<T>(columnName), this.target<T>());
 		}
-		else if (text == "time_extend" && typeof(T) == typeof(int))
+		else if (op == "time_extend" && typeof(T) == typeof(int))
 		{
 			// Time is extended from whichever is later, now or the stored time. For example, with
 			// a stored 100, now at 150 and a target of 60, the result is 210.
-			int t = Math.Max(this.row.get<int>(text2), ServerTime.get());
-			this.row[text2] = t + this.target<int>();
+			int t = Math.Max(this.row.get<int>(columnName), ServerTime.get());
+			this.row[columnName] = t + this.target<int>();
 		}
 	}
 
