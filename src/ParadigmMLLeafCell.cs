@@ -41,7 +41,7 @@ public class ParadigmMLLeafCell : ParadigmMLLeaf
 		// A missing row reads as 0 progress.
 		if (this.row == null)
 		{
-			return (T)((object)Convert.ChangeType(0, typeof(T)));
+			return (T)Convert.ChangeType(0, typeof(T));
 		}
 		return this.row.get<T>(this._data["column"] as string);
 	}
