@@ -23,19 +23,19 @@ public class ParadigmMLLeafRowSet : ParadigmMLLeaf
 	public override T progress<T>()
 	{
 		string a = this._data["test"] as string;
-		T t = (T)((object)Convert.ChangeType(0, typeof(T)));
+		T t = (T)Convert.ChangeType(0, typeof(T));
 		// An unknown test yields 0.
 		if (a.Equals("count"))
 		{
-			t = (T)((object)Convert.ChangeType(this.getRows().count, typeof(T)));
+			t = (T)Convert.ChangeType(this.getRows().count, typeof(T));
 		}
 		else if (a.Equals("sum"))
 		{
-			t = (T)((object)Convert.ChangeType(this.getRows().sum(this._data["column"] as string), typeof(T)));
+			t = (T)Convert.ChangeType(this.getRows().sum(this._data["column"] as string), typeof(T));
 		}
 		else if (a.Equals("max"))
 		{
-			t = (T)((object)Convert.ChangeType(this.getRows().max(this._data["column"] as string), typeof(T)));
+			t = (T)Convert.ChangeType(this.getRows().max(this._data["column"] as string), typeof(T));
 		}
 		return t;
 	}
