@@ -22,18 +22,18 @@ public class ParadigmMLLeafRowSet : ParadigmMLLeaf
 
 	public override T progress<T>()
 	{
-		string a = this._data["test"] as string;
+		string test = this._data["test"] as string;
 		T t = (T)Convert.ChangeType(0, typeof(T));
 		// An unknown test yields 0.
-		if (a.Equals("count"))
+		if (test.Equals("count"))
 		{
 			t = (T)Convert.ChangeType(this.getRows().count, typeof(T));
 		}
-		else if (a.Equals("sum"))
+		else if (test.Equals("sum"))
 		{
 			t = (T)Convert.ChangeType(this.getRows().sum(this._data["column"] as string), typeof(T));
 		}
-		else if (a.Equals("max"))
+		else if (test.Equals("max"))
 		{
 			t = (T)Convert.ChangeType(this.getRows().max(this._data["column"] as string), typeof(T));
 		}
