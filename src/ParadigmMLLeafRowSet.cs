@@ -71,11 +71,11 @@ public class ParadigmMLLeafRowSet : ParadigmMLLeaf
 		{
 			// Each "where" entry needs column, operator and value, and the entries narrow the set
 			// in order.
-			List<object> list = this._data["where"] as List<object>;
-			for (int i = 0; i < list.Count; i++)
+			List<object> conditions = this._data["where"] as List<object>;
+			for (int i = 0; i < conditions.Count; i++)
 			{
-				Dictionary<string, object> dictionary = list[i] as Dictionary<string, object>;
-				paradigmRowSet = paradigmRowSet.where(dictionary["column"].ToString(), dictionary["operator"].ToString(), dictionary["value"]);
+				Dictionary<string, object> condition = conditions[i] as Dictionary<string, object>;
+				paradigmRowSet = paradigmRowSet.where(condition["column"].ToString(), condition["operator"].ToString(), condition["value"]);
 			}
 		}
 		return paradigmRowSet;
