@@ -69,12 +69,12 @@ public abstract class ParadigmMLLeaf : ParadigmML
 		object obj = this._data["target"];
 		if (obj.GetType() == typeof(T))
 		{
-			t = (T)((object)this._data["target"]);
+			t = (T)this._data["target"];
 		}
 		else if (obj is Dictionary<string, object> && (obj as Dictionary<string, object>).ContainsKey("type") && (obj as Dictionary<string, object>)["type"].Equals("var"))
 		{
 			// A var reference returns here and skips the relative offset added below.
-			return (T)((object)Convert.ChangeType(this.vars[Convert.ToInt32((obj as Dictionary<string, object>)["index"])], typeof(T)));
+			return (T)Convert.ChangeType(this.vars[Convert.ToInt32((obj as Dictionary<string, object>)["index"])], typeof(T));
 		}
 		else if (obj is string && Functions.isFuncString(obj as string))
 		{
@@ -85,7 +85,7 @@ public abstract class ParadigmMLLeaf : ParadigmML
 		}
 		else
 		{
-			t = (T)((object)Convert.ChangeType(obj, typeof(T)));
+			t = (T)Convert.ChangeType(obj, typeof(T));
 		}
 		// With "relative" set and an entry present, the target is offset by the stored value. For
 		// example, a stored value of 5 and a target of 3 become 8.
