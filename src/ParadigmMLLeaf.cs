@@ -66,26 +66,26 @@ public abstract class ParadigmMLLeaf : ParadigmML
 		T t;
 		// The target can be a literal, a {"type":"var","index":n} reference into vars, or a
 		// function string evaluated at funcLevel.
-		object obj = this._data["target"];
-		if (obj.GetType() == typeof(T))
+		object rawTarget = this._data["target"];
+		if (rawTarget.GetType() == typeof(T))
 		{
 			t = (T)this._data["target"];
 		}
-		else if (obj is Dictionary<string, object> && (obj as Dictionary<string, object>).ContainsKey("type") && (obj as Dictionary<string, object>)["type"].Equals("var"))
+		else if (rawTarget is Dictionary<string, object> && (rawTarget as Dictionary<string, object>).ContainsKey("type") && (rawTarget as Dictionary<string, object>)["type"].Equals("var"))
 		{
 			// A var reference returns here and skips the relative offset added below.
-			return (T)Convert.ChangeType(this.vars[Convert.ToInt32((obj as Dictionary<string, object>)["index"])], typeof(T));
+			return (T)Convert.ChangeType(this.vars[Convert.ToInt32((rawTarget as Dictionary<string, object>)["index"])], typeof(T));
 		}
-		else if (obj is string && Functions.isFuncString(obj as string))
+		else if (rawTarget is string && Functions.isFuncString(rawTarget as string))
 		{
-			t = Functions.runNumeric<T>(obj, new object[]
+			t = Functions.runNumeric<T>(rawTarget, new object[]
 			{
 				this.funcLevel
 			});
 		}
 		else
 		{
-			t = (T)Convert.ChangeType(obj, typeof(T));
+			t = (T)Convert.ChangeType(rawTarget, typeof(T));
 		}
 		// With "relative" set and an entry present, the target is offset by the stored value. For
 		// example, a stored value of 5 and a target of 3 become 8.
