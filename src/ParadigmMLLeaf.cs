@@ -118,24 +118,24 @@ public abstract class ParadigmMLLeaf : ParadigmML
 	public override bool canAfford<T>()
 	{
 		// The test is always progress against target. An unknown operator fails.
-		string a = this._data["operator"] as string;
-		if (a == ">")
+		string op = this._data["operator"] as string;
+		if (op == ">")
 		{
 			return ConvertibleCalculator.IsGreaterThan<T>(this.progress<T>(), this.target<T>());
 		}
-		if (a == ">=")
+		if (op == ">=")
 		{
 			return ConvertibleCalculator.IsGreaterThanOrEqualTo<T>(this.progress<T>(), this.target<T>());
 		}
-		if (a == "<")
+		if (op == "<")
 		{
 			return ConvertibleCalculator.IsLessThan<T>(this.progress<T>(), this.target<T>());
 		}
-		if (a == "<=")
+		if (op == "<=")
 		{
 			return ConvertibleCalculator.IsLessThanOrEqualTo<T>(this.progress<T>(), this.target<T>());
 		}
-		return a == "=" && ConvertibleCalculator.IsEqualTo<T>(this.progress<T>(), this.target<T>());
+		return op == "=" && ConvertibleCalculator.IsEqualTo<T>(this.progress<T>(), this.target<T>());
 	}
 
 	public override void charge<T>()
