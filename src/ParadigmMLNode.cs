@@ -45,7 +45,7 @@ public class ParadigmMLNode : ParadigmML
 	{
 		// Totals start from zero converted to T, so an empty node affords anything and reports 0
 		// for both progress and target.
-		T t = (T)((object)Convert.ChangeType(0, typeof(T)));
+		T t = (T)Convert.ChangeType(0, typeof(T));
 		foreach (ParadigmML paradigmML in this._tokens)
 		{
 			T t2 = paradigmML.target<T>();
@@ -56,7 +56,7 @@ public class ParadigmMLNode : ParadigmML
 
 	public override T progress<T>()
 	{
-		T t = (T)((object)Convert.ChangeType(0, typeof(T)));
+		T t = (T)Convert.ChangeType(0, typeof(T));
 		foreach (ParadigmML paradigmML in this._tokens)
 		{
 			T t2 = paradigmML.progress<T>();
