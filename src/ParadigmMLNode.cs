@@ -48,8 +48,7 @@ public class ParadigmMLNode : ParadigmML
 		T t = (T)Convert.ChangeType(0, typeof(T));
 		foreach (ParadigmML paradigmML in this._tokens)
 		{
-			T t2 = paradigmML.target<T>();
-			t = ConvertibleCalculator.Add<T>(t, t2);
+			t = ConvertibleCalculator.Add<T>(t, paradigmML.target<T>());
 		}
 		return t;
 	}
@@ -59,8 +58,7 @@ public class ParadigmMLNode : ParadigmML
 		T t = (T)Convert.ChangeType(0, typeof(T));
 		foreach (ParadigmML paradigmML in this._tokens)
 		{
-			T t2 = paradigmML.progress<T>();
-			t = ConvertibleCalculator.Add<T>(t, t2);
+			t = ConvertibleCalculator.Add<T>(t, paradigmML.progress<T>());
 		}
 		return t;
 	}
