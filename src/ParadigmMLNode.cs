@@ -73,27 +73,27 @@ public class ParadigmMLNode : ParadigmML
 
 	private void addTokens(List<object> parsed)
 	{
-		foreach (object obj in parsed)
+		foreach (object item in parsed)
 		{
-			Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
+			Dictionary<string, object> token = item as Dictionary<string, object>;
 			ParadigmML paradigmML = null;
-			string a = dictionary["type"].ToString();
-			if (a == "cell")
+			string type = token["type"].ToString();
+			if (type == "cell")
 			{
-				paradigmML = new ParadigmMLLeafCell(this, dictionary);
+				paradigmML = new ParadigmMLLeafCell(this, token);
 			}
-			else if (a == "rowSet")
+			else if (type == "rowSet")
 			{
-				paradigmML = new ParadigmMLLeafRowSet(this, dictionary);
+				paradigmML = new ParadigmMLLeafRowSet(this, token);
 			}
-			else if (a == "reflection")
+			else if (type == "reflection")
 			{
-				paradigmML = new ParadigmMLReflectionLeaf(this, dictionary);
+				paradigmML = new ParadigmMLReflectionLeaf(this, token);
 			}
 			else
 			{
 				// An unknown type is logged and left out of the token list.
-				Debug.Log("Invalid Token Type: " + a);
+				Debug.Log("Invalid Token Type: " + type);
 				continue;
 			}
 			// Tokens added after events are active get listeners at once so they match their
