@@ -156,17 +156,17 @@ public class ParadigmMLNode : ParadigmML
 		}
 		else
 		{
-			bool flag = false;
+			bool merged = false;
 			foreach (ParadigmML paradigmML in this._tokens)
 			{
 				if (paradigmML.isSimilarTo(with))
 				{
 					paradigmML.merge<T>(with);
-					flag = true;
+					merged = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!merged)
 			{
 				this._tokens.Add(with);
 				if (this._events && !this._eventsTemporarilyOff)
