@@ -51,6 +51,6 @@ public class ParadigmMLReflectionLeaf : ParadigmMLLeaf
 	{
 		// The method is always looked up on PMLReflect, and the "class" entry is not used.
 		object obj = Type.GetType("PMLReflect").GetMethod(this.methodName).Invoke(null, this.arguments);
-		return (T)((object)Convert.ChangeType(obj, typeof(T)));
+		return (T)Convert.ChangeType(obj, typeof(T));
 	}
 }
