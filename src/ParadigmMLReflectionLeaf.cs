@@ -50,7 +50,7 @@ public class ParadigmMLReflectionLeaf : ParadigmMLLeaf
 	public override T progress<T>()
 	{
 		// The method is always looked up on PMLReflect, and the "class" entry is not used.
-		object obj = Type.GetType("PMLReflect").GetMethod(this.methodName).Invoke(null, this.arguments);
-		return (T)Convert.ChangeType(obj, typeof(T));
+		object result = Type.GetType("PMLReflect").GetMethod(this.methodName).Invoke(null, this.arguments);
+		return (T)Convert.ChangeType(result, typeof(T));
 	}
 }
