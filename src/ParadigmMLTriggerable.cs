@@ -32,14 +32,14 @@ public class ParadigmMLTriggerable : MonoBehaviour
     //==================================================================================
     public void Awake()
     {
-        foreach (TypeRow i in TypeSelect.Select(_typeTableName))
+        foreach (TypeRow typeRow in TypeSelect.Select(_typeTableName))
         {
             // Checked before building a listener, so a flagged row costs no affordability checks.
-            if (alreadyTriggered(i.id)) { continue; }
+            if (alreadyTriggered(typeRow.id)) { continue; }
 
-            ParadigmML ml = ParadigmML.Make(i.getJson(_paradigmMLColumn) as List<object>);
-            if (ml.canAfford<double>()) { trigger(i); } 
-            else { _listeners.Add(new TriggerListener(ml, trigger, i, _checkFrequency)); }
+            ParadigmML ml = ParadigmML.Make(typeRow.getJson(_paradigmMLColumn) as List<object>);
+            if (ml.canAfford<double>()) { trigger(typeRow); } 
+            else { _listeners.Add(new TriggerListener(ml, trigger, typeRow, _checkFrequency)); }
         }
     }
     //==================================================================================
@@ -66,7 +66,7 @@ public class ParadigmMLTriggerable : MonoBehaviour
     //============================================================================
     void OnDestroy()
     {
-        foreach (TriggerListener i in _listeners){ i.dispose(); }
+        foreach (TriggerListener listener in _listeners){ listener.dispose(); }
 
     }
 
