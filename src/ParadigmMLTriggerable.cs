@@ -52,7 +52,7 @@ public class ParadigmMLTriggerable : MonoBehaviour
             // Flagged before spawning, so the prefab's make sees the row already marked as
             // triggered.
             Game.Me[_rowSetName][typeRow.id]["triggered"] = 1;
-            GameObject spawnedObj = Instantiate(_prefab) as GameObject;
+            GameObject spawnedObj = Instantiate(_prefab);
             IParadigmMLTriggerable to = spawnedObj.GetComponent<IParadigmMLTriggerable>();
             // The prefab must carry a component implementing IParadigmMLTriggerable, or this call
             // throws on null.
