@@ -53,10 +53,10 @@ public class ParadigmMLTriggerable : MonoBehaviour
             // triggered.
             Game.Me[_rowSetName][typeRow.id]["triggered"] = 1;
             GameObject spawnedObj = Instantiate(_prefab);
-            IParadigmMLTriggerable to = spawnedObj.GetComponent<IParadigmMLTriggerable>();
+            IParadigmMLTriggerable triggerable = spawnedObj.GetComponent<IParadigmMLTriggerable>();
             // The prefab must carry a component implementing IParadigmMLTriggerable, or this call
             // throws on null.
-            to.make(typeRow);
+            triggerable.make(typeRow);
         }
         else 
         {
