@@ -95,11 +95,11 @@ public class ParadigmMLTriggerable : MonoBehaviour
             _ml.onProgress += mlProgress;
         }
         //=================================================================================
-        void mlProgress(ParadigmML obj)
+        void mlProgress(ParadigmML ml)
         {
             // Disposes itself after the first trigger so it fires at most once, but it stays in
             // _listeners and is disposed again in OnDestroy.
-            if (obj.canAfford<double>()){
+            if (ml.canAfford<double>()){
                 _onTrigger(_typeRow);
                 this.dispose();
             }
