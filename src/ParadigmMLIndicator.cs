@@ -22,7 +22,7 @@ public class ParadigmMLIndicator : MonoBehaviour {
 		_pml.onProgress += pmlProgress;
 	}
 
-	void pmlProgress (ParadigmML obj){
+	void pmlProgress (ParadigmML pml){
 		updateCounter ();
 	}
 
