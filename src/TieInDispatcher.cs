@@ -39,7 +39,7 @@ public class TieInDispatcher : MonoBehaviour {
     dispatch(new TieIn.DataSource(_costMLObj));
   }
 
-  void onCostMLProgress(CostML<FloatNumeric> obj)
+  void onCostMLProgress(CostML<FloatNumeric> costML)
   {
     redispatch();
   }
