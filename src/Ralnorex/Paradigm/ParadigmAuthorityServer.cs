@@ -24,8 +24,8 @@ namespace Ralnorex.Paradigm {
 
             new ServerRequest(
                 string.Empty,
-                delegate(ServerRequest obj) {
-                    afterAuth(obj, callback);
+                delegate(ServerRequest request) {
+                    afterAuth(request, callback);
                 },
                 new Dictionary<string, string>() { 
                     { "payload", encodedBase64 } 
@@ -42,13 +42,13 @@ namespace Ralnorex.Paradigm {
         /// Expects "userId" and "auth" in the parsed reply; a missing key throws before the
         /// callback runs.
         /// </summary>
-        private void afterAuth(ServerRequest obj, Action<Dictionary<string, object>> callback) {
-            _userId = obj.parsed["userId"].ToString();
-            auth = obj.parsed["auth"].ToString();
+        private void afterAuth(ServerRequest request, Action<Dictionary<string, object>> callback) {
+            _userId = request.parsed["userId"].ToString();
+            auth = request.parsed["auth"].ToString();
 
             // The callback runs before the key tracker is created, so it sees the user and token
             // already set.
-            callback(obj.parsed);
+            callback(request.parsed);
             new PublishingEngineKeyTracker();
         }
 
