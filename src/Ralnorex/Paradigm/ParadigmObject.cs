@@ -72,7 +72,7 @@ namespace Ralnorex.Paradigm {
         /// e.g. type "User" reads "users"; returns 0 when that row or column is empty.
         /// </summary>
         public object val(string column) {
-            ParadigmRow row = this[type.ToLower() + "s"][string.Empty] as ParadigmRow;
+            ParadigmRow row = this[type.ToLower() + "s"][string.Empty];
             if (row == null)
                 return 0;
 
@@ -84,7 +84,7 @@ namespace Ralnorex.Paradigm {
         }
 
         public int valInt(string column) {
-            ParadigmRow row = this[type.ToLower() + "s"][string.Empty] as ParadigmRow;
+            ParadigmRow row = this[type.ToLower() + "s"][string.Empty];
             if (row == null)
                 return 0;
 
