@@ -62,8 +62,7 @@ public class JSONContainer
         if (!isList) {
             // A missing key throws KeyNotFoundException; a present value of the wrong type yields
             // null.
-            T type = innerDictionary[key] as T;
-            return type;
+            return innerDictionary[key] as T;
         }
         return null;
     }
@@ -77,8 +76,7 @@ public class JSONContainer
 
     public T getValue<T>(int index) where T : class {
         if (isList) {
-            T type = innerList[index] as T;
-            return type;
+            return innerList[index] as T;
         }
         return null;
     }
