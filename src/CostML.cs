@@ -736,8 +736,7 @@ public class CostMLCurrency<T> : CostMLLeaf<T>
                 return (T)obj;
             else
             {
-                T val = (T)Activator.CreateInstance(typeof(T), obj);
-                return val;
+                return (T)Activator.CreateInstance(typeof(T), obj);
             }
         }
     }
