@@ -729,14 +729,14 @@ public class CostMLCurrency<T> : CostMLLeaf<T>
     {
         get
         {
-            object obj = _row["amount"];
+            object stored = _row["amount"];
             // A stored value of another type is converted for the reader; writing it back would
             // be cast back by the row and raise the update that re-reads it, without end.
-            if (obj is T)
-                return (T)obj;
+            if (stored is T)
+                return (T)stored;
             else
             {
-                return (T)Activator.CreateInstance(typeof(T), obj);
+                return (T)Activator.CreateInstance(typeof(T), stored);
             }
         }
     }
