@@ -606,12 +606,12 @@ public abstract class CostMLLeaf<T> : CostML<T>, CostML, CostMLLeaf
 
     public T getGeneric(string col)
     {
-        object cmt = _token[col];
-        if (cmt is string && Functions.isFuncString(cmt.ToString()))
+        object value = _token[col];
+        if (value is string && Functions.isFuncString(value.ToString()))
         {
-            return runFunc(cmt.ToString(), _funcLevel);
+            return runFunc(value.ToString(), _funcLevel);
         }
-        return (T)Activator.CreateInstance(typeof(T), cmt);
+        return (T)Activator.CreateInstance(typeof(T), value);
     }
 
     public float getFloat(string col)
