@@ -518,27 +518,27 @@ public class SkinnerDefinitions
 			        // SpriteState is a struct as well, so changing pressedSprite on the local copy
 			        // does nothing until the whole state is written back to the Button. The other
 			        // sprite states already on the Button are carried over unchanged.
-			        var Colors = g.GetComponent<Button>().spriteState;
-			        Colors.pressedSprite = (Sprite)v;
-			        g.GetComponent<Button>().spriteState = Colors;
+			        var Sprites = g.GetComponent<Button>().spriteState;
+			        Sprites.pressedSprite = (Sprite)v;
+			        g.GetComponent<Button>().spriteState = Sprites;
 			    },
 			    (GameObject g) => g.GetComponent<Button>().spriteState.pressedSprite
 			),
 			new SkinnerPropertyDefinition(
 			    "Highlighted Sprite", typeof(Sprite),
 			    (GameObject g, object v) => {
-			        var Colors = g.GetComponent<Button>().spriteState;
-			        Colors.highlightedSprite = (Sprite)v;
-			        g.GetComponent<Button>().spriteState = Colors;
+			        var Sprites = g.GetComponent<Button>().spriteState;
+			        Sprites.highlightedSprite = (Sprite)v;
+			        g.GetComponent<Button>().spriteState = Sprites;
 			    },
 			    (GameObject g) => g.GetComponent<Button>().spriteState.highlightedSprite
 			),
 			new SkinnerPropertyDefinition(
 			    "Disabled Sprite", typeof(Sprite),
 			    (GameObject g, object v) => {
-			        var Colors = g.GetComponent<Button>().spriteState;
-			        Colors.disabledSprite = (Sprite)v;
-			        g.GetComponent<Button>().spriteState = Colors;
+			        var Sprites = g.GetComponent<Button>().spriteState;
+			        Sprites.disabledSprite = (Sprite)v;
+			        g.GetComponent<Button>().spriteState = Sprites;
 			    },
 			    (GameObject g) => g.GetComponent<Button>().spriteState.disabledSprite
 			)
@@ -672,27 +672,27 @@ public class SkinnerDefinitions
 			    (GameObject g, object v) => {
 			        // Toggle.spriteState returns a copy too; it must be assigned back for the new
 			        // sprite to take effect.
-			        var Colors = g.GetComponent<Toggle>().spriteState;
-			        Colors.pressedSprite = (Sprite)v;
-			        g.GetComponent<Toggle>().spriteState = Colors;
+			        var Sprites = g.GetComponent<Toggle>().spriteState;
+			        Sprites.pressedSprite = (Sprite)v;
+			        g.GetComponent<Toggle>().spriteState = Sprites;
 			    },
 			    (GameObject g) => g.GetComponent<Toggle>().spriteState.pressedSprite
 			),
 			new SkinnerPropertyDefinition(
 			    "Highlighted Sprite", typeof(Sprite),
 			    (GameObject g, object v) => {
-			        var Colors = g.GetComponent<Toggle>().spriteState;
-			        Colors.highlightedSprite = (Sprite)v;
-			        g.GetComponent<Toggle>().spriteState = Colors;
+			        var Sprites = g.GetComponent<Toggle>().spriteState;
+			        Sprites.highlightedSprite = (Sprite)v;
+			        g.GetComponent<Toggle>().spriteState = Sprites;
 			    },
 			    (GameObject g) => g.GetComponent<Toggle>().spriteState.highlightedSprite
 			),
 			new SkinnerPropertyDefinition(
 			    "Disabled Sprite", typeof(Sprite),
 			    (GameObject g, object v) => {
-			        var Colors = g.GetComponent<Toggle>().spriteState;
-			        Colors.disabledSprite = (Sprite)v;
-			        g.GetComponent<Toggle>().spriteState = Colors;
+			        var Sprites = g.GetComponent<Toggle>().spriteState;
+			        Sprites.disabledSprite = (Sprite)v;
+			        g.GetComponent<Toggle>().spriteState = Sprites;
 			    },
 			    (GameObject g) => g.GetComponent<Toggle>().spriteState.disabledSprite
 			),
