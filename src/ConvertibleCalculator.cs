@@ -184,10 +184,9 @@ public class ConvertibleCalculator
             || typeof(T) == typeof(float) || typeof(T) == typeof(int))
         {
             double a1 = Convert.ToDouble(a);
-            double b1 = Convert.ToDouble(b);
             // ChangeType rounds to the nearest integer for int and ulong, so 2 ^ 0.5 = 1.414
             // becomes 1; values out of range throw.
-            return (T)Convert.ChangeType(Math.Pow(a1, b1), typeof(T));
+            return (T)Convert.ChangeType(Math.Pow(a1, b), typeof(T));
         }
         Debug.LogError("OPERATION NEEDS TO BE IMPLEMENTED!");
         return (T)Convert.ChangeType(0, typeof(T));
