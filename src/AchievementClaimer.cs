@@ -71,7 +71,7 @@ public class AchievementClaimer : MonoBehaviour
         _claiming = true;
 
         //spawn the claimed prefab
-        GameObject spawnedObj = Instantiate(_onClaimPrefab) as GameObject;
+        GameObject spawnedObj = Instantiate(_onClaimPrefab);
         // The spawned prefab must call afterClaim when done, otherwise the queue never drains and
         // _claiming stays true.
         spawnedObj.GetComponent<IAchevementClaimed>().make(id, afterClaim);
