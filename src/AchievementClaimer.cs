@@ -113,20 +113,20 @@ public class AchievementClaimer : MonoBehaviour
 
         ParadigmML _ml;
         int _typeId;
-        AchievementClaimer _a;
+        AchievementClaimer _claimer;
         //============================================================================
-        public AchievementListener(ParadigmML ml, int typeId, AchievementClaimer a)
+        public AchievementListener(ParadigmML ml, int typeId, AchievementClaimer claimer)
         {
-            _a = a;
+            _claimer = claimer;
             _ml = ml;
             _typeId = typeId;
 
             // The listener owns the ParadigmML and must dispose it to stop its checks.
-            _ml.activateEvents(_a._checkFrequency);
+            _ml.activateEvents(_claimer._checkFrequency);
             _ml.onProgress += onProgress;
         }
         //============================================================================
-        void onProgress(ParadigmML obj) { if (_ml.canAfford<ulong>()) { _a.isReady(this); } }
+        void onProgress(ParadigmML obj) { if (_ml.canAfford<ulong>()) { _claimer.isReady(this); } }
         //============================================================================
         internal void dispose() { _ml.dispose(); }
     }
