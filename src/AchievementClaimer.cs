@@ -53,13 +53,13 @@ public class AchievementClaimer : MonoBehaviour
     }
 
     //============================================================================
-    void isReady(AchievementListener a)
+    void isReady(AchievementListener listener)
     {
         // The listener is disposed and removed before claiming, so it cannot fire a second claim
         // for the same id.
-        a.dispose();
-        _listeners.Remove(a);
-        claim(a.typeId);
+        listener.dispose();
+        _listeners.Remove(listener);
+        claim(listener.typeId);
     }
     //============================================================================
     void claim(int id)
