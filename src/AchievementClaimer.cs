@@ -25,15 +25,15 @@ public class AchievementClaimer : MonoBehaviour
     //============================================================================
     void Start()
     {
-        foreach (TypeRow i in TypeSelect.Select(_typeTableName))
+        foreach (TypeRow achievement in TypeSelect.Select(_typeTableName))
         {
             // Skipped so an already claimed achievement is never claimed or listened for again.
-            if (hasClaimed(i.id)) { continue; }
+            if (hasClaimed(achievement.id)) { continue; }
 
-            List<object> l = i.getJson(_typeReqColumnName) as List<object>;
-            ParadigmML ml = ParadigmML.Make(l);
-            if (ml.canAfford<ulong>()) { claim(i.id); } 
-            else { _listeners.Add(new AchievementListener(ml, i.id, this)); }
+            List<object> requirement = achievement.getJson(_typeReqColumnName) as List<object>;
+            ParadigmML ml = ParadigmML.Make(requirement);
+            if (ml.canAfford<ulong>()) { claim(achievement.id); } 
+            else { _listeners.Add(new AchievementListener(ml, achievement.id, this)); }
                     
         }
     }
