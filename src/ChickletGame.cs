@@ -524,7 +524,7 @@ public class ChickletGame : MonoChicklet
       machine<ChickletGame>()._devProgressBar.fillAmount = percent;
 
       _timeLeft = (int)timeLeft;
-      machine<ChickletGame>()._devProgressText.text = Helpers.TimeToHuman((object) timeLeft);
+      machine<ChickletGame>()._devProgressText.text = Helpers.TimeToHuman(timeLeft);
       
       if (timeLeft <= 0)
       {
