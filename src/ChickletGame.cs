@@ -748,12 +748,12 @@ public class ChickletGame : MonoChicklet
                                   .where("name", ParadigmRowSet.Operator.Equals, "game_upgrade_cap").first.getInt("value");
 
       bool setUpgradeBtn = curUp < upgradeCap;
-      int curDown = _row.getInt("version");
+      int curVersion = _row.getInt("version");
       int curGenre = _row.getInt("genre");
 
       _ddEnabled = _row.getInt("dd_enabled") == 1;
 
-      _versionCost.setFuncLevel(curDown);
+      _versionCost.setFuncLevel(curVersion);
 
       bool someUpgrade = setUpgradeBtn && (_chicklet._checkUpgrade || (bool)_chicklet.nextUpgradeD["available"]);
       if (setUpgradeBtn && _chicklet._checkUpgrade)
@@ -801,9 +801,9 @@ public class ChickletGame : MonoChicklet
         _chicklet.nextUpgradeD["available"] = false;
       }
       _chicklet.nextUpgradeD["available"] = someUpgrade; 
-      _chicklet.nextUpgradeD["progress_text"] = someUpgrade ? ( curDown + "/" + _chicklet._nextMin ) : string.Empty;
+      _chicklet.nextUpgradeD["progress_text"] = someUpgrade ? ( curVersion + "/" + _chicklet._nextMin ) : string.Empty;
       
-      _chicklet.nextUpgradeD["ready"] = someUpgrade ? curDown >= _chicklet._nextMin : false;
+      _chicklet.nextUpgradeD["ready"] = someUpgrade ? curVersion >= _chicklet._nextMin : false;
       
       _chicklet._checkUpgrade = false;
 
@@ -811,7 +811,7 @@ public class ChickletGame : MonoChicklet
       if (someUpgrade)
       {
         float wholeDist = _chicklet._nextMin - _chicklet._curMin;
-        float toGo = curDown - _chicklet._curMin;
+        float toGo = curVersion - _chicklet._curMin;
         // Progress is measured from the current tier's min version to the next one. Equal mins
         // divide by zero.
         percent = toGo / wholeDist;
@@ -853,7 +853,7 @@ public class ChickletGame : MonoChicklet
         "dd_cost",
         1
       );
-      if (curDown >= Int32.MaxValue)
+      if (curVersion >= Int32.MaxValue)
       {
         _chicklet._versionUpgradeButton.interactable = false;
       }
