@@ -232,14 +232,14 @@ public class ChickletGame : MonoChicklet
       profitableRow["upgrade"] = profitableRow.getInt("upgrade") + 1;
       cost.charge();
 
-      List<object> p = Json.Deserialize(upgradeRow.getString("apply")) as List<object>;
-      if (p == null)
+      List<object> effects = Json.Deserialize(upgradeRow.getString("apply")) as List<object>;
+      if (effects == null)
       {
         Debug.Log("COULD NOT PARSE: " + upgradeRow.id);
       }
-      for (int i = 0; p != null && i < p.Count; i++)
+      for (int i = 0; effects != null && i < effects.Count; i++)
       {
-        List<object> entry = p[i] as List<object>;
+        List<object> entry = effects[i] as List<object>;
         string type = entry[0].ToString();
         string name = entry[1].ToString();
         string op = entry[2].ToString();
