@@ -243,7 +243,7 @@ public class ChickletGame : MonoChicklet
         string type = entry[0].ToString();
         string name = entry[1].ToString();
         string op = entry[2].ToString();
-        double num = Convert.ToDouble(entry[3]);
+        double value = Convert.ToDouble(entry[3]);
         
         ParadigmRow targetRow = profitableRow;
         if (type == "profile")
@@ -260,17 +260,17 @@ public class ChickletGame : MonoChicklet
             // BigInteger has no fractional part, so the factor is scaled by 1000 and truncated.
             // For example, 1.25 becomes 1250, and 400 * 1250 / 1000 = 500. Digits past the third
             // decimal are lost.
-            targetRow[name] = (parent_val as BigInteger) * (int)(num * 1000) / 1000;
+            targetRow[name] = (parent_val as BigInteger) * (int)(value * 1000) / 1000;
           }
           else if (myType.GetMethod("op_Multiplication") != null)
           {
             // Other numeric types that declare an operator are handled through reflection, with
             // the double passed in as the right operand.
-            targetRow[name] = myType.GetMethod("op_Multiplication").Invoke(null, new[] { parent_val, num });
+            targetRow[name] = myType.GetMethod("op_Multiplication").Invoke(null, new[] { parent_val, value });
           }
           else
           {
-            targetRow[name] = Convert.ToDouble(parent_val) * num;
+            targetRow[name] = Convert.ToDouble(parent_val) * value;
           }
         }
         else if (op == "+")
@@ -279,15 +279,15 @@ public class ChickletGame : MonoChicklet
           Type myType = parent_val.GetType();
           if (parent_val is BigInteger)
           {
-            targetRow[name] = ((parent_val as BigInteger) * 1000 + (int)(num * 1000)) / 1000;
+            targetRow[name] = ((parent_val as BigInteger) * 1000 + (int)(value * 1000)) / 1000;
           }
           else if (myType.GetMethod("op_Addition") != null)
           {
-            targetRow[name] = myType.GetMethod("op_Addition").Invoke(null, new[] { parent_val, num });
+            targetRow[name] = myType.GetMethod("op_Addition").Invoke(null, new[] { parent_val, value });
           }
           else
           {
-            targetRow[name] = Convert.ToDouble(parent_val) + num;
+            targetRow[name] = Convert.ToDouble(parent_val) + value;
           }
         }
         else if (op == "/")
@@ -297,15 +297,15 @@ public class ChickletGame : MonoChicklet
           if (parent_val is BigInteger)
           {
             // A divisor below 0.001 truncates to 0 and makes the BigInteger division fail.
-            targetRow[name] = (parent_val as BigInteger) * 1000 / (int)(num * 1000);
+            targetRow[name] = (parent_val as BigInteger) * 1000 / (int)(value * 1000);
           }
           else if (myType.GetMethod("op_Division") != null)
           {
-            targetRow[name] = myType.GetMethod("op_Division").Invoke(null, new[] { parent_val, num });
+            targetRow[name] = myType.GetMethod("op_Division").Invoke(null, new[] { parent_val, value });
           }
           else
           {
-            targetRow[name] = Convert.ToDouble(parent_val) / num;
+            targetRow[name] = Convert.ToDouble(parent_val) / value;
           }
         }
       }
