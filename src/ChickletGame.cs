@@ -377,9 +377,9 @@ public class ChickletGame : MonoChicklet
     {
       _lastCodeExplosion = Time.time;
       SoundPlayer.PlaySound("keyPress" + UnityEngine.Random.Range(1, 5));
-      string[] random = { "+" + Helpers.NumberToHuman(profitableRow.get<BigInteger>("dps_incr").ToString(),
+      string[] dpsIncrText = { "+" + Helpers.NumberToHuman(profitableRow.get<BigInteger>("dps_incr").ToString(),
         Helpers.NumberToHumanFormat.SmallWord, 70, 3) + "$/s" };
-      new CodeExplosion(_versionUpgradeButton.gameObject, 4, random);
+      new CodeExplosion(_versionUpgradeButton.gameObject, 4, dpsIncrText);
     }
       
     for (int i = 0; i < numLoops; i++)
