@@ -152,7 +152,7 @@ public class ChickletIpo : MonoChicklet, IDispatchInterceptor {
             updateUpgrade();
         }
         else {
-            ResolveCurrency rc = new ResolveCurrency(_nextUpgradeCost, tapUpgrade);
+            new ResolveCurrency(_nextUpgradeCost, tapUpgrade);
         }
     }
 
