@@ -96,11 +96,11 @@ public class ChickletIpo : MonoChicklet, IDispatchInterceptor {
 
             // Adds 6% to 30% of the current games, at least 1; for example 50 games with a
             // roll of 0.1 gives 5 more.
-            var d = Math.Max(1, Convert.ToInt64(thisIpo.get<long>("games") * UnityEngine.Random.Range(0.06f, 0.3f)));
-            thisIpo["games"] = thisIpo.get<long>("games") + d;
+            var extraGames = Math.Max(1, Convert.ToInt64(thisIpo.get<long>("games") * UnityEngine.Random.Range(0.06f, 0.3f)));
+            thisIpo["games"] = thisIpo.get<long>("games") + extraGames;
 
             // Shown before the reroll, while the row still names the upgrade just bought.
-            SharedDiamonds.Make(thisIpo, Stringuistics.Get("ChickletIpo", "game_up", Helpers.NumberToHuman(d.ToString(), Helpers.NumberToHumanFormat.Standard, 60, 3).ToUpper()));
+            SharedDiamonds.Make(thisIpo, Stringuistics.Get("ChickletIpo", "game_up", Helpers.NumberToHuman(extraGames.ToString(), Helpers.NumberToHumanFormat.Standard, 60, 3).ToUpper()));
 
             int nextUpgradeId;
             // Rerolls until the pick differs from the upgrade just bought, so the same upgrade
