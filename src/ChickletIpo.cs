@@ -162,11 +162,11 @@ public class ChickletIpo : MonoChicklet, IDispatchInterceptor {
     /// </summary>
     void updateUpgrade() {
         var d = new Dictionary<string, object>();
-        var u = Select("ipo_upgrades", _upgradeId);
+        var upgrade = Select("ipo_upgrades", _upgradeId);
         d["type"] = _upgradeId;
-        d["name"] = u.getString("name");
-        d["impact"] = u.getString("impact");
-        d["ability_description"] = parseUpgradeDescription(u);
+        d["name"] = upgrade.getString("name");
+        d["impact"] = upgrade.getString("impact");
+        d["ability_description"] = parseUpgradeDescription(upgrade);
         // The cost built before stops listening, so only the one shown drives the button.
         if (_nextUpgradeCost != null) _nextUpgradeCost.dispose();
         _nextUpgradeCost = CostML<BigInteger>.Make(Select("ipos", _ipoId).getString("upgrade_cost"), _upgradeCount + 1, profileId: _profileId);
