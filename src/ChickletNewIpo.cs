@@ -122,8 +122,7 @@ public class ChickletNewIpo : MonoChicklet {
             _chicklet = machine<ChickletNewIpo>();
             _chicklet.gameObject.SetActive(true);
 
-            var t = new IpoTutorial();
-            t.text1();
+            new IpoTutorial().text1();
         }
 
         public override void exit() {
