@@ -75,8 +75,7 @@ public class ChickletStageTeaser : MonoChicklet
 		}
 		else
 		{
-			TeaserTutorial2 scr = new TeaserTutorial2();
-			scr.text1();
+			new TeaserTutorial2().text1();
 		}
 	}
 
