@@ -104,7 +104,7 @@ public class ChickletStageTeaser : MonoChicklet
 			data["barText"]  = Stringuistics.Get("ChickletStageTeaser", "bar_text", _chicklet.IposCount.ToString(), _chicklet.Req.ToString());
 			// Only entered when 3 <= IposCount < Req, so Req is at least 4 and the value is below
 			// 1. For example, 4 of 5 gives 0.8.
-			data["progress"] = (float)_chicklet.IposCount / (float)_chicklet.Req;
+			data["progress"] = (float)_chicklet.IposCount / _chicklet.Req;
 			transform.Find("StateInProgress").GetComponent<TieInDispatcher>().dispatch(new TieIn.DataSource(data));
 		}
 
