@@ -21,7 +21,7 @@ public class ChickletNewGame : MonoChicklet {
     private int _gameCount;
     private CostML<BigInteger> _gameCost;
     private string _target;
-    private Dictionary<string, object> _p = new Dictionary<string, object>();
+    private Dictionary<string, object> _progressData = new Dictionary<string, object>();
     private TieIn.DataSource _datasource;
     private bool _listeners;
     private float _progress;
@@ -70,9 +70,9 @@ public class ChickletNewGame : MonoChicklet {
         _active = _gameCount < Game.Me["profiles"][_profileId].getInt("max_games") && Select("games").count > _gameCount;
         _gameCost = Select("studios", 1).getCostML<BigInteger>("cost_func", _gameCount+1, profileId: _profileId);
         _target = Helpers.NumberToHuman(_gameCost.absoluteTarget.ToString(), Helpers.NumberToHumanFormat.Standard, 60, 3);
-        // The data source wraps _p, so Update's writes to _p appear in the data source without
-        // making a new one.
-        _datasource = new TieIn.DataSource(_p);
+        // The data source wraps _progressData, so Update's writes to _progressData appear in the
+        // data source without making a new one.
+        _datasource = new TieIn.DataSource(_progressData);
         gameObject.SetActive(_active);
        
     }
@@ -103,9 +103,9 @@ public class ChickletNewGame : MonoChicklet {
                 updateMakeGameButton(_progress);
             }
             _progressValid--;
-            _p["progress"] = _progress;
-            _p["ready"] = _progress >= 1;
-            _p["target"] = _target;
+            _progressData["progress"] = _progress;
+            _progressData["ready"] = _progress >= 1;
+            _progressData["target"] = _target;
             GetComponent<TieInDispatcher>().dispatch(_datasource);
         } 
         
