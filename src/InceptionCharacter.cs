@@ -27,8 +27,7 @@ public class InceptionCharacter : MonoBehaviour
 
 
         // Example: 30 damage on 100 health fills the bar to 0.7.
-        float f = 1 - _damageTaken.asPercentOf(_health);
-        _foreground.fillAmount = f;
+        _foreground.fillAmount = 1 - _damageTaken.asPercentOf(_health);
     }
 
     public void setHealth(BigInteger i)
