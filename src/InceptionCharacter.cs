@@ -30,9 +30,9 @@ public class InceptionCharacter : MonoBehaviour
         _foreground.fillAmount = 1 - _damageTaken.asPercentOf(_health);
     }
 
-    public void setHealth(BigInteger i)
+    public void setHealth(BigInteger health)
     {
-        _health = i;
+        _health = health;
         updateBar();
     }
 
