@@ -36,18 +36,18 @@ public class InceptionCharacter : MonoBehaviour
         updateBar();
     }
 
-    public void acceptDamage(BigInteger i, bool oneUpText = true)
+    public void acceptDamage(BigInteger damage, bool oneUpText = true)
     {
         // Stops further hits after death, so the reward is paid only once.
         if (_alive == false) return;
 
         if (oneUpText == true)
         {
-            Game.Context.GetComponent<InceptionOneUpText>().play(gameObject, Helpers.NumberToHuman(i.ToString(), 
+            Game.Context.GetComponent<InceptionOneUpText>().play(gameObject, Helpers.NumberToHuman(damage.ToString(), 
                 Helpers.NumberToHumanFormat.Standard, 60, 3) + " Damage");
         }
 
-        _damageTaken += i;
+        _damageTaken += damage;
         updateBar();
 
         if (_damageTaken >= _health) die();
