@@ -102,7 +102,7 @@ public class ModalNewGame : MonoModal {
 	{
 		// first find out the amount we need to pay for the game ( also find out if we can afford it )
 		int id = Game.Me["games"].where("profile_id","=",_profileId).count + 1;
-		TypeRow result = TypeSelect.Select( "games", id );
+		TypeRow gameType = TypeSelect.Select( "games", id );
 		TypeRow studio = TypeSelect.Select( "studios", _studio );
 
 		CostML<BigInteger> cost = studio.getCostML<BigInteger>( "cost_func", id, null, _profileId );
@@ -134,21 +134,21 @@ public class ModalNewGame : MonoModal {
 			// keeping BigInteger maths. E.g. base 500 with factor 1.25 gives 500*1250/1000 = 625.
 			// Factors are truncated to thousandths, and a negative factor makes Convert.ToUInt64
 			// throw.
-			BigInteger a = new BigInteger(result.getString("dps_base"));
+			BigInteger a = new BigInteger(gameType.getString("dps_base"));
 			BigInteger factor = new BigInteger( Convert.ToUInt64(studio.getFloat("dps_base_factor") * 1000) );
 
 			a = (BigInteger)((a * factor) / (BigInteger)1000);
 
 			d["dps_base"] = a;
 			
-			BigInteger b = new BigInteger(result.getString("dst_base"));
+			BigInteger b = new BigInteger(gameType.getString("dst_base"));
 			BigInteger factor2 = new BigInteger( Convert.ToUInt64(studio.getFloat("dst_base_factor") * 1000) );
 
 			b = (BigInteger)((b * factor2) / (BigInteger)1000);
 			
 			d["dst_base"] = b;
 
-			BigInteger c = new BigInteger(result.getString("dps_incr"));
+			BigInteger c = new BigInteger(gameType.getString("dps_incr"));
 			BigInteger factor3 = new BigInteger( Convert.ToUInt64(studio.getFloat("dps_incr_factor") * 1000) );
 
 			c = (BigInteger)((c * factor3) / (BigInteger)1000);
