@@ -134,26 +134,26 @@ public class ModalNewGame : MonoModal {
 			// keeping BigInteger maths. E.g. base 500 with factor 1.25 gives 500*1250/1000 = 625.
 			// Factors are truncated to thousandths, and a negative factor makes Convert.ToUInt64
 			// throw.
-			BigInteger a = new BigInteger(gameType.getString("dps_base"));
-			BigInteger factor = new BigInteger( Convert.ToUInt64(studio.getFloat("dps_base_factor") * 1000) );
+			BigInteger dpsBase = new BigInteger(gameType.getString("dps_base"));
+			BigInteger dpsBaseFactor = new BigInteger( Convert.ToUInt64(studio.getFloat("dps_base_factor") * 1000) );
 
-			a = (BigInteger)((a * factor) / (BigInteger)1000);
+			dpsBase = (BigInteger)((dpsBase * dpsBaseFactor) / (BigInteger)1000);
 
-			d["dps_base"] = a;
+			d["dps_base"] = dpsBase;
 			
-			BigInteger b = new BigInteger(gameType.getString("dst_base"));
-			BigInteger factor2 = new BigInteger( Convert.ToUInt64(studio.getFloat("dst_base_factor") * 1000) );
+			BigInteger dstBase = new BigInteger(gameType.getString("dst_base"));
+			BigInteger dstBaseFactor = new BigInteger( Convert.ToUInt64(studio.getFloat("dst_base_factor") * 1000) );
 
-			b = (BigInteger)((b * factor2) / (BigInteger)1000);
+			dstBase = (BigInteger)((dstBase * dstBaseFactor) / (BigInteger)1000);
 			
-			d["dst_base"] = b;
+			d["dst_base"] = dstBase;
 
-			BigInteger c = new BigInteger(gameType.getString("dps_incr"));
-			BigInteger factor3 = new BigInteger( Convert.ToUInt64(studio.getFloat("dps_incr_factor") * 1000) );
+			BigInteger dpsIncr = new BigInteger(gameType.getString("dps_incr"));
+			BigInteger dpsIncrFactor = new BigInteger( Convert.ToUInt64(studio.getFloat("dps_incr_factor") * 1000) );
 
-			c = (BigInteger)((c * factor3) / (BigInteger)1000);
+			dpsIncr = (BigInteger)((dpsIncr * dpsIncrFactor) / (BigInteger)1000);
 
-			d["dps_incr"] = c;
+			d["dps_incr"] = dpsIncr;
 
 			d["dps_mult"] = 1.0f;
 			d["dst_mult"] = 1.0f;
