@@ -137,21 +137,21 @@ public class ModalNewGame : MonoModal {
 			BigInteger dpsBase = new BigInteger(gameType.getString("dps_base"));
 			BigInteger dpsBaseFactor = new BigInteger( Convert.ToUInt64(studio.getFloat("dps_base_factor") * 1000) );
 
-			dpsBase = (BigInteger)((dpsBase * dpsBaseFactor) / (BigInteger)1000);
+			dpsBase = (dpsBase * dpsBaseFactor) / (BigInteger)1000;
 
 			d["dps_base"] = dpsBase;
 			
 			BigInteger dstBase = new BigInteger(gameType.getString("dst_base"));
 			BigInteger dstBaseFactor = new BigInteger( Convert.ToUInt64(studio.getFloat("dst_base_factor") * 1000) );
 
-			dstBase = (BigInteger)((dstBase * dstBaseFactor) / (BigInteger)1000);
+			dstBase = (dstBase * dstBaseFactor) / (BigInteger)1000;
 			
 			d["dst_base"] = dstBase;
 
 			BigInteger dpsIncr = new BigInteger(gameType.getString("dps_incr"));
 			BigInteger dpsIncrFactor = new BigInteger( Convert.ToUInt64(studio.getFloat("dps_incr_factor") * 1000) );
 
-			dpsIncr = (BigInteger)((dpsIncr * dpsIncrFactor) / (BigInteger)1000);
+			dpsIncr = (dpsIncr * dpsIncrFactor) / (BigInteger)1000;
 
 			d["dps_incr"] = dpsIncr;
 
