@@ -106,7 +106,7 @@ public class ModalNewGame : MonoModal {
 		TypeRow studio = TypeSelect.Select( "studios", _studio );
 
 		CostML<BigInteger> cost = studio.getCostML<BigInteger>( "cost_func", id, null, _profileId );
-		int time = (int)studio.runFunctionInt( "time_func", id );
+		int time = studio.runFunctionInt( "time_func", id );
 
 		// check to see if we can afford it
 		if ( !cost.canAfford )
@@ -217,7 +217,7 @@ public class ModalNewGame : MonoModal {
 		// cost and time functions.
 		int count = Game.Me["games"].where( "profile", ParadigmRowSet.Operator.Equals, _profileId ).count + 1;
 
-		time += (int)Mathf.CeilToInt( Ralnorex.Paradigm.Functions.run( TypeSelect.Select("studios", _studio).getString("time_func"), count ) );
+		time += Mathf.CeilToInt( Ralnorex.Paradigm.Functions.run( TypeSelect.Select("studios", _studio).getString("time_func"), count ) );
 
 		// the amount to buy a new game is governed by the studio selected and the amount of games we currently own.
 		CostML<BigInteger> cost = CostML<BigInteger>.Make( TypeSelect.Select("studios",_studio).getString("cost_func"), count, null, _profileId );
