@@ -172,21 +172,21 @@ public class ModalNewGame : MonoModal {
 			TypeRow leader = TypeSelect.Select("leader_flats").random();
 			d["leader_flat"] = leader.getString("flat");
 
-			string lastName;
+			string leaderName;
 
 			if ( leader.getInt("male") == 1 )
 			{
-				lastName = TypeSelect.Select("leader_names").random().getString("first_name_male");
+				leaderName = TypeSelect.Select("leader_names").random().getString("first_name_male");
 			}
 			else
 			{
-				lastName = TypeSelect.Select("leader_names").random().getString("first_name_female");
+				leaderName = TypeSelect.Select("leader_names").random().getString("first_name_female");
 			}
 
-			lastName += " \"" + TypeSelect.Select("leader_names").random().getString("nick_name") + "\" ";
-			lastName += TypeSelect.Select("leader_names").random().getString("last_name");
+			leaderName += " \"" + TypeSelect.Select("leader_names").random().getString("nick_name") + "\" ";
+			leaderName += TypeSelect.Select("leader_names").random().getString("last_name");
 
-			d["leader_name"] = lastName;
+			d["leader_name"] = leaderName;
 
 			// because we need to know the id of the game, we need to pass this in as an instance
 			ParadigmRow newGame = Game.Me["games"].create(d, _profileId, id );
