@@ -203,10 +203,10 @@ public class ModalNewGame : MonoModal {
 	/// Unchecking stores false rather than removing the key, so _boosts.Keys also lists unchecked
 	/// boosts.
 	/// </summary>
-	public void boostChanged( int boost, bool mode )
+	public void boostChanged( int boost, bool isChecked )
 	{
 		// the box is checked
-		_boosts[boost] = mode;
+		_boosts[boost] = isChecked;
 		updateTotalCosts();
 	}
 
