@@ -79,19 +79,19 @@ public class ModalNewIpo : MonoModal {
 
 		Dictionary<string,object> d = new Dictionary<string,object>();
 
-		BigInteger a = new BigInteger();
+		BigInteger totalDps = new BigInteger();
 
 		ParadigmRowSet games = Game.Me["games"].where("profile_id","=",_profileId);
 		foreach( ParadigmRow g in games )
 		{
 			// dps_mult is applied in fixed point with 3 decimals: base 2000 with mult 1.5 adds
 			// 2000*1500/1000 = 3000.
-			a += g.get<BigInteger>("dps_base") * (int)(g.get<float>("dps_mult") * 1000 ) / 1000;
+			totalDps += g.get<BigInteger>("dps_base") * (int)(g.get<float>("dps_mult") * 1000 ) / 1000;
 		}
 
 		// The IPO rate depends only on the digit count of the summed dps, cubed: a 7-digit total
 		// gives 343.
-		double q = a.ToString().Length;
+		double q = totalDps.ToString().Length;
 		q = Math.Pow( q, 3 );
 
 		// The first IPO always gets upgrade 1; later ones pick a random upgrade from 1 to the
