@@ -91,14 +91,14 @@ public class ModalNewIpo : MonoModal {
 
 		// The IPO rate depends only on the digit count of the summed dps, cubed: a 7-digit total
 		// gives 343.
-		double q = totalDps.ToString().Length;
-		q = Math.Pow( q, 3 );
+		double ipoDps = totalDps.ToString().Length;
+		ipoDps = Math.Pow( ipoDps, 3 );
 
 		// The first IPO always gets upgrade 1; later ones pick a random upgrade from 1 to the
 		// table count.
 		int u = Game.Me["ipos"].count == 0 ? 1 : UnityEngine.Random.Range( 0, TypeSelect.Select("ipo_upgrades").count ) + 1;
 
-		d["dps"] = new BigInteger( q.ToString() );
+		d["dps"] = new BigInteger( ipoDps.ToString() );
 		d["create_time"] = ServerTime.getAccurate();
 		d["upgrade"] = u;
 		d["upgrade_count"] = 0;
