@@ -96,11 +96,11 @@ public class ModalNewIpo : MonoModal {
 
 		// The first IPO always gets upgrade 1; later ones pick a random upgrade from 1 to the
 		// table count.
-		int u = Game.Me["ipos"].count == 0 ? 1 : UnityEngine.Random.Range( 0, TypeSelect.Select("ipo_upgrades").count ) + 1;
+		int upgradeId = Game.Me["ipos"].count == 0 ? 1 : UnityEngine.Random.Range( 0, TypeSelect.Select("ipo_upgrades").count ) + 1;
 
 		d["dps"] = new BigInteger( ipoDps.ToString() );
 		d["create_time"] = ServerTime.getAccurate();
-		d["upgrade"] = u;
+		d["upgrade"] = upgradeId;
 		d["upgrade_count"] = 0;
 		d["company_name"] = _companyName.text;
 		d["company_symbol"] = _symbol.text;
