@@ -34,9 +34,9 @@ public class SharedAchievementToast : MonoBehaviour, IAchevementClaimed
 
         TypeRow group = TypeSelect.Select("achievement_groups", category);
 
-        string[] a = group.getString("achievements").Split(',');
+        string[] achievementIds = group.getString("achievements").Split(',');
 
-        TypeRow achievement = TypeSelect.Select("achievements", a[index]);
+        TypeRow achievement = TypeSelect.Select("achievements", achievementIds[index]);
 
         var json = new Dictionary<string, object>();
         json["title"] = achievement.getString("name");
@@ -44,7 +44,7 @@ public class SharedAchievementToast : MonoBehaviour, IAchevementClaimed
         // Trophy tier from where the achievement sits in its group: index 4 of 6 gives floor(2.0)
         // = 2. The index must be less than the group size.
         json["trophy"] = ChickletAchievement.TrophyImages[
-            (int)Math.Floor((double)index / (double)a.Length * 3)];
+            (int)Math.Floor((double)index / (double)achievementIds.Length * 3)];
 
         GetComponent<TieInDispatcher>().dispatch(new TieIn.DataSource(json));
 
