@@ -44,7 +44,7 @@ public class SharedAchievementToast : MonoBehaviour, IAchevementClaimed
         // Trophy tier from where the achievement sits in its group: index 4 of 6 gives floor(2.0)
         // = 2. The index must be less than the group size.
         json["trophy"] = ChickletAchievement.TrophyImages[
-            (int)Math.Floor((double)index / (double)achievementIds.Length * 3)];
+            (int)Math.Floor((double)index / achievementIds.Length * 3)];
 
         GetComponent<TieInDispatcher>().dispatch(new TieIn.DataSource(json));
 
