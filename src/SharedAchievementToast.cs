@@ -83,7 +83,7 @@ public class SharedAchievementToast : MonoBehaviour, IAchevementClaimed
     {
         SoundPlayer.PlaySound("buttonPop");
         // Modal is given a zero-based category, one less than the stored value.
-        var m = ModalAchievements.Make(_category - 1);
+        ModalAchievements.Make(_category - 1);
         dispose();
     }
 
