@@ -89,7 +89,6 @@ public class SharedAdventurerUpgrade : MonoStateMachine
         public override void enter()
         {
             base.enter();
-            var a = machine<SharedAdventurerUpgrade>()._a;
             fill();
         }
 
