@@ -8,22 +8,22 @@ using UnityEngine.UI;
 /// </summary>
 public class SharedAdventurerUpgrade : MonoStateMachine
 {
-    ParadigmRow _a;
+    ParadigmRow _adventurer;
     CostML<BigInteger> _upgradeCost;
     TypeRow _type;
 
-    public static SharedAdventurerUpgrade Make(ParadigmRow a)
+    public static SharedAdventurerUpgrade Make(ParadigmRow adventurer)
     {
         return Helpers.create("shared/sharedAdventurerUpgrade").
-            GetComponent<SharedAdventurerUpgrade>().make(a);
+            GetComponent<SharedAdventurerUpgrade>().make(adventurer);
     }
 
     [SerializeField]
     Button _upgradeButton;
 
-    public SharedAdventurerUpgrade make(ParadigmRow a)
+    public SharedAdventurerUpgrade make(ParadigmRow adventurer)
     {
-        _a = a;
+        _adventurer = adventurer;
         transform.SetCanvasLayer(CanvasManager.Layer.UI);
         // Can be called again to rebuild the cost from the row after the level changes elsewhere.
         detectState();
@@ -32,9 +32,9 @@ public class SharedAdventurerUpgrade : MonoStateMachine
 
     public void detectState()
     {
-        _type = TypeSelect.Select("adventurers", _a.getInt("type"));
+        _type = TypeSelect.Select("adventurers", _adventurer.getInt("type"));
         _upgradeCost = CostML<BigInteger>.Make(_type.getString("upgrade_cost"),
-            _a.getInt("level"));
+            _adventurer.getInt("level"));
 
         if (_upgradeCost.canAfford)
             toState<StateSmallAfford>();
@@ -96,7 +96,7 @@ public class SharedAdventurerUpgrade : MonoStateMachine
         {
             var dict = new Dictionary<string, object>();
 
-            int level = machine<SharedAdventurerUpgrade>()._a.getInt("level");
+            int level = machine<SharedAdventurerUpgrade>()._adventurer.getInt("level");
             dict["level"] = "LEVEL: " + level;
             dict["dps"] = "DPS: " + Helpers.NumberToHuman(
                 Functions.run<BigInteger>(machine<SharedAdventurerUpgrade>()._type.getString("dps"),
@@ -134,11 +134,11 @@ public class SharedAdventurerUpgrade : MonoStateMachine
 
             // Level is raised in the row before the cost is moved to the new level, so fill shows
             // the next price.
-            machine<SharedAdventurerUpgrade>()._a["level"] = 
-                machine<SharedAdventurerUpgrade>()._a.getInt("level") + 1;
+            machine<SharedAdventurerUpgrade>()._adventurer["level"] = 
+                machine<SharedAdventurerUpgrade>()._adventurer.getInt("level") + 1;
 
             machine<SharedAdventurerUpgrade>()._upgradeCost.setFuncLevel(
-                machine<SharedAdventurerUpgrade>()._a.getInt("level"));
+                machine<SharedAdventurerUpgrade>()._adventurer.getInt("level"));
 
             fill();
         }
