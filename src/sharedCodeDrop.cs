@@ -48,11 +48,11 @@ public class SharedCodeDrop : MonoBehaviour
         
         // Looked up by scene path when play runs; the target must exist by then or the lookup
         // returns null.
-        var v = GameObject.Find("linesOfCode/image").transform.position;
+        var target = GameObject.Find("linesOfCode/image").transform.position;
         
         _s.Append(
             transform
-                .DOMove(v, .25f)
+                .DOMove(target, .25f)
         );
         
         _s.Join(
