@@ -11,7 +11,7 @@ public class Referrals
 		if (Game.Me.valInt("ref_by") > 0)
 		{
 			TypeTable typeTable = TypeSelect.Select("referral_rewards");
-			foreach (TypeRow Row in (IEnumerable<TypeRow>)typeTable)
+			foreach (TypeRow Row in typeTable)
 			{
 				ParadigmRow paradigmRow = Game.Me["referral_rewards"][new object[]
 				{
