@@ -11,15 +11,15 @@ public class Referrals
 		if (Game.Me.valInt("ref_by") > 0)
 		{
 			TypeTable typeTable = TypeSelect.Select("referral_rewards");
-			foreach (TypeRow Row in typeTable)
+			foreach (TypeRow row in typeTable)
 			{
 				ParadigmRow paradigmRow = Game.Me["referral_rewards"][new object[]
 				{
-					Row.id
+					row.id
 				}];
 				if (paradigmRow == null || paradigmRow.getInt("paid") == 0)
 				{
-					CostML<FloatNumeric> costML = CostML<FloatNumeric>.Make(Row.getString("requirement"), 1, null, new object[0]);
+					CostML<FloatNumeric> costML = CostML<FloatNumeric>.Make(row.getString("requirement"), 1, null, new object[0]);
 					// One unpaid, reachable reward is enough to ask the server to scan, and the
 					// server works out the rest.
 					if (costML.canAfford)
