@@ -71,7 +71,7 @@ public class RatingGet : MonoBehaviour
     }
 
     void promptMake(){
-        GameObject spawnedObj = Instantiate(_modalRatingMake) as GameObject;
+        GameObject spawnedObj = Instantiate(_modalRatingMake);
         spawnedObj.GetComponent<IRatingMake>().make(madeRating);
     }
 

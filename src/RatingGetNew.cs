@@ -101,7 +101,7 @@ public class RatingGetNew : MonoBehaviour
     }
 
     private void promptEnjoy(){
-        var inst=(Instantiate(_modalRatingEnjoying) as GameObject).GetComponent<IRatingAnswer>();
+        var inst=Instantiate(_modalRatingEnjoying).GetComponent<IRatingAnswer>();
         inst.make(afterEnjoy);
     }
 
@@ -109,7 +109,7 @@ public class RatingGetNew : MonoBehaviour
         if(answer){
             promptMake();
         }else{
-            var inst=(Instantiate(_modalRatingGiveFeedback) as GameObject).GetComponent<IRatingAnswer>();
+            var inst=Instantiate(_modalRatingGiveFeedback).GetComponent<IRatingAnswer>();
             inst.make(afterFeedback);
         }
     }
@@ -126,7 +126,7 @@ public class RatingGetNew : MonoBehaviour
         
         if(answer){
             // The callback waits until the support modal is closed.
-            var inst=(Instantiate(_modalRatingSupport) as GameObject).GetComponent<MonoModal>();
+            var inst=Instantiate(_modalRatingSupport).GetComponent<MonoModal>();
             inst.onClose+=runCallback;
         }else{
             runCallback();
@@ -134,7 +134,7 @@ public class RatingGetNew : MonoBehaviour
     }
 
     private void promptMake(){
-        var inst=(Instantiate(_modalRatingMake) as GameObject).GetComponent<IRatingNewMake>();
+        var inst=Instantiate(_modalRatingMake).GetComponent<IRatingNewMake>();
         inst.make(madeRating);
     }
 
@@ -154,12 +154,12 @@ public class RatingGetNew : MonoBehaviour
 
         // Only five stars counts as a happy player; one to four go to the feedback prompt.
         if(rating<5){
-            var inst=(Instantiate(_modalRatingGiveFeedback) as GameObject).GetComponent<IRatingAnswer>();
+            var inst=Instantiate(_modalRatingGiveFeedback).GetComponent<IRatingAnswer>();
             inst.make(afterFeedback);
         }else{
             // On Kongregate a dedicated modal replaces the store share prompt.
             if(Config.DistributionPlatform==DistributionPlatform.Kongregate){
-                var inst=(Instantiate(_modalRatingKongregate) as GameObject).GetComponent<MonoModal>();
+                var inst=Instantiate(_modalRatingKongregate).GetComponent<MonoModal>();
                 inst.onClose+=runCallback;
             }else{
                 promptShare();
@@ -168,7 +168,7 @@ public class RatingGetNew : MonoBehaviour
     }
 
     private void promptShare(){
-        var inst=(Instantiate(_modalRatingAskShare) as GameObject).GetComponent<IRatingNewAskShare>();
+        var inst=Instantiate(_modalRatingAskShare).GetComponent<IRatingNewAskShare>();
         inst.make(afterWhen);
     }
 
