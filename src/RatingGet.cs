@@ -60,10 +60,10 @@ public class RatingGet : MonoBehaviour
             }
         }
     }
-    void rateProgress(ParadigmML obj)
+    void rateProgress(ParadigmML rateAfford)
     {
         // Disposes before prompting so the rating modal is shown only once from progress events.
-        if (obj.canAfford<double>()) { obj.dispose(); promptMake(); }
+        if (rateAfford.canAfford<double>()) { rateAfford.dispose(); promptMake(); }
     }
     void OnDestroy()
     {

@@ -84,9 +84,9 @@ public class RatingGetNew : MonoBehaviour
     /// Disposes the requirement before prompting so later progress events cannot open a second
     /// enjoy modal.
     /// </summary>
-    private void rateProgress(ParadigmML obj){
-        if(obj.canAfford<double>()){
-            obj.dispose();
+    private void rateProgress(ParadigmML rateAfford){
+        if(rateAfford.canAfford<double>()){
+            rateAfford.dispose();
             promptEnjoy();
         }
     }
