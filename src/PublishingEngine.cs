@@ -376,10 +376,10 @@ public class PublishingEngine
                 Social.localUser.Authenticate(this.afterAuth);
             }
         }
-        private void afterAuth(bool obj)
+        private void afterAuth(bool success)
         {
             AuthenicationGameCenter._Initialized = true;
-            if (obj)
+            if (success)
             {
                 AuthenicationGameCenter._UserId = Social.localUser.id;
                 AuthenicationGameCenter._Token = Social.localUser.id;
@@ -518,10 +518,10 @@ public class PublishingEngine
             return hasServices;
         }
 
-        private void afterAuth(bool obj)
+        private void afterAuth(bool success)
         {
             AuthenticationGPGS._Initialized = true;
-            if (obj && !String.IsNullOrEmpty(Social.localUser.id))
+            if (success && !String.IsNullOrEmpty(Social.localUser.id))
             {
                 AuthenticationGPGS._UserId = Social.localUser.id;
                 AuthenticationGPGS._Token = Social.localUser.id;
