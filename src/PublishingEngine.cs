@@ -843,14 +843,14 @@ public class PublishingEngine
 
     private void allAuthDone()
     {
-        Dictionary<string, object> params1 = new Dictionary<string, object>();
+        Dictionary<string, object> authByPlatform = new Dictionary<string, object>();
 
         foreach (Authenication auth in this._authentications)
         {
-            params1[auth.platformName] = auth.asDictionary();
+            authByPlatform[auth.platformName] = auth.asDictionary();
         }
 
-        this._authority.authenticate(params1, completeAuth);
+        this._authority.authenticate(authByPlatform, completeAuth);
 
     }
 
