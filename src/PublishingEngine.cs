@@ -169,7 +169,7 @@ public class PublishingEngine
 
                             Config.UserID = session.userId;
                             Config.Auth = session.auth;
-                            Game.Me = Paradigm.DefaultAuthority.@get(Config.UserID,"user") as User;
+                            Game.Me = Paradigm.DefaultAuthority.get(Config.UserID,"user") as User;
 
                             new ServerBase.GetMe(delegate(ServerRequest r)
                             {
