@@ -93,11 +93,11 @@ public class PublishingLeaderboards
         }
     }
 
-    private static void afterSendGameCenter(bool obj)
+    private static void afterSendGameCenter(bool success)
     {
     }
 
-    private static void afterSendPlay(bool obj)
+    private static void afterSendPlay(bool success)
     {
     }
 }
