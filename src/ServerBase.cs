@@ -262,12 +262,12 @@ public class ServerBase {
             softSyncRequest( "CloudLoad", afterLoad, postData, true, ServerRequest.SendBehaviour.InQueue );
         }
         
-        private void afterLoad( ServerRequest obj ){
-            if( obj.code == 1 ){
-                Game.Me.nativeData = Json.Deserialize( obj.parsed[ "blob" ].ToString() ) as Dictionary<string, object>;
+        private void afterLoad( ServerRequest request ){
+            if( request.code == 1 ){
+                Game.Me.nativeData = Json.Deserialize( request.parsed[ "blob" ].ToString() ) as Dictionary<string, object>;
             }
             
-            _callback( obj );
+            _callback( request );
         }
     }
 	
