@@ -281,7 +281,7 @@ public class ServerBase {
 			postData["name"] = string.Empty;
 			postData["platform"] = Application.platform.ToString();
 			postData["device"] = SystemInfo.deviceName;
-			postData["version"] = "1.1.8";
+			postData["version"] = Config.Version;
 			
 			syncRequest( "SendSupportEmail", callback, postData );
 		}

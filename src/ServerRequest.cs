@@ -67,7 +67,7 @@ public class ServerRequest {
 		if( _data == null ) _data = new Dictionary<string, string>();
 		_data["c"] = _method;
 		_data["auth"] = Paradigm.GetAuthority( Ralnorex.Paradigm.Paradigm.AuthorityType.Server ).auth;
-		_data["v"] = "1.1.8";
+		_data["v"] = Config.Version;
 		_data["sig"] = makeSig();
 		
 		string endpoint = Config.ApiEndpoint;
