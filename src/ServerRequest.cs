@@ -75,9 +75,9 @@ public class ServerRequest {
 		
 		string url = endpoint;
 		bool first = true;
-		WWWForm data = new WWWForm();
+		WWWForm form = new WWWForm();
 		foreach( KeyValuePair<string, string> pair in _data ){
-			data.AddField( pair.Key, pair.Value );
+			form.AddField( pair.Key, pair.Value );
 			url += ((first) ? "?" : "&") + pair.Key + "=" + Uri.EscapeDataString(pair.Value);
 			first = false;
 		}
@@ -85,7 +85,7 @@ public class ServerRequest {
         if( !networkAvailable() ){
             socketError();
         }else{
-            Game.Singleton.Request( endpoint, data, new Action<WWW>( done ), socketError );
+            Game.Singleton.Request( endpoint, form, new Action<WWW>( done ), socketError );
         }
 		
 	}
