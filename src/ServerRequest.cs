@@ -85,7 +85,7 @@ public class ServerRequest {
         if( !networkAvailable() ){
             socketError();
         }else{
-            Game.Singleton.Request( endpoint, form, new Action<WWW>( done ), socketError );
+            Game.Singleton.Request( endpoint, form, done, socketError );
         }
 		
 	}
