@@ -131,8 +131,7 @@ public class ServerRequest {
             return;
         }
 		
-		string raw = www.text;
-        _raw = raw;
+		_raw = www.text;
 		
 		try {
 			_parsed = Json.Deserialize( _raw ) as Dictionary<string, object>;
