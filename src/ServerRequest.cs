@@ -142,8 +142,7 @@ public class ServerRequest {
             }
 			
 			if( _parsed.ContainsKey( "time" ) && Paradigm.DefaultAuthority is ParadigmAuthorityServer ){
-                long ti = Convert.ToInt64( _parsed["time"] );
-                ServerTime.set( ti );
+                ServerTime.set( Convert.ToInt64( _parsed["time"] ) );
 			}
 			
 			if( _process ){
