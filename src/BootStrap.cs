@@ -163,7 +163,7 @@ public class BootStrap
 			afterServerAuth(session);
 		}
 		
-		private void afterServerAuth(PublishingSession obj) {
+		private void afterServerAuth(PublishingSession session) {
 			endThread(Operation.ServerAuthorityAuth);
 		}
 		
@@ -237,7 +237,7 @@ public class BootStrap
 			else new ServerBase.GetMe(afterGetMe,true);
 		}
 		
-		private void afterGetMe(ServerRequest obj) {
+		private void afterGetMe(ServerRequest request) {
 			endThread(Operation.GetMe);
 		}
 		
@@ -246,7 +246,7 @@ public class BootStrap
 			else endThread(Operation.CloudLoad);
 		}
 		
-		private void afterCloudLoad(ServerRequest obj) {
+		private void afterCloudLoad(ServerRequest request) {
 			endThread(Operation.CloudLoad);
 		}
 		
