@@ -231,12 +231,11 @@ public class PublishingRatings
             string json = Convert.ToString(Game.Me.val("rating_data"));
             if (json != null && json != string.Empty && json != "0")
             {
-                var data = MiniJSON.Json.Deserialize(json);
-                Dictionary<string, object> data2 = data as Dictionary<string, object>;
+                Dictionary<string, object> data = MiniJSON.Json.Deserialize(json) as Dictionary<string, object>;
 
-                if (data2.ContainsKey(string.Empty + Config.DistributionPlatform))
+                if (data.ContainsKey(string.Empty + Config.DistributionPlatform))
                 {
-                    var d = data2[string.Empty + Config.DistributionPlatform] as Dictionary<string, object>;
+                    var d = data[string.Empty + Config.DistributionPlatform] as Dictionary<string, object>;
                     if (d.ContainsKey("status"))
                     {
                         return Convert.ToInt32(d["status"]);
@@ -255,12 +254,11 @@ public class PublishingRatings
             string json = Convert.ToString(Game.Me.val("rating_data"));
             if (json != null && json != string.Empty && json != "0")
             {
-                var data = MiniJSON.Json.Deserialize(json);
-                Dictionary<string, object> data2 = data as Dictionary<string, object>;
+                Dictionary<string, object> data = MiniJSON.Json.Deserialize(json) as Dictionary<string, object>;
 
-                if (data2.ContainsKey(string.Empty + Config.DistributionPlatform))
+                if (data.ContainsKey(string.Empty + Config.DistributionPlatform))
                 {
-                    var d = data2[string.Empty + Config.DistributionPlatform] as Dictionary<string, object>;
+                    var d = data[string.Empty + Config.DistributionPlatform] as Dictionary<string, object>;
                     if (d.ContainsKey("wait_time"))
                     {
                         return Convert.ToInt32(d["wait_time"]);
