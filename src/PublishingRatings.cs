@@ -88,7 +88,7 @@ public class PublishingRatings
         gets["rating"] = string.Empty + rating;
         // The store prompt only follows a top rating, once the server has answered this save,
         // through ratingSaved.
-        ServerRequest r = new ServerRequest("PERatingMade", rating < 5 ? null : (Action<ServerRequest>)ratingSaved, gets, null, true, true, ServerRequest.SendBehaviour.InQueue);
+        new ServerRequest("PERatingMade", rating < 5 ? null : (Action<ServerRequest>)ratingSaved, gets, null, true, true, ServerRequest.SendBehaviour.InQueue);
 
         if (_ratingMade != null)
         {
@@ -191,7 +191,7 @@ public class PublishingRatings
 
 
 
-        ServerRequest r = new ServerRequest("PERatingSaveStatus", callback ?? statusSaved, gets, null, true, true, ServerRequest.SendBehaviour.InQueue);
+        new ServerRequest("PERatingSaveStatus", callback ?? statusSaved, gets, null, true, true, ServerRequest.SendBehaviour.InQueue);
     }
 
     // The server's reply holds what it keeps for every distribution; the readers below find it in
