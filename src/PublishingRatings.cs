@@ -282,8 +282,7 @@ public class PublishingRatings
     {
         get
         {
-            int r = Game.Me.valInt("rating");
-            return r != 0;
+            return Game.Me.valInt("rating") != 0;
         }
     }
 
