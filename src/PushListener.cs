@@ -56,18 +56,18 @@ public class PushListener
 		{
 			return;
 		}
-		string text = Convert.ToString(PushListener._ME["push"]);
+		string pending = Convert.ToString(PushListener._ME["push"]);
 		// Empty, "0" and "[]" mean nothing is pending.
-		if (text != string.Empty && text != "0" && text != "[]")
+		if (pending != string.Empty && pending != "0" && pending != "[]")
 		{
-			List<object> list = Json.Deserialize(text) as List<object>;
-			if (list.Count > 0)
+			List<object> messages = Json.Deserialize(pending) as List<object>;
+			if (messages.Count > 0)
 			{
 				PushListener._BUSY = true;
-				foreach (object obj in list)
+				foreach (object entry in messages)
 				{
-					Dictionary<string, object> item = obj as Dictionary<string, object>;
-					PushListener._QUEUE.Add(item);
+					Dictionary<string, object> message = entry as Dictionary<string, object>;
+					PushListener._QUEUE.Add(message);
 				}
 				PushListener.queueNext();
 				// Messages are queued locally before the server clear, so a later update cannot
@@ -91,9 +91,9 @@ public class PushListener
 		if (PushListener._QUEUE.Count > 0)
 		{
 			PushListener._QUEUE_BUSY = true;
-			Dictionary<string, object> dictionary = PushListener._QUEUE[0];
+			Dictionary<string, object> message = PushListener._QUEUE[0];
 			PushListener._QUEUE.RemoveAt(0);
-			Game.Me.processPush(dictionary, new Action(PushListener.doneProcess));
+			Game.Me.processPush(message, new Action(PushListener.doneProcess));
 		}
 	}
 
