@@ -39,12 +39,12 @@ public class PushListener
 			{
 				string.Empty
 			});
-			PushListener._ME.onUpdate += new ParadigmRow.OnUpdateHandler(PushListener.userUpdated);
+			PushListener._ME.onUpdate += PushListener.userUpdated;
 			PushListener.userUpdated(null);
 		}
 		else
 		{
-			Game.Singleton.DelayedCallback(new Action(PushListener.addListener), 1f);
+			Game.Singleton.DelayedCallback(PushListener.addListener, 1f);
 		}
 	}
 
@@ -93,7 +93,7 @@ public class PushListener
 			PushListener._QUEUE_BUSY = true;
 			Dictionary<string, object> message = PushListener._QUEUE[0];
 			PushListener._QUEUE.RemoveAt(0);
-			Game.Me.processPush(message, new Action(PushListener.doneProcess));
+			Game.Me.processPush(message, PushListener.doneProcess);
 		}
 	}
 
