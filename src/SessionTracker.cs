@@ -26,10 +26,10 @@ public class SessionTracker : MonoBehaviour
         _timePlayed = Game.Me["stats"].getOrCreate("time_played");
         _sessionLength = Game.Me["stats"].getOrCreate("session_length");
 
-        int sessionNum = _sessionLength.getInt("c");
+        int lastSessionLength = _sessionLength.getInt("c");
         // The previous session counts only if it lasted at least 60 ticks of one second; a later
         // scene load in the same run goes on with the session.
-        if (newSession && sessionNum >= SESSION_THRESHOLD) {
+        if (newSession && lastSessionLength >= SESSION_THRESHOLD) {
             Game.Me["stats"].getOrCreate("sessions")["c"] = Game.Me["stats"]["sessions"].getInt("c") + 1;
         }
 
