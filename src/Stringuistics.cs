@@ -348,7 +348,7 @@ public class Stringuistics
                 var translationKey = txt.gameObject.name + "-" + hash;
 
                 if(Exists(groupName,translationKey)){
-                    txt.text = (string)Get(groupName,translationKey);
+                    txt.text = Get(groupName,translationKey);
                 }
             } 
         }
@@ -383,7 +383,7 @@ public class Stringuistics
                 var translationKey = text.gameObject.name + "-" + hash;
 
                 if(Exists(groupName,translationKey)){
-                    text.text = (string)Get(groupName,translationKey);
+                    text.text = Get(groupName,translationKey);
                 }
             } 
         }
