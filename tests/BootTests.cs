@@ -3,7 +3,7 @@ using Ralnorex.Paradigm;
 using UnityEngine;
 using Xunit;
 
-// The start (J1): Game.Start runs BootStrap through every layer to the first context, offline.
+// The start: Game.Start runs BootStrap through every layer to the first context, offline.
 public class BootTests : SceneTest
 {
 	[Fact]

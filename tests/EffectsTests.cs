@@ -10,7 +10,7 @@ using Xunit;
 using static Scene;
 using Object = UnityEngine.Object;
 
-// What prefabs carry (issue 12): pooling, remote images, the effects from their Make or
+// What prefabs carry: pooling, remote images, the effects from their Make or
 // Unity message to their end and cleanup, the polish tweens and the small utilities, on a booted game.
 public class EffectsTests : SceneTest
 {

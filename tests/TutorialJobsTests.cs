@@ -8,7 +8,7 @@ using Xunit;
 using static Scene;
 using Object = UnityEngine.Object;
 
-// The guided parts (issue 12): the first-run, IPO and teaser tutorials, a scripted tutorial through
+// The guided parts: the first-run, IPO and teaser tutorials, a scripted tutorial through
 // TutorialPlayer, the pointers and the speech panel, on a game booted offline.
 public class TutorialJobsTests : SceneTest
 {
