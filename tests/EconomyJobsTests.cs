@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Scene;
 
-// The economy jobs (IPOs and portfolio, shop, promo and piggy bank, achievements, incoming calls,
+// The economy (IPOs and portfolio, shop, promo and piggy bank, achievements, incoming calls,
 // adventurers), each from its start through the game's own classes, on the booted game and its data files.
 public class EconomyJobsTests : SceneTest
 {

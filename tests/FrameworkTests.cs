@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Scene;
 
-// The framework the jobs rest on: MonoStateMachine (its fade swap, the deferred Start through Game.WaitOneFrame,
+// The framework the game rests on: MonoStateMachine (its fade swap, the deferred Start through Game.WaitOneFrame,
 // states driven by the frame loop), Game.DelayedCallback, and Game's context switch.
 public class FrameworkTests : SceneTest
 {

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Scene;
 
-// The studio jobs of the main screen (make, develop, rush, launch, collect, direct deposit, version up,
+// The studio work of the main screen (make, develop, rush, launch, collect, direct deposit, version up,
 // upgrade, unaffordable costs, session stats), on the shipped type data; the main screen's button and game
 // list are built as the scene holds them.
 public class StudioJobsTests : SceneTest
@@ -388,7 +388,7 @@ public class StudioJobsTests : SceneTest
 		Assert.Equal("40", Cash.getString("amount"));
 		Assert.Equal("dev", Game.Me["games"]["1|1"].getString("state"));
 
-		// A currency the shop doesn't sell gets a plain message, and the job doesn't run.
+		// A currency the shop doesn't sell gets a plain message, and the callback doesn't run.
 		bool ran = false;
 		CostML<BigInteger> five = CostML<BigInteger>.Make("[{\"type\":\"currency\",\"typeId\":4,\"rarity\":1,\"amount\":5}]");
 		new ResolveCurrency(five, () => ran = true);
