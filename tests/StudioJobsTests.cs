@@ -369,7 +369,7 @@ public class StudioJobsTests : SceneTest
 	}
 
 	[Fact]
-	public void UnaffordableCostOffersTheShopThenRunsTheJob()
+	public void UnaffordableCostOffersTheShopThenRunsItsCallback()
 	{
 		Boot();
 		Cash["amount"] = 40;
