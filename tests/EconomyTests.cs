@@ -10,7 +10,7 @@ using static Scene;
 
 // The economy (IPOs and portfolio, shop, promo and piggy bank, achievements, incoming calls,
 // adventurers), each from its start through the game's own classes, on the booted game and its data files.
-public class EconomyJobsTests : SceneTest
+public class EconomyTests : SceneTest
 {
 	// Steps of a tenth of a second.
 	static new void Step(float seconds, float dt = 0.1f) { SceneTest.Step(seconds, dt); }
