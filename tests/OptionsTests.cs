@@ -9,7 +9,7 @@ using static Scene;
 
 // The player's settings and the publishing services: main-interface buttons, options, language, reset,
 // support, Facebook, music and sound, ratings, referrals, push, leaderboards, notifications, video-ad log.
-public class OptionsJobsTests : SceneTest
+public class OptionsTests : SceneTest
 {
 	// Frames of game time in steps of 0.05 s.
 	static bool Run(Func<bool> done, float seconds) { return SceneTest.Run(done, seconds, 0.05f); }
