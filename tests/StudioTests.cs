@@ -10,7 +10,7 @@ using static Scene;
 // The studio work of the main screen (make, develop, rush, launch, collect, direct deposit, version up,
 // upgrade, unaffordable costs, session stats), on the shipped type data; the main screen's button and game
 // list are built as the scene holds them.
-public class StudioJobsTests : SceneTest
+public class StudioTests : SceneTest
 {
 	string _state;
 
