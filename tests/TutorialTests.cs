@@ -10,9 +10,9 @@ using Object = UnityEngine.Object;
 
 // The guided parts: the first-run, IPO and teaser tutorials, a scripted tutorial through
 // TutorialPlayer, the pointers and the speech panel, on a game booted offline.
-public class TutorialJobsTests : SceneTest
+public class TutorialTests : SceneTest
 {
-	public TutorialJobsTests() : base(true) { }
+	public TutorialTests() : base(true) { }
 
 	static ParadigmRow Row(string rowSet, object key) { return Game.Me[rowSet].getOrCreate(key); }
 
