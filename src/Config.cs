@@ -126,8 +126,8 @@ public class Config
 				{
 					// Only the text between the first and second '?' is checked. A URL with no
 					// query string falls through to FacebookCanvas.
-					var ParseUrl = Application.absoluteURL.Split(new char[] {'?'});
-					if(ParseUrl.Length >= 2 && ParseUrl[1].Contains("kongregate"))
+					var urlParts = Application.absoluteURL.Split(new char[] {'?'});
+					if(urlParts.Length >= 2 && urlParts[1].Contains("kongregate"))
 						_DistributionPlatform = DistributionPlatform.Kongregate;
 					else
 						_DistributionPlatform = DistributionPlatform.FacebookCanvas;
