@@ -34,8 +34,7 @@ public class ServerRequest {
     public static void RUN_NEXT()
     {
         if( !BUSY && QUEUE.Count > 0 ){
-            ServerRequest sr = QUEUE.Dequeue();
-            sr.run();
+            QUEUE.Dequeue().run();
         }
     }
 	
