@@ -162,7 +162,9 @@ public class OptionsTests : SceneTest
 		Assert.True(Run(() => Game.Context.name == "ContextMain", 10));
 		Assert.Equal("130", Row("currencies", 1, 1).getString("amount"));
 		Assert.Null(Game.Me["stats"]["collects"]);
-		Assert.InRange(Row("profiles", 1).getInt("last_promo"), ServerTime.get() - 5, ServerTime.get());
+		// The game clock follows the server's replies, which come in real time while the frame loop runs
+		// faster, so "now" is checked to the half minute.
+		Assert.InRange(Row("profiles", 1).getDouble("last_promo"), ServerTime.get() - 30, ServerTime.get() + 30);
 		Assert.Equal(seq + 1, Game.Me.valInt("cs_seq"));
 		Assert.Null(PlayerLoop.LastError);
 	}
