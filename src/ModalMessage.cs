@@ -9,7 +9,7 @@ using Ralnorex;
 using Ralnorex.Paradigm;
 
 using static TieIn;
-using Tweening;
+using DG.Tweening;
 
 /// <summary>
 /// Simple message box with an optional single button.

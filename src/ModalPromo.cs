@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using static TieIn;
-using Tweening;
+using DG.Tweening;
 using Ralnorex;
 using Ralnorex.Paradigm;
 

@@ -9,7 +9,7 @@ using Ralnorex.Paradigm;
 using static TieIn;
 
 
-using Tweening;
+using DG.Tweening;
 
 /// <summary>
 /// Rating prompt with no dynamic data. An empty source is still dispatched so the bound view

@@ -5,7 +5,7 @@ using Assets.Scripts;
 
 using Ralnorex;
 using Ralnorex.Paradigm;
-using Tweening;
+using DG.Tweening;
 
 using static TieIn;
 

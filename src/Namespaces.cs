@@ -1,5 +1,4 @@
 // Namespaces that the scripts name only in using lines; nothing in them is used.
-namespace Tweening { }
 namespace Assets.Scripts { }
 namespace Ralnorex.PromiseFulfiller { }
 namespace Ralnorex.Common { }
