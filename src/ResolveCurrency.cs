@@ -80,7 +80,7 @@ public class ResolveCurrency
     void openShop()
     {
         var modal = ModalShop.Make(_profileId, ModalShop.ScrollToBehaviour.Premium);
-        // Once the shop closes with the cost affordable, the job handed over runs.
+        // Once the shop closes with the cost affordable, the success callback runs.
         modal.onClose += () => { if (_cost.canAfford && _success != null) _success(); };
     }
 }
